@@ -1,0 +1,13 @@
+namespace Brivono.ImgProc
+{
+    /// <summary>
+    /// Carries no state or members; only a parameterless constructor exists.
+    /// </summary>
+    public class DefectShow
+    {
+        public DefectShow()
+        {
+                
+        }
+    }
+}

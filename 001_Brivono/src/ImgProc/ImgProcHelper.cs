@@ -1,0 +1,40 @@
+using System;
+using System.Xml.Serialization;
+using HalconDotNet;
+using Brivono.Common;
+using System.Windows;
+
+namespace Brivono.ImgProc
+{
+    public static class ImgProcHelper
+    {
+        /// <summary>
+        /// 创建图像处理对象
+        /// </summary>
+        /// <param name="sClassName">对象名称</param>
+        /// <param name="sAssembleName">程序集名称</param>
+        public static IImgProc CreateProcByName(string sClassName, string sAssembleName = null)
+        {
+            IImgProc p = null;
+            try
+            {
+                // Type.GetType with no assembly-qualified name searches only the calling assembly
+                // and mscorlib. sAssembleName is ignored.
+                Type type = Type.GetType(sClassName, true);
+                object obj = Activator.CreateInstance(type);
+                if (obj != null)
+                {
+                    if (obj is IImgProc)
+                    {
+                        p = (IImgProc)obj;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            return p;
+        }
+    }
+}
