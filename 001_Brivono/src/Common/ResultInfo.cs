@@ -793,6 +793,7 @@ namespace Brivono.Common
                                 for (int Smallindex = 0; Smallindex < SmallsByRow[Xrow].SmallInfos.Count; Smallindex++)
                                 {
                                     var block = SmallsByRow[Xrow].SmallInfos[Smallindex];
+                                    if (block.IsRepeat) continue;
                                     long Leftx = block.X - 1;
                                     long Rightx = block.X + 1;
                                     long upy = block.Y - 1;
@@ -1636,7 +1637,7 @@ namespace Brivono.Common
                         for (int Smallindex = 0; Smallindex < SmallsByRow[Xrow].SmallInfos.Count; Smallindex++)
                         {
                             var block = SmallsByRow[Xrow].SmallInfos[Smallindex];
-                            if (block.defect == DefectType.ShuangBao)
+                            if (block.IsSB)
                             {
                                 long Leftx = block.X - 1;
                                 long Rightx = block.X + 1;
@@ -1648,11 +1649,11 @@ namespace Brivono.Common
                                 var Rights = GetSmall(Rightx, block.Y);
                                 var Ups = GetSmall(block.X, upy);
                                 var Downs = GetSmall(block.X, doyn);
-                                // Each of the four sides overwrites IsSB, so the final value is
-                                // decided by the down side alone. SortNGLevel(true) runs once for
-                                // each side that is not too close.
+                                // A chip stays doubled when any side is too close; otherwise it is
+                                // graded again without the ShuangBao class.
                                 if (Lefts != null && Rights != null && Ups != null && Downs != null)
                                 {
+                                    block.IsSB = false;
                                     // Unlike the sort's check, the distance is not truncated to
                                     // int here.
                                     double dis = Math.Abs(block.Column - Lefts.Column) - CurrProduct.WaferWidth;
@@ -1664,11 +1665,6 @@ namespace Brivono.Common
                                         block.IsSB = true;
                                         block.defect = DefectType.ShuangBao;
                                     }
-                                    else
-                                    {
-                                        block.IsSB = false;
-                                        block.SortNGLevel(true);
-                                    }
                                     dis = Math.Abs(block.Column - Rights.Column) - CurrProduct.WaferWidth;
                                     if (dis < CurrProduct.WaferSBWidthDown)
                                     {
@@ -1676,21 +1672,11 @@ namespace Brivono.Common
                                         block.defect = DefectType.ShuangBao;
                                     }
 
-                                    else
-                                    {
-                                        block.IsSB = false;
-                                        block.SortNGLevel(true);
-                                    }
                                     dis = Math.Abs(block.Row - Ups.Row) - CurrProduct.WaferHeight;
                                     if (dis < CurrProduct.WaferSBHeightDown)
                                     {
                                         block.IsSB = true;
                                         block.defect = DefectType.ShuangBao;
-                                    }
-                                    else
-                                    {
-                                        block.IsSB = false;
-                                        block.SortNGLevel(true);
                                     }
                                     dis = Math.Abs(block.Row - Downs.Row) - CurrProduct.WaferHeight;
                                     if (dis < CurrProduct.WaferSBHeightDown)
@@ -1698,9 +1684,8 @@ namespace Brivono.Common
                                         block.IsSB = true;
                                         block.defect = DefectType.ShuangBao;
                                     }
-                                    else
+                                    if (!block.IsSB)
                                     {
-                                        block.IsSB = false;
                                         block.SortNGLevel(true);
                                     }
                                 }

@@ -107,9 +107,8 @@ namespace Brivono.ImgProc
                         count = countRegion.CountObj();
                         if (count > defect.num1)
                         {
-                            HTuple areas = regionSingle.RegionFeatures("area");
-                            // area here receives the number of blobs in regionSingle, not a pixel
-                            // area.
+                            HTuple areas = countRegion.RegionFeatures("area");
+                            // area here receives the number of counted blobs, not a pixel area.
                             defectData.area = areas.TupleLength();
                             defectData.DefectCount = count;
                             if (AppCfg.Cfg.showMode)
@@ -1808,8 +1807,7 @@ namespace Brivono.ImgProc
                         flawInfo.hRegion = candidates.SelectObj(indices).Union1();
                         flawInfo.circularity = circularity;
                         flawInfo.imgChannel = defect.imgchannel;
-                        // Casting the 0..1 hole rate to int stores 0 for any rate below 1.
-                        flawInfo.area_rate = (int)holeRate;
+                        flawInfo.area_rate = (int)(holeRate * 100.0);
                         defectData.flawInfos.Add(flawInfo);
                     }
                     defectData.funtype = "圈状";
@@ -2216,17 +2214,16 @@ namespace Brivono.ImgProc
                     {
                         defects = defects.ConcatObj(barRegion);
                     }
-                    // The painted pixels are written back only inside the border-painted case.
+                    if (lowPainted)
+                    {
+                        barImage.SetGrayval(lowRows, lowCols, lowOldGray);
+                    }
+                    if (highPainted)
+                    {
+                        barImage.SetGrayval(highRows, highCols, highOldGray);
+                    }
                     if (painted)
                     {
-                        if (lowPainted)
-                        {
-                            barImage.SetGrayval(lowRows, lowCols, lowOldGray);
-                        }
-                        if (highPainted)
-                        {
-                            barImage.SetGrayval(highRows, highCols, highOldGray);
-                        }
                         paintImage.SetGrayval(rows, cols, oldGray);
                     }
                     dilated.Dispose();
@@ -2498,9 +2495,7 @@ namespace Brivono.ImgProc
                         double firstArea = (double)first.Area;
                         double firstRow = (double)first.Row;
                         double firstCol = (double)first.Column;
-                        // Because j starts at i, each blob is also paired with itself at distance
-                        // 0. Such a pair fires when dismin is 0 or less.
-                        for (int j = i; j <= count; j++)
+                        for (int j = i + 1; j <= count; j++)
                         {
                             HRegion second = blobs.SelectObj(j);
                             double secondArea = (double)second.Area;
@@ -3154,7 +3149,7 @@ namespace Brivono.ImgProc
                         double tilt = 1.5707963267948966 - Math.Abs(phi);
                         HTuple tiltTuple = new HTuple(tilt);
                         double tiltDeg = (double)tiltTuple.TupleDeg();
-                        if (tiltDeg > defect.RedLoc.AngleDiff)
+                        if (tiltDeg > defect.GreenLoc.AngleDiff)
                         {
                             defectData.Found = true;
                             defectData.defectID = defect.defectID1;
@@ -3190,7 +3185,7 @@ namespace Brivono.ImgProc
                         double tilt = 1.5707963267948966 - Math.Abs(phi);
                         HTuple tiltTuple = new HTuple(tilt);
                         double tiltDeg = (double)tiltTuple.TupleDeg();
-                        if (tiltDeg > defect.RedLoc.AngleDiff)
+                        if (tiltDeg > defect.BlueLoc.AngleDiff)
                         {
                             defectData.Found = true;
                             defectData.defectID = defect.defectID1;

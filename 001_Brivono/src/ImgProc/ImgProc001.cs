@@ -37,6 +37,10 @@ namespace Brivono.ImgProc
             // but not returned.
             if (File.Exists(modelPath + "cv_model.bmp"))
             {
+                HImage cvModel = new HImage();
+                cvModel.ReadImage(modelPath + "cv_model.bmp");
+                cvModel.GetImageSize(out cvWidth, out cvHeight);
+                cvModel.Dispose();
             }
             else
             {
@@ -77,10 +81,7 @@ namespace Brivono.ImgProc
                         for (Int32 i = 0; i < newProduct.MulRegions[j].Count; i++)
                         {
                             HRegion tm = null;
-                            // The existence check uses the position i+1 in the file name, but the
-                            // read uses MulRegions[j][i].id. When they differ, the slot stays null
-                            // or the read can throw.
-                            if (File.Exists(modelPath + "region_" + j + "_" + (i + 1) + ".tif"))
+                            if (File.Exists(modelPath + "region_" + j + "_" + newProduct.MulRegions[j][i].id + ".tif"))
                             {
                                 tm = new HRegion();
                                 tm.Dispose();

@@ -532,9 +532,7 @@ namespace Brivono.ImgProc
                     for (int tmp_c = 0; tmp_c < newProduct.MulRegions[region_c].Count; tmp_c++)
                     {
                         HRegion tmp = null;
-                        // Existence is checked with the loop index + 1, but the file read uses the
-                        // region's id. These names only agree when the ids run 1, 2, 3...
-                        if (File.Exists(rootDir + @"region_" + region_c + @"_" + (tmp_c+1) + @".tif"))
+                        if (File.Exists(rootDir + @"region_" + region_c + @"_" + newProduct.MulRegions[region_c][tmp_c].id + @".tif"))
                         {
                             tmp = new HRegion();
                             tmp.Dispose();//先Dispose一下
