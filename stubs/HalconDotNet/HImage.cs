@@ -137,8 +137,8 @@ namespace HalconDotNet
             if (Path.GetExtension(fileName) == "") fileName += "." + (f == "jpeg" ? "jpg" : f == "tiff" ? "tif" : f);
             var inside = new bool[Width * Height];
             Domain.Paint(inside, 0, 0, Width, Height);
-            // a gray image is written with a gray palette where the encoder takes one (not jpg; tif only on some platforms)
-            for (bool gray = Planes.Length == 1 && fmt != ImageFormat.Jpeg; ; gray = false)
+            // a gray image is written with a gray palette where the encoder takes one, else as equal red, green and blue
+            for (bool gray = Planes.Length == 1; ; gray = false)
                 using (var bmp = new Bitmap(Width, Height, gray ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb))
                 {
                     if (gray)
@@ -428,7 +428,11 @@ namespace HalconDotNet
         /// <summary>Pixels whose value lies in [minGray, maxGray] in every channel.</summary>
         public HRegion Threshold(double minGray, double maxGray)
         {
-            return Select(o => Planes.All(p => p[o] >= minGray && p[o] <= maxGray));
+            return Select(o =>
+            {
+                foreach (var p in Planes) if (p[o] < minGray || p[o] > maxGray) return false;
+                return true;
+            });
         }
 
         static bool Light(string lightDark, double g, double reference, double offset)

@@ -310,12 +310,38 @@ namespace HalconDotNet
             return new Se { Dr = dr, L = dr.Select(_ => (width - 1) / 2).ToArray(), R = dr.Select(_ => width / 2).ToArray() };
         }
 
+        /// <summary>Row by row: the union of the source rows' runs, each widened by the element's reach at that offset.</summary>
         public static Rgn Dilate(Rgn g, Se se)
         {
             var o = new Rgn();
-            foreach (var r in g.Runs)
-                for (int k = 0; k < se.Dr.Length; k++) o.Runs.Add(new Run(r.R + se.Dr[k], r.C1 - se.L[k], r.C2 + se.R[k]));
-            return o.Normalize();
+            if (!g.Bounds(out int r1, out int c1, out int r2, out int c2) || se.Dr.Length == 0) return o;
+            var idx = RowIndex(g, r1, r2);
+            List<Run> acc = new List<Run>(), tmp = new List<Run>();
+            for (int y = r1 + se.Dr.Min(); y <= r2 + se.Dr.Max(); y++)
+            {
+                acc.Clear();
+                for (int k = 0; k < se.Dr.Length; k++)
+                {
+                    int src = y - se.Dr[k];
+                    if (src < r1 || src > r2 || idx[src - r1] == idx[src - r1 + 1]) continue;
+                    tmp.Clear();
+                    int i = 0, j = idx[src - r1], e = idx[src - r1 + 1];
+                    // merge acc with the widened runs of row src, both ordered by column, joining runs that overlap or touch
+                    while (i < acc.Count || j < e)
+                    {
+                        Run n = j >= e || (i < acc.Count && acc[i].C1 <= g.Runs[j].C1 - se.L[k]) ? acc[i++] : new Run(y, g.Runs[j].C1 - se.L[k], g.Runs[j++].C2 + se.R[k]);
+                        if (tmp.Count > 0 && n.C1 <= tmp[tmp.Count - 1].C2 + 1)
+                        {
+                            var l = tmp[tmp.Count - 1];
+                            if (n.C2 > l.C2) tmp[tmp.Count - 1] = new Run(y, l.C1, n.C2);
+                        }
+                        else tmp.Add(n);
+                    }
+                    var sw = acc; acc = tmp; tmp = sw;
+                }
+                o.Runs.AddRange(acc);
+            }
+            return o;
         }
 
         /// <summary>Keeps the pixels p for which p + every offset of the element lies in the region.</summary>

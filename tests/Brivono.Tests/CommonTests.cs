@@ -6,9 +6,6 @@ using Brivono.ImgProc;
 using HalconDotNet;
 using Xunit;
 
-// The current product (CDP) is one for the whole program, so the test classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Brivono.Tests
 {
     public class CommonTests
