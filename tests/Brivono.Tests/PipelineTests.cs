@@ -68,8 +68,7 @@ namespace Brivono.Tests
             HImage die = wafer.ReduceDomain(cut);
             die.CropDomain().WriteImage("bmp", 0, dir + "/cv_model.bmp");
             die.CreateShapeModel("auto", -0.2, 0.4, "auto", "auto", "use_polarity", "auto", "auto").WriteShapeModel(dir + "/small_a.shm");
-            // The mask has 3 channels: the stand-in's WriteImage cannot write a 1-channel tif under mono.
-            Img(w, h, (r, ck) => r >= r1 && r <= r2 && ck / 3 >= c1 && ck / 3 <= c2 ? 255 : 0, 3).WriteImage("tiff", 0, dir + "/region_0_1.tif");
+            Img(w, h, (r, c) => r >= r1 && r <= r2 && c >= c1 && c <= c2 ? 255 : 0).WriteImage("tiff", 0, dir + "/region_0_1.tif");
             var p = new ProductInfo
             {
                 id = dir, model = "M", WaferWidth = c2 - c1 + 1, WaferHeight = r2 - r1 + 1, CropWidth = PX, CropHeight = PY,
