@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Brivono.Common;
 using Brivono.ImgProc;
@@ -41,45 +41,52 @@ namespace Example
 
         static int Inspect(string imageFile, int[] v, string folder)
         {
-            int row1 = v[0], col1 = v[1], row2 = v[2], col2 = v[3];
+            int row1 = v[0], col1 = v[1], row2 = v[2], col2 = v[3], margin = 4;
             Directory.CreateDirectory(folder);
             var image = new HImage();
             image.ReadImage(imageFile);
             image.GetImageSize(out int width, out int height);
 
-            // Teach: the die cut out as cv_model.bmp, a shape model of it, and its region as a mask.
-            var dieRect = new HRegion();
-            dieRect.GenRectangle1(row1, col1, row2, col2);
-            var die = image.ReduceDomain(dieRect);
+            // Teach: the die with a margin cut out as cv_model.bmp, a shape model of that cut, and the die's region as a mask.
+            var cut = new HRegion();
+            cut.GenRectangle1(row1 - margin, col1 - margin, row2 + margin, col2 + margin);
+            var die = image.ReduceDomain(cut);
             die.CropDomain().WriteImage("bmp", 0, Path.Combine(folder, "cv_model.bmp"));
             var model = die.CreateShapeModel("auto", -0.2, 0.4, "auto", "auto", "use_polarity", "auto", "auto");
             model.WriteShapeModel(Path.Combine(folder, "small_a.shm"));
-            using (var bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb))
-            {
-                for (int r = row1; r <= row2; r++)
-                    for (int c = col1; c <= col2; c++)
-                        bmp.SetPixel(c, r, Color.White);
-                bmp.Save(Path.Combine(folder, "region_0_1.tif"), ImageFormat.Tiff);
-            }
-            dieRect.AreaCenter(out double modelRow, out double modelCol);
+            var mask = new byte[width * height];
+            for (int r = row1; r <= row2; r++)
+                for (int c = col1; c <= col2; c++)
+                    mask[r * width + c] = 255;
+            GCHandle pin = GCHandle.Alloc(mask, GCHandleType.Pinned);
+            new HImage("byte", width, height, pin.AddrOfPinnedObject()).WriteImage("tiff", 0, Path.Combine(folder, "region_0_1.tif"));
+            pin.Free();
+            int cutHeight = row2 - row1 + 1 + 2 * margin, cutWidth = col2 - col1 + 1 + 2 * margin;
 
             var product = new ProductInfo
             {
                 id = folder,
-                WaferWidth = width,
-                WaferHeight = height,
+                WaferWidth = col2 - col1 + 1,
+                WaferHeight = row2 - row1 + 1,
+                CropWidth = v[4],
+                CropHeight = v[5],
                 DistanceX = v[4],
                 DistanceY = v[5],
-                RegionModelRows = { modelRow },
-                RegionModelCols = { modelCol },
+                DisRate = 0.5,
+                ShmWidth = width,
+                ShmHeight = height,
+                ModelZoomSize = 0.5,
+                RotateMatch = new MatchInfo { minScore = 60 },
+                // The pose the regions are taught at: the cut's centre, as ImgProc001 makes it from the coarse match.
+                RegionModelRows = { row1 - margin + cutHeight / 2 },
+                RegionModelCols = { col1 - margin + cutWidth / 2 },
                 RegionModelAngles = { 0 },
-                FineMatchs = { new MatchInfo() },
                 DefectClasses =
                 {
-                    new DefectClass { ID = 0, NGLevel = 100, DefectName = "OK" },
-                    new DefectClass { ID = 1, NGLevel = 1, DefectName = "Blob" },
+                    new DefectClass { ID = 0, NGLevel = 9, DefectName = "OK" },
+                    new DefectClass { ID = 2, NGLevel = 1, DefectName = "黑点" },
                 },
-                MulRegions = { new List<RegionInfo> { new RegionInfo { id = 1, Checks = { new DefectInfo { enabled = true, defectID = 1, thresholddown = 0, thresholdup = 60, area = 6, areaUp = 1000000 } } } } },
+                MulRegions = { new List<RegionInfo> { new RegionInfo { id = 1, Checks = { new DefectInfo { defectID = 2, enabled = true, contrast = DefectContrast.暗瑕疵, thresholddown = 0, thresholdup = 60, area = 6, areaUp = 99999, Condition = ConditionType.关闭, erovalue1 = 2 } } } } },
             };
             CDP.Refresh(product);
 
@@ -90,18 +97,19 @@ namespace Example
                 Console.WriteLine("ImgProc001 could not be started for " + folder);
                 return 1;
             }
-            // The coarse match gives each die's top-left corner.
+            // The coarse match gives the top-left corner of the cut at each die.
             image.FindShapeModel(model, -0.2, 0.4, 0.7, 0, 0.5, "least_squares", 0, 0.9, out HTuple rows, out HTuple cols, out HTuple angles, out HTuple scores);
             var result = new ResultInfo
             {
                 Imgs = new List<HImage> { image },
-                Rows = rows - (row2 - row1 + 1) / 2,
-                Cols = cols - (col2 - col1 + 1) / 2,
+                Rows = rows - (cutHeight - 1) / 2.0,
+                Cols = cols - (cutWidth - 1) / 2.0,
                 Angles = angles,
                 Scores = scores,
                 CurrProduct = product,
                 IsCenter = true,
                 WaferTitle = Path.GetFileNameWithoutExtension(imageFile),
+                CmdIndex = "1",
                 BigIndex = 1,
             };
             proc.Process(result);
