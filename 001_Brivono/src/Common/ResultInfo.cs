@@ -1518,6 +1518,7 @@ namespace Brivono.Common
                                 for (int Smallindex = 0; Smallindex < SmallsByRow[Xrow].SmallInfos.Count; Smallindex++)
                                 {
                                     var block = SmallsByRow[Xrow].SmallInfos[Smallindex];
+                                    if (block.IsRepeat) continue;
                                     long Leftx = block.X - 1;
                                     long Rightx = block.X + 1;
                                     long upy = block.Y - 1;
@@ -1739,14 +1740,12 @@ namespace Brivono.Common
                         // Records end with CRLF locally and with "|" for the machine, including
                         // after the last record.
                         string ch = isLocal ? "\r\n" : "|";
-                        // Pixel positions are shifted by the product's rectangle offset. The
-                        // column is truncated after the offset is added, but the row is truncated
-                        // before, so a fractional column offset can round differently from the
-                        // row.
+                        // Pixel positions are shifted by the product's rectangle offset and
+                        // truncated after the offset is added.
                         if (AppCfg.Cfg.saveReport)
-                            smallInfoStr = ((int)(SmallsByRow[i].SmallInfos[k1].Column + CurrProduct.RectOffCol)).ToString() + " " + ((int)SmallsByRow[i].SmallInfos[k1].Row + CurrProduct.RectOffRow).ToString() + " " + SmallsByRow[i].SmallInfos[k1].X.ToString() + " " + SmallsByRow[i].SmallInfos[k1].Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + SmallsByRow[i].SmallInfos[k1].DLInfo.DefectID.ToString() + " 0";
+                            smallInfoStr = ((int)(SmallsByRow[i].SmallInfos[k1].Column + CurrProduct.RectOffCol)).ToString() + " " + ((int)(SmallsByRow[i].SmallInfos[k1].Row + CurrProduct.RectOffRow)).ToString() + " " + SmallsByRow[i].SmallInfos[k1].X.ToString() + " " + SmallsByRow[i].SmallInfos[k1].Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + SmallsByRow[i].SmallInfos[k1].DLInfo.DefectID.ToString() + " 0";
                         else
-                            smallInfoStr = ((int)(SmallsByRow[i].SmallInfos[k1].Column + CurrProduct.RectOffCol)).ToString() + " " + ((int)SmallsByRow[i].SmallInfos[k1].Row + CurrProduct.RectOffRow).ToString() + " " + SmallsByRow[i].SmallInfos[k1].X.ToString() + " " + SmallsByRow[i].SmallInfos[k1].Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + SmallsByRow[i].SmallInfos[k1].defectID.ToString() + " 0";
+                            smallInfoStr = ((int)(SmallsByRow[i].SmallInfos[k1].Column + CurrProduct.RectOffCol)).ToString() + " " + ((int)(SmallsByRow[i].SmallInfos[k1].Row + CurrProduct.RectOffRow)).ToString() + " " + SmallsByRow[i].SmallInfos[k1].X.ToString() + " " + SmallsByRow[i].SmallInfos[k1].Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + SmallsByRow[i].SmallInfos[k1].defectID.ToString() + " 0";
 
 
                         string inlineStr = " ";
@@ -2037,7 +2036,7 @@ namespace Brivono.Common
 
             for (int i = 1; i <= SmallsByRow.Count; i++)
             {
-                var tq = SmallsByRow[i].SmallInfos.Where(y1 => y1.X == x && y1.Y == y).OrderBy(y2 => y2.X);
+                var tq = SmallsByRow[i].SmallInfos.Where(y1 => !y1.IsRepeat && y1.X == x && y1.Y == y).OrderBy(y2 => y2.X);
 
                 if (tq.Count() > 0)
                 {
