@@ -66,6 +66,25 @@ namespace Brivono.Tests
             tool.FindBlobDefect(p, die, die, Img((r, c) => In(r, c, 30, 30, 35, 35) || In(r, c, 60, 60, 65, 65) || In(r, c, 45, 70, 46, 71) ? 20 : 150), new List<HImage>(), out d);
             Assert.Equal("静态个数", d.funtype);
             Assert.Equal(2, d.area);
+            // Neighbour rule: each spot near an edge is measured OffSetValue outside it; only the left one lies on gray 100.
+            p.num1 = 0;
+            p.NeiberEnabled = true;
+            p.NeiberThreDown = 50;
+            p.NeiberThreUp = 150;
+            p.OffSetValue = 10;
+            tool.FindBlobDefect(p, die, die, Img((r, c) => In(r, c, 45, 22, 50, 27) || In(r, c, 45, 72, 50, 77) ? 20 : c < 20 ? 100 : c > 79 ? 200 : 150), new List<HImage>(), out d);
+            Assert.Equal(1, d.DefectCount);
+            Assert.Single(d.flawInfos);
+            Center(d.DefectRegion, 47.5, 24.5);
+            // Dynamic pass: a dark spot differs from its mean and from its gray closing.
+            var q = new DefectInfo { funenable = true, contrast = DefectContrast.暗瑕疵, matrixwidth = 15, matrixheight = 15, threfun = 25, areafun = 10, Condition = ConditionType.关闭, imgchannel = 1 };
+            foreach (FunType f in new[] { FunType.Mean, FunType.Gray })
+            {
+                q.funtype = f;
+                tool.FindBlobDefect(q, die, die, Img((r, c) => In(r, c, 40, 40, 47, 47) ? 40 : 170), new List<HImage>(), out d);
+                Assert.True(d.Found);
+                Center(d.DefectRegion, 43.5, 43.5);
+            }
         }
 
         [Fact]

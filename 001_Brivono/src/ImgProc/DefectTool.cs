@@ -491,6 +491,7 @@ namespace Brivono.ImgProc
                                     }
                                 }
                                 count = indices.TupleLength();
+                                selRegion = selRegion.SelectObj(indices);
                             }
                         }
                         if (count > 0)
@@ -876,27 +877,27 @@ namespace Brivono.ImgProc
                         // polarity.
                         case FunType.Mean:
                             filtered = reducedImage.MeanImage(defect.matrixwidth, defect.matrixheight);
-                            funRegion = filtered.DynThreshold(reducedImage, (double)defect.threfun, polarity);
+                            funRegion = reducedImage.DynThreshold(filtered, (double)defect.threfun, polarity);
                             break;
                         case FunType.Median:
                             filtered = reducedImage.MedianRect(defect.matrixwidth, defect.matrixheight);
-                            funRegion = filtered.DynThreshold(reducedImage, (double)defect.threfun, polarity);
+                            funRegion = reducedImage.DynThreshold(filtered, (double)defect.threfun, polarity);
                             break;
-                        // For dark defects, erosion followed by dilation gives a gray opening. For
-                        // light defects, the reverse gives a closing. Either way, the reference
+                        // For dark defects, dilation followed by erosion gives a gray closing. For
+                        // light defects, the reverse gives an opening. Either way, the reference
                         // image has small features of the searched polarity removed.
                         case FunType.Gray:
                             if (polarity == "dark")
                             {
-                                eroded = reducedImage.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
-                                filtered = eroded.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
+                                dilated = reducedImage.GrayDilationRect(defect.matrixheight, defect.matrixwidth);
+                                filtered = dilated.GrayErosionRect(defect.matrixheight, defect.matrixwidth);
                             }
                             else
                             {
-                                dilated = reducedImage.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
-                                filtered = dilated.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
+                                eroded = reducedImage.GrayErosionRect(defect.matrixheight, defect.matrixwidth);
+                                filtered = eroded.GrayDilationRect(defect.matrixheight, defect.matrixwidth);
                             }
-                            funRegion = filtered.DynThreshold(reducedImage, (double)defect.threfun, polarity);
+                            funRegion = reducedImage.DynThreshold(filtered, (double)defect.threfun, polarity);
                             break;
                         // The 10 px band around the region is painted with the region's mean gray
                         // before VarThreshold. This stops background pixels in the filter window
