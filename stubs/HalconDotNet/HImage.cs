@@ -475,7 +475,7 @@ namespace HalconDotNet
         }
 
         /// <summary>"smooth_histo": the gray histogram of the domain is smoothed until at most two peaks remain; the threshold is
-        /// the lowest point between them. "dark" keeps 0..threshold, "light" threshold..255.</summary>
+        /// the lowest point between them (the middle of a flat valley). "dark" keeps 0..threshold, "light" threshold..255.</summary>
         public HRegion BinaryThreshold(string method, string lightDark, out HTuple usedThreshold)
         {
             Check();
@@ -492,7 +492,12 @@ namespace HalconDotNet
             }
             int thr = peaks.Count == 0 ? 128 : peaks[0];
             if (peaks.Count == 2)
+            {
                 for (int i = peaks[0]; i <= peaks[1]; i++) if (s[i] < s[thr]) thr = i;
+                int end = thr;
+                while (end < peaks[1] && s[end + 1] == s[thr]) end++;
+                thr = (thr + end) / 2;
+            }
             usedThreshold = thr;
             if (lightDark == "dark") return Threshold(0, thr);
             if (lightDark == "light") return Threshold(thr, 255);

@@ -107,12 +107,16 @@ namespace Brivono.Tests
         }
 
         [Fact]
-        public void FindBinaryDefect_FindsDarkSpot()
+        public void FindBinaryDefect_FindsDarkAndLightSpots()
         {
             var p = new BinaryInfo { contrast = DefectContrast.暗瑕疵, area = 50, usethreshold = 20, imgchannel = 1 };
             tool.FindBinaryDefect(p, Rect(10, 10, 89, 89), Img((r, c) => In(r, c, 60, 30, 69, 39) ? 20 : 150), out DefectData d);
             Assert.True(d.Found);
             Assert.Equal("Bin值", d.funtype);
+            Center(d.DefectRegion, 64.5, 34.5);
+            p.contrast = DefectContrast.亮瑕疵;
+            tool.FindBinaryDefect(p, Rect(10, 10, 89, 89), Img((r, c) => In(r, c, 60, 30, 69, 39) ? 240 : 170), out d);
+            Assert.True(d.Found);
             Center(d.DefectRegion, 64.5, 34.5);
         }
 
