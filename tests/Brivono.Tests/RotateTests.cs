@@ -187,6 +187,9 @@ namespace Brivono.Tests
             var r = rs.CalAngle(Led, Gray(7), N, N);
             Assert.True(r.IsSuccess);
             Assert.InRange(r.Angle, 6.5, 7.5);
+            // A 6° turn lies outside a search of -3..+3°.
+            APSerializer.XmlSerialize(new MatchInfo { angleStart = -3, angleEnd = 6 }, Path.Combine(dir, Led.ToString(), "matchParams.xml"));
+            Assert.Equal(-180, rs.CalAngle(Led, Gray(6), N, N).Angle);
             var none = rs.CalAngle(Led + 1, Gray(7), N, N);
             Assert.False(none.IsSuccess);
             Assert.NotNull(none.Ex);
