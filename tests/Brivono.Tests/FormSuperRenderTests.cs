@@ -43,15 +43,18 @@ namespace Brivono.Tests
             typeof(Control).GetMethod("OnMouse" + ev, Any).Invoke(Win, new object[] { new MouseEventArgs(button, 1, x, y, delta) });
         }
 
-        /// <summary>The gray shown at window point (x, y), 0 where no image is shown.</summary>
-        int Gray(int x, int y)
+        /// <summary>The colour shown at window point (x, y), black where no image is shown.</summary>
+        Color Pixel(int x, int y)
         {
             using (var b = new Bitmap(Win.Width, Win.Height))
             {
                 Win.DrawToBitmap(b, new Rectangle(Point.Empty, Win.Size));
-                return b.GetPixel(x, y).G;
+                return b.GetPixel(x, y);
             }
         }
+
+        /// <summary>The gray shown at window point (x, y), 0 where no image is shown.</summary>
+        int Gray(int x, int y) => Pixel(x, y).G;
 
         /// <summary>The strings written into the window since it was last cleared.</summary>
         IEnumerable<string> Texts() => ((System.Collections.IEnumerable)typeof(HWindow).GetField("_items", Any).GetValue(Win.HalconWindow))
@@ -95,17 +98,21 @@ namespace Brivono.Tests
         }
 
         [Fact]
-        public void SelectSmall_WritesTheClickedDiesClass()
+        public void SelectSmall_WritesTheClickedDiesClass_AndAllShowsTheMappedRegions()
         {
             AppCfg.Cfg.CurrProduct = new ProductInfo { CropWidth = 40, CropHeight = 30 };
-            AppCfg.Cfg.CurrProduct.DefectClasses.AddRange(new[] { new DefectClass { ID = 3, DefectName = "破损" }, new DefectClass { ID = 4, DefectName = "脏污" } });
+            AppCfg.Cfg.CurrProduct.DefectClasses.AddRange(new[] { new DefectClass { ID = 0, DefectName = "OK" }, new DefectClass { ID = 3, DefectName = "破损" }, new DefectClass { ID = 4, DefectName = "脏污" } });
             var map = new SmallInfoMap("1", "w", AppCfg.Cfg.CurrProduct, null, null);
-            foreach (var (col, id) in new[] { (50, 3), (150, 4) })
+            foreach (var (row, col, id) in new[] { (30, 50, 3), (30, 150, 4), (70, 100, 0) })
             {
                 var rect = new HRegion();
-                rect.GenRectangle1(20, col - 15, 40, col + 15);
-                map.SmallInfos.Add(new SmallInfo { Row = 30, Column = col, Rect = rect, defectID = id });
+                rect.GenRectangle1(row - 10, col - 15, row + 10, col + 15);
+                // As SortMatch leaves them: the deprecated field says OK, the class is in defectID.
+                map.SmallInfos.Add(new SmallInfo { Row = row, Column = col, Rect = rect, defectID = id, defect = DefectType.OK });
             }
+            var mapped = new HRegion();
+            mapped.GenRectangle1(24, 40, 36, 60);
+            map.SmallInfos[0].RegionTrans.Add(new List<HRegion> { mapped });
             render.SmallsByRow = new Dictionary<int, SmallInfoMap> { { 1, map } };
             render.IsSelectSmall = true;
             Show(200, 100);
@@ -113,6 +120,13 @@ namespace Brivono.Tests
             Mouse("Up", MouseButtons.Left, 100, 60);
             Assert.Single(Texts(), t => t.StartsWith("破损,"));
             Assert.DoesNotContain(Texts(), t => t.StartsWith("脏污,"));
+            Mouse("Down", MouseButtons.Left, 200, 140);   // the OK die
+            Mouse("Up", MouseButtons.Left, 200, 140);
+            Assert.Empty(Texts());
+            // 显示检测区域 → 所有: the first die's mapped region is outlined in the first colour, red.
+            render.RefreshRegions();
+            ((ToolStripMenuItem)typeof(FormSuperRender).GetField("menTransRegion", Any).GetValue(render)).DropDownItems[0].PerformClick();
+            Assert.Contains(Enumerable.Range(44, 10).Select(y => Pixel(100, y)), c => c.R > 200 && c.G < 60);
         }
     }
 }
