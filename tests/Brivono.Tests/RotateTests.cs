@@ -212,6 +212,9 @@ namespace Brivono.Tests
             Assert.True(rs.SaveModel(Led, Model()));
             rs.SaveModelImg(Led, Image(Gray(0)));
             Assert.True(rs.IsModleExist(Led) && rs.IsModelImageExist(Led));
+            // A type with no folder yet gets one.
+            rs.SaveModelImg(Led + 1, Image(Gray(0)));
+            Assert.True(rs.IsModelImageExist(Led + 1));
             var img = rs.ReadModelImg(Led);
             img.GetImageSize(out int w, out int h);
             Assert.Equal((N, N), (w, h));
