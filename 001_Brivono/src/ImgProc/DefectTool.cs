@@ -1027,6 +1027,7 @@ namespace Brivono.ImgProc
                                 flawInfo.imgChannel = defect.imgchannel;
                                 defectData.flawInfos.Add(flawInfo);
                             }
+                            defectData.ProcTime = timeCount.GetTime();
                             defectData.Found = true;
                             defectData.funtype = "动态个数";
                             reducedImage.Dispose();
@@ -1221,6 +1222,7 @@ namespace Brivono.ImgProc
                                     }
                                 }
                                 defectData.DefectCount = count;
+                                defectData.ProcTime = timeCount.GetTime();
                                 defectData.Found = true;
                                 defectData.funtype = "动态面积";
                                 reducedImage.Dispose();
@@ -1266,6 +1268,7 @@ namespace Brivono.ImgProc
                                 defectData.flawInfos.Add(flawInfo);
                             }
                             defectData.DefectCount = count;
+                            defectData.ProcTime = timeCount.GetTime();
                             defectData.Found = true;
                             defectData.funtype = "动态面积比例";
                             reducedImage.Dispose();
@@ -1306,6 +1309,7 @@ namespace Brivono.ImgProc
                                 defectData.flawInfos.Add(flawInfo);
                             }
                             defectData.DefectCount = count;
+                            defectData.ProcTime = timeCount.GetTime();
                             defectData.Found = true;
                             defectData.funtype = "动态面积累加";
                             reducedImage.Dispose();
@@ -1955,7 +1959,10 @@ namespace Brivono.ImgProc
                 ring = ring.Connection();
                 // Only the largest dark component is kept as the ring candidate.
                 ring = ring.SelectShapeStd("max_area", 70.0);
-                ring = ring.ClosingCircle(defect.smoothvalue);
+                if (defect.smoothvalue > 0.0)
+                {
+                    ring = ring.ClosingCircle(defect.smoothvalue);
+                }
                 // The ring's outer radius must reach half the configured diameter. A smaller ring
                 // counts as missing.
                 ring = ring.SelectShape("outer_radius", "and", (double)(defect.diameter / 2), 99999.0);
@@ -1993,7 +2000,13 @@ namespace Brivono.ImgProc
                 // is no hole, so the convex hull minus the ring is used instead.
                 HRegion gaps = filledRing.Difference(ring);
                 gaps = gaps.Connection();
-                gaps = gaps.OpeningCircle(defect.smoothvalue);
+                if (defect.smoothvalue > 0.0)
+                {
+                    if (defect.smoothvalue > 0.0)
+                    {
+                        gaps = gaps.OpeningCircle(defect.smoothvalue);
+                    }
+                }
                 gaps = gaps.Connection();
                 gaps = gaps.SelectShape("area", "and", 1.0, 99999.0);
                 if (gaps.CountObj() == 0)
@@ -2001,7 +2014,13 @@ namespace Brivono.ImgProc
                     HRegion convex = ring.ShapeTrans("convex");
                     gaps = convex.Difference(ring);
                     gaps = gaps.Connection();
-                    gaps = gaps.OpeningCircle(defect.smoothvalue);
+                    if (defect.smoothvalue > 0.0)
+                {
+                    if (defect.smoothvalue > 0.0)
+                    {
+                        gaps = gaps.OpeningCircle(defect.smoothvalue);
+                    }
+                }
                     gaps = gaps.Connection();
                     gaps = gaps.SelectShape("area", "and", 1.0, 99999.0);
                 }
@@ -3034,7 +3053,7 @@ namespace Brivono.ImgProc
                     {
                         defectData.DefectCount = count;
                         defectData.Found = true;
-                        defectData.funtype = "动态面积比例";
+                        defectData.funtype = "划伤";
                     }
                     if (AppCfg.Cfg.showMode)
                     {
