@@ -47,12 +47,14 @@ namespace Example
             image.ReadImage(imageFile);
             image.GetImageSize(out int width, out int height);
 
-            // Teach: the die with a margin cut out as cv_model.bmp, a shape model of that cut, and the die's region as a mask.
+            // Teach: the die with a margin cut out as cv_model.bmp, a shape model of that cut (the product's small.shm, and
+            // small_a.shm for channel a), and the die's region as a mask.
             var cut = new HRegion();
             cut.GenRectangle1(row1 - margin, col1 - margin, row2 + margin, col2 + margin);
             var die = image.ReduceDomain(cut);
             die.CropDomain().WriteImage("bmp", 0, Path.Combine(folder, "cv_model.bmp"));
             var model = die.CreateShapeModel("auto", -0.2, 0.4, "auto", "auto", "use_polarity", "auto", "auto");
+            model.WriteShapeModel(Path.Combine(folder, "small.shm"));
             model.WriteShapeModel(Path.Combine(folder, "small_a.shm"));
             var mask = new byte[width * height];
             for (int r = row1; r <= row2; r++)

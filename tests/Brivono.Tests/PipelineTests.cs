@@ -56,8 +56,8 @@ namespace Brivono.Tests
         }
 
         /// <summary>Teaches a product the way the host does, from die (r1, c1, r2, c2) of a wafer image: in a new folder,
-        /// cv_model.bmp cut from the die with a margin of M, small_a.shm a shape model of that cut, region_0_1.tif the
-        /// die's region as a mask, and one blob check (dark spots, class 2) on that region.</summary>
+        /// cv_model.bmp cut from the die with a margin of M, small.shm and small_a.shm a shape model of that cut,
+        /// region_0_2.tif the die's region (id 2) as a mask, and one blob check (dark spots, class 2) on that region.</summary>
         static ProductInfo Teach(HImage wafer, int r1, int c1, int r2, int c2)
         {
             string dir = Path.Combine(Path.GetTempPath(), "brivono_" + Guid.NewGuid().ToString("N"));
@@ -67,8 +67,10 @@ namespace Brivono.Tests
             cut.GenRectangle1(r1 - M, c1 - M, r2 + M, c2 + M);
             HImage die = wafer.ReduceDomain(cut);
             die.CropDomain().WriteImage("bmp", 0, dir + "/cv_model.bmp");
-            die.CreateShapeModel("auto", -0.2, 0.4, "auto", "auto", "use_polarity", "auto", "auto").WriteShapeModel(dir + "/small_a.shm");
-            Img(w, h, (r, c) => r >= r1 && r <= r2 && c >= c1 && c <= c2 ? 255 : 0).WriteImage("tiff", 0, dir + "/region_0_1.tif");
+            HShapeModel model = die.CreateShapeModel("auto", -0.2, 0.4, "auto", "auto", "use_polarity", "auto", "auto");
+            model.WriteShapeModel(dir + "/small.shm");
+            model.WriteShapeModel(dir + "/small_a.shm");
+            Img(w, h, (r, c) => r >= r1 && r <= r2 && c >= c1 && c <= c2 ? 255 : 0).WriteImage("tiff", 0, dir + "/region_0_2.tif");
             var p = new ProductInfo
             {
                 id = dir, model = "M", WaferWidth = c2 - c1 + 1, WaferHeight = r2 - r1 + 1, CropWidth = PX, CropHeight = PY,
@@ -83,7 +85,7 @@ namespace Brivono.Tests
             p.DefectClasses.Add(new DefectClass { ID = 2, NGLevel = 1, DefectName = "黑点" });
             p.DefectClasses.Add(new DefectClass { ID = 3, NGLevel = 0, DefectName = "双包" });
             var blob = new DefectInfo { defectID = 2, enabled = true, contrast = DefectContrast.暗瑕疵, thresholddown = 0, thresholdup = 100, area = 10, areaUp = 99999, Condition = ConditionType.关闭, erovalue1 = 2 };
-            p.MulRegions.Add(new List<RegionInfo> { new RegionInfo { id = 1, Checks = { blob } } });
+            p.MulRegions.Add(new List<RegionInfo> { new RegionInfo { id = 2, Checks = { blob } } });
             return p;
         }
 
@@ -119,7 +121,7 @@ namespace Brivono.Tests
                 }
             SmallInfo spot = result.SmallsByRow[2].SmallInfos[2];
             Assert.Equal(new List<int> { 2 }, spot.DefectLst);
-            Assert.Equal(1, spot.defectData.regionID);
+            Assert.Equal(2, spot.defectData.regionID);
             result.Dispose();
             Directory.Delete(p.id, true);
         }

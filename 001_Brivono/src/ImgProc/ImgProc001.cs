@@ -33,8 +33,7 @@ namespace Brivono.ImgProc
             // in here. The two products can differ.
             modelPath = CDP.CurrProduct.id + "/";
             newProduct = product;
-            // Init fails only when cv_model.bmp is missing. The result of InitFiles is gathered
-            // but not returned.
+            // Init fails when cv_model.bmp is missing or when InitFiles fails.
             if (File.Exists(modelPath + "cv_model.bmp"))
             {
                 HImage cvModel = new HImage();
@@ -47,7 +46,7 @@ namespace Brivono.ImgProc
                 return false;
             }
 
-            return true;
+            return result;
         }
 
         protected override void PreProcess(ResultInfo result)
@@ -62,6 +61,8 @@ namespace Brivono.ImgProc
 
         protected override void DoProcess(ResultInfo result)
         {
+            List<List<HRegion>> mulregion = null;
+            List<HShapeModel> listpattern = null;
             try
             {
                 if (result.Imgs.Count > 0 && newProduct != null)
@@ -72,7 +73,7 @@ namespace Brivono.ImgProc
                     result.Imgs[0].GetImageSize(out int w, out int h);
                     result.BigWidth = w;
                     result.BigHeight = h;
-                    List<List<HRegion>> mulregion = new List<List<HRegion>>();
+                    mulregion = new List<List<HRegion>>();
                     mulregion = new List<List<HRegion>>();
                     var modelPath = newProduct.id + "/";
                     for (Int32 j = 0; j < newProduct.ChannelCount; j++)
@@ -94,7 +95,7 @@ namespace Brivono.ImgProc
                         mulregion.Add(list);
                     }
 
-                    List<HShapeModel> listpattern = new List<HShapeModel>();
+                    listpattern = new List<HShapeModel>();
                     List<string> listStrIndex = new List<string>();
                     for (Int32 j = 0; j < newProduct.ChannelCount; j++)
                     {
@@ -191,40 +192,6 @@ namespace Brivono.ImgProc
                         
                         AppLog.Debug("BigIndex:" + result.BigIndex + "，小料处理耗时：" + tc.GetTime());
                     }
-
-                    if (mulregion != null && mulregion.Count > 0)
-                    {
-                        for (int i = 0; i < mulregion.Count; i++)
-                        {
-                            if (mulregion[i] != null)
-                            {
-                                for (int j = 0; j < mulregion[i].Count; j++)
-                                {
-                                    if (mulregion[i][j] != null)
-                                    {
-                                        mulregion[i][j].Dispose();
-                                        mulregion[i][j] = null;
-                                    }
-                                }
-                            }
-                        }
-                        mulregion.Clear();
-                        mulregion = null;
-                    }
-
-                    if (listpattern != null && listpattern.Count > 0)
-                    {
-                        for (int i = 0; i < listpattern.Count; i++)
-                        {
-                            if (listpattern[i] != null)
-                            {
-                                listpattern[i].Dispose();
-                                listpattern[i] = null;
-                            }
-                        }
-                        listpattern.Clear();
-                        listpattern = null;
-                    }
                 }
                 else
                 {
@@ -237,8 +204,42 @@ namespace Brivono.ImgProc
             }
             finally
             {
-                // ProcDone is set even after an exception, so anything waiting on this result is
-                // not left hanging.
+                // The regions and models are released, and ProcDone is set, even after an
+                // exception, so anything waiting on this result is not left hanging.
+                if (mulregion != null && mulregion.Count > 0)
+                {
+                    for (int i = 0; i < mulregion.Count; i++)
+                    {
+                        if (mulregion[i] != null)
+                        {
+                            for (int j = 0; j < mulregion[i].Count; j++)
+                            {
+                                if (mulregion[i][j] != null)
+                                {
+                                    mulregion[i][j].Dispose();
+                                    mulregion[i][j] = null;
+                                }
+                            }
+                        }
+                    }
+                    mulregion.Clear();
+                    mulregion = null;
+                }
+
+                if (listpattern != null && listpattern.Count > 0)
+                {
+                    for (int i = 0; i < listpattern.Count; i++)
+                    {
+                        if (listpattern[i] != null)
+                        {
+                            listpattern[i].Dispose();
+                            listpattern[i] = null;
+                        }
+                    }
+                    listpattern.Clear();
+                    listpattern = null;
+                }
+
                 result.ProcDone = true;
             }
         }

@@ -37,12 +37,14 @@ namespace Brivono.ImgProc
                 // process working directory.
                 modelPath = CDP.CurrProduct.id + "/";
                 
-                // The template is loaded only when small.shm exists; otherwise shapeModel keeps
-                // whatever it held before.
+                // The template is loaded only when small.shm exists, and only then is the result
+                // true; otherwise shapeModel keeps whatever it held before.
                 if(File.Exists(modelPath + "small.shm"))
                 {
+                    shapeModel?.Dispose();
                     shapeModel = new HShapeModel();
                     shapeModel.ReadShapeModel(modelPath + "small.shm");
+                    result = true;
                 }
             }
 
