@@ -18,7 +18,7 @@ namespace Brivono.ImgProc
         /// <param name="dest">目标地址</param>  
         /// <param name="source">源地址</param>  
         /// <param name="size">大小</param>  
-        [DllImport("kernel32.dll", EntryPoint = "CopyMemory")]
+        [DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
         public static extern Int64 CopyMemory(IntPtr dest, IntPtr source, Int32 size);
         #endregion
         /// <summary>
@@ -123,16 +123,18 @@ namespace Brivono.ImgProc
                                         downReg.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
                                             newProduct.CropWidth / 2, newProduct.CropHeight / 2);
                                         // One crop is taken per channel, and null is kept for
-                                        // channels without an image, so sinfo.Imgs stays aligned
-                                        // with channel index. Exceptions in this branch only are
-                                        // swallowed per channel, which can leave that slot out.
+                                        // channels without an image or whose crop fails, so
+                                        // sinfo.Imgs stays aligned with channel index. Exceptions
+                                        // in this branch only are swallowed per channel.
                                         for (int imgIndex = 0; imgIndex < newProduct.ChannelCount; imgIndex++)
                                         {
                                             try
                                             {
                                                 if (result.Imgs[imgIndex]!=null)
                                                 {
-                                                    sinfo.Imgs.Add(result.Imgs[imgIndex].ReduceDomain(downReg).CropDomain());
+                                                    HImage reduced = result.Imgs[imgIndex].ReduceDomain(downReg);
+                                                    sinfo.Imgs.Add(reduced.CropDomain());
+                                                    reduced.Dispose();
                                                 }
                                                 else
                                                 {
@@ -141,8 +143,10 @@ namespace Brivono.ImgProc
                                             }
                                             catch (Exception)
                                             {
+                                                sinfo.Imgs.Add(null);
                                             }
                                         }
+                                        downReg.Dispose();
                                     }
                                     cmap.SmallInfos.Add(sinfo);
                                 }
@@ -215,13 +219,16 @@ namespace Brivono.ImgProc
                                         {
                                             if (result.Imgs[imgIndex] != null)
                                             {
-                                                sinfo.Imgs.Add(result.Imgs[imgIndex].ReduceDomain(downReg).CropDomain());
+                                                HImage reduced = result.Imgs[imgIndex].ReduceDomain(downReg);
+                                                sinfo.Imgs.Add(reduced.CropDomain());
+                                                reduced.Dispose();
                                             }
                                             else
                                             {
                                                 sinfo.Imgs.Add(null);
                                             }
                                         }
+                                        downReg.Dispose();
                                     }
                                     cmap.SmallInfos.Add(sinfo);
                                 }
@@ -278,13 +285,16 @@ namespace Brivono.ImgProc
                                 {                                    
                                     if (result.Imgs[imgIndex]!=null)
                                     {
-                                        sinfo.Imgs.Add(result.Imgs[imgIndex].ReduceDomain(downReg).CropDomain());
+                                        HImage reduced = result.Imgs[imgIndex].ReduceDomain(downReg);
+                                        sinfo.Imgs.Add(reduced.CropDomain());
+                                        reduced.Dispose();
                                     }
                                     else
                                     {
                                         sinfo.Imgs.Add(null);
                                     }
                                 }
+                                downReg.Dispose();
                             }
                             cmap.SmallInfos.Add(sinfo);
                         }
@@ -369,8 +379,8 @@ namespace Brivono.ImgProc
                         tmpAngleOffsets.Add(new List<double>());
                     }
                         // At most 50 samples, and at most a third of the matches. Example: 30
-                        // matches give 10 samples. Fewer than 3 matches give 0 samples, which
-                        // leaves every list empty, and Average() then throws.
+                        // matches give 10 samples. Fewer than 3 matches give 0 samples; a channel
+                        // without samples gets an offset of 0.
                         int itemc = Math.Min(50, MatchN/3);
                         for (int k = 0; k < itemc; k++)
                         {
@@ -432,9 +442,9 @@ namespace Brivono.ImgProc
                     {
                         for (int z = 0; z < newProduct.ChannelCount; z++)
                         {
-                            result.SmallsByRow[k].RowOffset[z] = tmpRowOffsets[z].Average();
-                            result.SmallsByRow[k].ColOffset[z] = tmpColOffsets[z].Average();
-                            result.SmallsByRow[k].AngleOffset[z] = tmpAngleOffsets[z].Average();
+                            result.SmallsByRow[k].RowOffset[z] = tmpRowOffsets[z].DefaultIfEmpty().Average();
+                            result.SmallsByRow[k].ColOffset[z] = tmpColOffsets[z].DefaultIfEmpty().Average();
+                            result.SmallsByRow[k].AngleOffset[z] = tmpAngleOffsets[z].DefaultIfEmpty().Average();
                         }//每一个通道
                     }//每一行
                 }
@@ -501,8 +511,8 @@ namespace Brivono.ImgProc
         }
 
         /// <summary>
-        /// Estimates the part rotation in degrees, rounded to two decimals. Returns -1000 on error
-        /// or when the rotation model finds nothing. Result holds the row-sorted matches of the
+        /// Estimates the part rotation in degrees, rounded to two decimals. Returns -1000 on error,
+        /// or when the rotation model is missing or finds nothing. Result holds the row-sorted matches of the
         /// model channel.
         /// </summary>
         public static double CalAngle(ProductInfo newProduct, HImage image, out ResultInfo result)
@@ -511,6 +521,8 @@ namespace Brivono.ImgProc
             TimeCount calAngleTime = new TimeCount();
             result = new ResultInfo();
             calAngleTime.Reset();
+            List<List<HRegion>> regs = null;
+            List<HShapeModel> models = null;
             try {
                 int w = newProduct.WaferWidth;
                 int h = newProduct.WaferHeight;
@@ -524,7 +536,6 @@ namespace Brivono.ImgProc
                 string rtmpStr = "small_" + asciiEncoding.GetString(new byte[] { (byte)(97 + newProduct.model_channel - 1) })[0].ToString() + ".shm";
 
                 string rootDir = newProduct.id + @"/";
-                List<List<HRegion>> regs = new List<List<HRegion>>();
                 regs = new List<List<HRegion>>();
                 for (int region_c = 0; region_c < newProduct.ChannelCount; region_c++)
                 {
@@ -544,7 +555,7 @@ namespace Brivono.ImgProc
                 }
 
                 //加载所有的视觉模型
-                var models = new List<HShapeModel>();
+                models = new List<HShapeModel>();
                 var modelNames = new List<string>();
 
                 for (int model_c = 0; model_c < newProduct.ChannelCount; model_c++)
@@ -642,9 +653,8 @@ namespace Brivono.ImgProc
                         pInvPairRgn.SmallestRectangle2(out Row, out Col, out Phi, out Len1, out Len2);
                         HTuple PPPhi = new HTuple();
                         // In the portrait case, the long axis is vertical, so each Phi is
-                        // converted to its offset from ±90°. The loop stops at i - 1, so the last
-                        // rectangle is not included.
-                        for (int i = Phi.TupleLength(), j = 0; j < i - 1; j++)
+                        // converted to its offset from ±90°.
+                        for (int i = Phi.TupleLength(), j = 0; j < i; j++)
                         {
                             if (Phi[j] > 0)
                             {
@@ -671,39 +681,6 @@ namespace Brivono.ImgProc
                             SortMatch(newProduct, rwws, ccls, angles, scores, newProduct.DistanceY, ref result, true,regs,models);
                             ccls.Dispose(); ccls = null;
                             rwws.Dispose(); rwws = null;
-                            // Regions and models are released here because SortMatch has finished
-                            // with them. If this branch is not reached, they are not disposed.
-                            if (regs != null && regs.Count > 0)
-                            {
-                                for (int k = 0; k < regs.Count; k++)
-                                {
-                                    if (regs[k] != null)
-                                    {
-                                        for (int p = 0; p < regs[k].Count; p++)
-                                        {
-                                            if (regs[k][p] != null)
-                                            {
-                                                regs[k][p].Dispose();
-                                                regs[k][p] = null;
-                                            }
-                                        }
-                                    }
-                                }
-                                regs.Clear(); regs = null;
-                            }
-                            if (models != null && models.Count > 0)
-                            {
-                                for (int k = 0; k < models.Count; k++)
-                                {
-                                    if (models[k] != null)
-                                    {
-                                        models[k].Dispose();
-                                        models[k] = null;
-                                    }
-                                }
-                                models.Clear();
-                                models = null;
-                            }
                             //计算集合 行数大于10行再计算转角
                             if (result.SmallsByRow.Count > 10)
                             {
@@ -763,6 +740,10 @@ namespace Brivono.ImgProc
                     Len1.Dispose(); Len1 = null;
                     Len2.Dispose(); Len2 = null;
                 }
+                else
+                {
+                    return finalret;
+                }
                 pInvPairRgn.Dispose(); pInvPairRgn = null;
                 // 0 is treated as "no estimate". If one estimate is missing the other is used,
                 // otherwise the two are averaged. Example: nA1 = 0.30, nA2 = 0.40 gives 0.35. An
@@ -789,6 +770,42 @@ namespace Brivono.ImgProc
             {
                 AppLog.Error("CalAngle Error:" + ex.ToString());
                 finalret = -1000;
+            }
+            finally
+            {
+                // Regions and models are released once SortMatch has finished with them, on
+                // every path.
+                if (regs != null && regs.Count > 0)
+                {
+                    for (int k = 0; k < regs.Count; k++)
+                    {
+                        if (regs[k] != null)
+                        {
+                            for (int p = 0; p < regs[k].Count; p++)
+                            {
+                                if (regs[k][p] != null)
+                                {
+                                    regs[k][p].Dispose();
+                                    regs[k][p] = null;
+                                }
+                            }
+                        }
+                    }
+                    regs.Clear(); regs = null;
+                }
+                if (models != null && models.Count > 0)
+                {
+                    for (int k = 0; k < models.Count; k++)
+                    {
+                        if (models[k] != null)
+                        {
+                            models[k].Dispose();
+                            models[k] = null;
+                        }
+                    }
+                    models.Clear();
+                    models = null;
+                }
             }
 
             AppLog.Debug("计算角度耗时：" + calAngleTime.GetTime());
