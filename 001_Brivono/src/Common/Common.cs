@@ -303,8 +303,21 @@ namespace Brivono.Common
                 Flaws.Clear();
                 Flaws = null;
             }
-            // RegionTransEro, PreFlaws and hMatchContours are not released here. Their HALCON
-            // objects stay alive until their own finalizers run.
+            if (RegionTransEro != null)
+            {
+                RegionTransEro.ForEach(list => list?.ForEach(region => region?.Dispose()));
+                RegionTransEro = null;
+            }
+            if (PreFlaws != null)
+            {
+                PreFlaws.ForEach(dict => dict?.Values.ToList().ForEach(lists => lists?.ForEach(list => list?.ForEach(flaw => flaw?.Dispose()))));
+                PreFlaws = null;
+            }
+            if (hMatchContours != null)
+            {
+                hMatchContours.ForEach(contour => contour?.Dispose());
+                hMatchContours = null;
+            }
             DefectLst.Clear();
             DefectLst = null;
             if (defectData != null)
@@ -739,9 +752,7 @@ namespace Brivono.Common
         public static void Error(object message, Exception exception)
         {
             Instance.Logger.Error(message, exception);
-            // This overload writes "debug" to the LogHelper file, and the exception itself reaches
-            // only log4net.
-            LogHelper.WriteLogs("debug ; ", message.ToString());
+            LogHelper.WriteLogs("Error ; ", message + " " + exception);
         }
 
         public static void Info(object message)

@@ -1931,82 +1931,87 @@ namespace Brivono.Common
             FileStream fs1 = new FileStream(npy_path + pos_file_Name, FileMode.Create);
             StreamWriter sw1 = new StreamWriter(fs1);
 
-            if (SmallsByRow != null && SmallsByRow.Count > 0)
+            try
             {
-                int Smallcount = 0;
-
-                long img_Index = 0;
-                for (int i = 1; i <= SmallsByRow.Count; i++)
+                if (SmallsByRow != null && SmallsByRow.Count > 0)
                 {
-                    // Repeat chips are included here, unlike in GetSendStr, so line numbers in
-                    // these files do not match the records sent.
-                    for (int k1 = 0; k1 < SmallsByRow[i].SmallInfos.Count; k1++)
+                    int Smallcount = 0;
+
+                    long img_Index = 0;
+                    for (int i = 1; i <= SmallsByRow.Count; i++)
                     {
-                        // The defect field is the DefectType enum value as an int, not the
-                        // defectID used in the sent string.
-                        string smallInfoStr = ((int)SmallsByRow[i].SmallInfos[k1].Column).ToString() + " " + ((int)SmallsByRow[i].SmallInfos[k1].Row).ToString() + " " + SmallsByRow[i].SmallInfos[k1].X.ToString() + " " + SmallsByRow[i].SmallInfos[k1].Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + " 0";
-                        sw.WriteLine(smallInfoStr);
-                        string out_image_names = "";
-                        for (int ni = 0; ni < CurrProduct.ChannelCount; ni++)
+                        // Repeat chips are included here, unlike in GetSendStr, so line numbers in
+                        // these files do not match the records sent.
+                        for (int k1 = 0; k1 < SmallsByRow[i].SmallInfos.Count; k1++)
                         {
-
-                            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-                            // Channel suffix letters come from ASCII: channel 0 is "a", 1 is "b",
-                            // and so on.
-                            Byte[] asciiEncodingByte = new Byte[] { (Byte)(ni + 97) };
-                            String output_aplha = asciiEncoding.GetString(asciiEncodingByte);
-
-                            String output_name = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/" + this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_aplha + ".jpg";
-                            // The path is listed for every channel even when no image is written,
-                            // for example for OK chips or with save_ng off.
-                            out_image_names += output_name;
-
-                            if (ni < CurrProduct.ChannelCount - 1)
+                            // The defect field is the DefectType enum value as an int, not the
+                            // defectID used in the sent string.
+                            string smallInfoStr = ((int)SmallsByRow[i].SmallInfos[k1].Column).ToString() + " " + ((int)SmallsByRow[i].SmallInfos[k1].Row).ToString() + " " + SmallsByRow[i].SmallInfos[k1].X.ToString() + " " + SmallsByRow[i].SmallInfos[k1].Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + " 0";
+                            sw.WriteLine(smallInfoStr);
+                            string out_image_names = "";
+                            for (int ni = 0; ni < CurrProduct.ChannelCount; ni++)
                             {
-                                out_image_names += "|";
-                            }
 
-                            if (AppCfg.ImgWriters != null && AppCfg.ImgWriters.Count > 0 && SmallsByRow[i].SmallInfos[k1].Imgs.Count > ni)
-                            {
-                                // Only chips that are not OK, with save_ng on, are written as JPEG
-                                // into a folder per defect value.
-                                if (SmallsByRow[i].SmallInfos[k1].defect != DefectType.OK && AppCfg.Cfg.save_ng)
+                                ASCIIEncoding asciiEncoding = new ASCIIEncoding();
+                                // Channel suffix letters come from ASCII: channel 0 is "a", 1 is "b",
+                                // and so on.
+                                Byte[] asciiEncodingByte = new Byte[] { (Byte)(ni + 97) };
+                                String output_aplha = asciiEncoding.GetString(asciiEncodingByte);
+
+                                String output_name = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/" + this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_aplha + ".jpg";
+                                // The path is listed for every channel even when no image is written,
+                                // for example for OK chips or with save_ng off.
+                                out_image_names += output_name;
+
+                                if (ni < CurrProduct.ChannelCount - 1)
                                 {
-                                    string npy_ng_path = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/"; 
-                                    string out_image_name = this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_aplha + ".jpg";
-                                    if (!Directory.Exists(npy_ng_path))
-                                    {
-                                        Directory.CreateDirectory(npy_ng_path);
-                                    }
-                                    SmallsByRow[i].SmallInfos[k1].Imgs[ni].WriteImage("jpg", 0, npy_ng_path + out_image_name);
+                                    out_image_names += "|";
                                 }
 
+                                if (AppCfg.ImgWriters != null && AppCfg.ImgWriters.Count > 0 && SmallsByRow[i].SmallInfos[k1].Imgs.Count > ni)
+                                {
+                                    // Only chips that are not OK, with save_ng on, are written as JPEG
+                                    // into a folder per defect value.
+                                    if (SmallsByRow[i].SmallInfos[k1].defect != DefectType.OK && AppCfg.Cfg.save_ng)
+                                    {
+                                        string npy_ng_path = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/"; 
+                                        string out_image_name = this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_aplha + ".jpg";
+                                        if (!Directory.Exists(npy_ng_path))
+                                        {
+                                            Directory.CreateDirectory(npy_ng_path);
+                                        }
+                                        SmallsByRow[i].SmallInfos[k1].Imgs[ni].WriteImage("jpg", 0, npy_ng_path + out_image_name);
+                                    }
+
+                                }
+                                img_Index++;
                             }
-                            img_Index++;
+                            sw1.WriteLine(out_image_names);
+                            // Smallcount numbers chips across the whole image, repeats included, so
+                            // image names stay unique within one big image.
+                            Smallcount++;
                         }
-                        sw1.WriteLine(out_image_names);
-                        // Smallcount numbers chips across the whole image, repeats included, so
-                        // image names stay unique within one big image.
-                        Smallcount++;
                     }
                 }
+                else
+                {
+                    // With no rows at all, the positions file gets one empty-package line (-1 in the
+                    // sixth field) and the path list stays empty.
+                    string smallInfoStr = "0 0 0 0 " + this.BigIndex.ToString() + " -1 0 0";
+                    sw.WriteLine(smallInfoStr);
+                }
             }
-            else
+            finally
             {
-                // With no rows at all, the positions file gets one empty-package line (-1 in the
-                // sixth field) and the path list stays empty.
-                string smallInfoStr = "0 0 0 0 " + this.BigIndex.ToString() + " -1 0 0";
-                sw.WriteLine(smallInfoStr);
-            }
-            // The writers are not in a using/finally block, so an exception above leaves the files
-            // open.
-            sw.Flush();
-            sw.Close();
-            fs.Close();
+                // The writers are closed even when writing fails, so the files are not left open.
+                sw.Flush();
+                sw.Close();
+                fs.Close();
 
-            sw1.Flush();
-            sw1.Close();
-            fs1.Close();
+                sw1.Flush();
+                sw1.Close();
+                fs1.Close();
+            }
 
             string idx_path = "d:/npy_path/index/" + this.WaferTitle + "/";
             if (!Directory.Exists(idx_path))

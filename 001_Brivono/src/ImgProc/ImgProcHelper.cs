@@ -19,8 +19,8 @@ namespace Brivono.ImgProc
             try
             {
                 // Type.GetType with no assembly-qualified name searches only the calling assembly
-                // and mscorlib. sAssembleName is ignored.
-                Type type = Type.GetType(sClassName, true);
+                // and mscorlib, so a type in another assembly needs sAssembleName.
+                Type type = Type.GetType(sAssembleName == null ? sClassName : sClassName + ", " + sAssembleName, true);
                 object obj = Activator.CreateInstance(type);
                 if (obj != null)
                 {
@@ -30,9 +30,9 @@ namespace Brivono.ImgProc
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                AppLog.Error(ex.ToString());
             }
             return p;
         }
