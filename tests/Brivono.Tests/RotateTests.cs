@@ -196,6 +196,31 @@ namespace Brivono.Tests
         }
 
         [Fact]
+        public void CalAngleReleasesTheBufferWhenTheArchiveCannotBeWritten()
+        {
+            Assert.True(rs.SaveModel(Led, Model()));
+            // A file in the place of the type's archive folder makes the archive write fail.
+            var archive = "D:/SoftDatas/RotateImages/" + Led;
+            Directory.CreateDirectory(Path.GetDirectoryName(archive));
+            File.WriteAllText(archive, "");
+            try
+            {
+                WeakReference buffer = null;
+                bool failed = false;
+                // On its own thread, so that no stack slot of this one keeps the buffer.
+                var t = new Thread(() => { var px = Gray(7); buffer = new WeakReference(px); failed = !rs.CalAngle(Led, px, N, N).IsSuccess; });
+                t.Start();
+                t.Join();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                Assert.True(failed);
+                Assert.False(buffer.IsAlive);
+            }
+            finally { File.Delete(archive); }
+        }
+
+        [Fact]
         public void CalAngleOnAnHImageReturnsTheTurnAndPosition()
         {
             Assert.True(rs.SaveModel(Led, Model()));
