@@ -286,6 +286,22 @@ namespace Brivono.Tests
         }
 
         [Fact]
+        public void InitDataLeavesTheBufferUnpinned()
+        {
+            WeakReference buffer = null;
+            OnUi(() =>
+            {
+                var px = Gray(0);
+                buffer = new WeakReference(px);
+                Assert.True(Open().InitData(Led, px, N, N));
+            });
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(buffer.IsAlive);
+        }
+
+        [Fact]
         public void GridEditIsSavedAndUsedByANewFormAndByCalAngle()
         {
             Assert.True(rs.SaveModel(Led, Model()));
