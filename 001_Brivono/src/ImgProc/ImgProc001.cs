@@ -74,7 +74,6 @@ namespace Brivono.ImgProc
                     result.BigWidth = w;
                     result.BigHeight = h;
                     mulregion = new List<List<HRegion>>();
-                    mulregion = new List<List<HRegion>>();
                     var modelPath = newProduct.id + "/";
                     for (Int32 j = 0; j < newProduct.ChannelCount; j++)
                     {

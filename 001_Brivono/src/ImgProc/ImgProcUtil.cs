@@ -512,8 +512,8 @@ namespace Brivono.ImgProc
 
         /// <summary>
         /// Estimates the part rotation in degrees, rounded to two decimals. Returns -1000 on error,
-        /// or when the rotation model is missing or finds nothing. Result holds the row-sorted matches of the
-        /// model channel.
+        /// or when the rotation model is missing or finds nothing. Result holds the row-sorted
+        /// matches of the model channel.
         /// </summary>
         public static double CalAngle(ProductInfo newProduct, HImage image, out ResultInfo result)
         {
