@@ -35,7 +35,7 @@ namespace Brivono.Tests
             return r;
         }
 
-        /// <summary>The worked example of resultinfo.md section 6: rows T0..T2, C0..C4, B0..B4 where B2 repeats B1.</summary>
+        /// <summary>A worked example: rows T0..T2, C0..C4, B0..B4 where B2 repeats B1.</summary>
         static ResultInfo Example(ProductInfo p)
         {
             ResultInfo r = Wafer(p, new[]
@@ -157,26 +157,26 @@ namespace Brivono.Tests
             ProductInfo p = Product();
             AppCfg.Cfg.save_path = "S";
             ResultInfo r = Example(p);
-            string t = r.WaferTitle = "W" + Guid.NewGuid().ToString("N");
+            string title = r.WaferTitle = "W" + Guid.NewGuid().ToString("N");
             r.ExcuteSortEx();
-            bool had = Directory.Exists("d:");
+            bool dExisted = Directory.Exists("d:");
             try
             {
                 r.WriteTxtFile();
-                string[] pos = File.ReadAllLines("d:/npy_path/pos_set/" + t + "/7.txt"), paths = File.ReadAllLines("d:/npy_path/pathfile/" + t + "/7.txt");
+                string[] pos = File.ReadAllLines("d:/npy_path/pos_set/" + title + "/7.txt"), paths = File.ReadAllLines("d:/npy_path/pathfile/" + title + "/7.txt");
                 Assert.Equal(13, pos.Length);
                 Assert.Equal("112 121 -2 -1 7 1 12 0", pos[0]);
                 Assert.Equal("300 199 0 0 7 1 12 0", pos[5]);
                 Assert.Equal("205 279 0 0 7 1 12 0", pos[10]);
                 Assert.Equal(13, paths.Length);
-                Assert.Equal("S/M/" + t + "/12/" + t + "_7_5_a.jpg|S/M/" + t + "/12/" + t + "_7_5_b.jpg", paths[5]);
-                Assert.Equal(0, new FileInfo("d:/npy_path/index/" + t + "/7.txt").Length);
+                Assert.Equal("S/M/" + title + "/12/" + title + "_7_5_a.jpg|S/M/" + title + "/12/" + title + "_7_5_b.jpg", paths[5]);
+                Assert.Equal(0, new FileInfo("d:/npy_path/index/" + title + "/7.txt").Length);
             }
             finally
             {
                 foreach (string d in new[] { "pos_set", "pathfile", "index" })
-                    if (Directory.Exists("d:/npy_path/" + d + "/" + t)) Directory.Delete("d:/npy_path/" + d + "/" + t, true);
-                if (!had) Directory.Delete("d:", true);
+                    if (Directory.Exists("d:/npy_path/" + d + "/" + title)) Directory.Delete("d:/npy_path/" + d + "/" + title, true);
+                if (!dExisted) Directory.Delete("d:", true);
             }
         }
 
