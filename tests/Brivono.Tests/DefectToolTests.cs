@@ -36,9 +36,9 @@ namespace Brivono.Tests
 
         static HRegion Rect(int r1, int c1, int r2, int c2)
         {
-            var g = new HRegion();
-            g.GenRectangle1(r1, c1, r2, c2);
-            return g;
+            var rect = new HRegion();
+            rect.GenRectangle1(r1, c1, r2, c2);
+            return rect;
         }
 
         static void Center(HRegion region, double row, double col)
