@@ -89,7 +89,7 @@ namespace Brivono.Tests
         static HShapeModel Model()
         {
             var rect = new HRegion();
-            rect.GenRectangle1(30.0, 30, 130, 130);
+            rect.GenRectangle1(30, 30, 130, 130);
             return Image(Gray(0)).ReduceDomain(rect).CreateShapeModel("auto", -Math.PI, 2 * Math.PI, "auto", "auto", "use_polarity", "auto", "auto");
         }
 
