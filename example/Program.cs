@@ -39,9 +39,9 @@ namespace Example
             return 2;
         }
 
-        static int Inspect(string imageFile, int[] v, string folder)
+        static int Inspect(string imageFile, int[] dieAndPitch, string folder)
         {
-            int row1 = v[0], col1 = v[1], row2 = v[2], col2 = v[3], margin = 4;
+            int row1 = dieAndPitch[0], col1 = dieAndPitch[1], row2 = dieAndPitch[2], col2 = dieAndPitch[3], margin = 4;
             Directory.CreateDirectory(folder);
             var image = new HImage();
             image.ReadImage(imageFile);
@@ -70,10 +70,10 @@ namespace Example
                 id = folder,
                 WaferWidth = col2 - col1 + 1,
                 WaferHeight = row2 - row1 + 1,
-                CropWidth = v[4],
-                CropHeight = v[5],
-                DistanceX = v[4],
-                DistanceY = v[5],
+                CropWidth = dieAndPitch[4],
+                CropHeight = dieAndPitch[5],
+                DistanceX = dieAndPitch[4],
+                DistanceY = dieAndPitch[5],
                 DisRate = 0.5,
                 ShmWidth = width,
                 ShmHeight = height,
@@ -119,7 +119,7 @@ namespace Example
             foreach (var small in result.SmallsByRow.Values.SelectMany(m => m.SmallInfos).Where(s => !s.IsRepeat))
                 Console.WriteLine("X {0} Y {1} row {2:F1} col {3:F1} {4}", small.X, small.Y, small.Row, small.Column, product.GetNGClassName(small.defectID));
             Console.WriteLine(result.GetSendStr());
-            Console.WriteLine("angle " + ImgProcUtil.CalAngle(product, image, out ResultInfo angleResult));
+            Console.WriteLine("angle " + ImgProcUtil.CalAngle(product, image, out _));
             return 0;
         }
 
