@@ -18,7 +18,7 @@ namespace HalconDotNet
 
         public long Area
         {
-            get { long a = 0; foreach (var r in Runs) a += r.C2 - r.C1 + 1; return a; }
+            get { long area = 0; foreach (var r in Runs) area += r.C2 - r.C1 + 1; return area; }
         }
 
         /// <summary>Bounding box; false when the region is empty.</summary>
@@ -45,9 +45,9 @@ namespace HalconDotNet
                 while (x < w)
                 {
                     if (!mask[o + x]) { x++; continue; }
-                    int s = x;
+                    int start = x;
                     while (x < w && mask[o + x]) x++;
-                    g.Runs.Add(new Run(r0 + y, c0 + s, c0 + x - 1));
+                    g.Runs.Add(new Run(r0 + y, c0 + start, c0 + x - 1));
                 }
             }
             return g;
@@ -60,8 +60,8 @@ namespace HalconDotNet
             {
                 int y = r.R - r0;
                 if (y < 0 || y >= h) continue;
-                int a = Math.Max(r.C1 - c0, 0), b = Math.Min(r.C2 - c0, w - 1);
-                for (int x = a; x <= b; x++) mask[y * w + x] = value;
+                int from = Math.Max(r.C1 - c0, 0), to = Math.Min(r.C2 - c0, w - 1);
+                for (int x = from; x <= to; x++) mask[y * w + x] = value;
             }
         }
 
@@ -69,21 +69,21 @@ namespace HalconDotNet
         public Rgn Normalize()
         {
             Runs.Sort((a, b) => a.R != b.R ? a.R.CompareTo(b.R) : a.C1.CompareTo(b.C1));
-            var o = new List<Run>(Runs.Count);
+            var merged = new List<Run>(Runs.Count);
             foreach (var r in Runs)
             {
-                if (o.Count > 0)
+                if (merged.Count > 0)
                 {
-                    var l = o[o.Count - 1];
-                    if (l.R == r.R && r.C1 <= l.C2 + 1)
+                    var last = merged[merged.Count - 1];
+                    if (last.R == r.R && r.C1 <= last.C2 + 1)
                     {
-                        if (r.C2 > l.C2) o[o.Count - 1] = new Run(l.R, l.C1, r.C2);
+                        if (r.C2 > last.C2) merged[merged.Count - 1] = new Run(last.R, last.C1, r.C2);
                         continue;
                     }
                 }
-                o.Add(r);
+                merged.Add(r);
             }
-            Runs = o;
+            Runs = merged;
             return this;
         }
 
