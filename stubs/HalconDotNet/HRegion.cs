@@ -100,9 +100,9 @@ namespace HalconDotNet
         /// <summary>One rotated rectangle per tuple element (a tuple of length 1 is used for all).</summary>
         public void GenRectangle2(HTuple row, HTuple column, HTuple phi, HTuple length1, HTuple length2)
         {
-            var t = new[] { row, column, phi, length1, length2 };
-            int n = t.Max(x => x.V.Count);
-            if (t.Any(x => x.V.Count != n && x.V.Count != 1)) throw new HalconException("gen_rectangle2: tuples of different lengths");
+            var tuples = new[] { row, column, phi, length1, length2 };
+            int n = tuples.Max(x => x.V.Count);
+            if (tuples.Any(x => x.V.Count != n && x.V.Count != 1)) throw new HalconException("gen_rectangle2: tuples of different lengths");
             Func<HTuple, int, double> at = (x, i) => HTuple.Num(x.V[x.V.Count == 1 ? 0 : i]);
             Items.Clear();
             for (int i = 0; i < n; i++) Items.Add(Rl.Rect2(at(row, i), at(column, i), at(phi, i), at(length1, i), at(length2, i)));
@@ -122,17 +122,17 @@ namespace HalconDotNet
         public double Intensity(HImage image, out double deviation)
         {
             image.Check();
-            double s = 0, q = 0; long n = 0;
+            double sum = 0, sumSq = 0; long n = 0;
             byte[] p = image.Planes[0];
             foreach (var r in First.Runs)
             {
                 if (r.R < 0 || r.R >= image.Height) continue;
-                for (int c = Math.Max(r.C1, 0); c <= Math.Min(r.C2, image.Width - 1); c++) { int v = p[r.R * image.Width + c]; s += v; q += v * v; n++; }
+                for (int c = Math.Max(r.C1, 0); c <= Math.Min(r.C2, image.Width - 1); c++) { int v = p[r.R * image.Width + c]; sum += v; sumSq += v * v; n++; }
             }
             if (n == 0) { deviation = 0; return 0; }
-            double m = s / n;
-            deviation = Math.Sqrt(Math.Max(0, q / n - m * m));
-            return m;
+            double mean = sum / n;
+            deviation = Math.Sqrt(Math.Max(0, sumSq / n - mean * mean));
+            return mean;
         }
 
         /// <summary>The nonzero pixels of an image file (any channel) form the region.</summary>
@@ -239,8 +239,8 @@ namespace HalconDotNet
                 throw new HalconException("sort_region: mode not supported: " + sortMode);
             };
             bool byCol = rowOrCol == "column";
-            var keyed = Items.Select(g => { var k = key(g); return new { g, a = byCol ? k.Item2 : k.Item1, b = byCol ? k.Item1 : k.Item2 }; });
-            var sorted = order == "true" ? keyed.OrderBy(x => x.a).ThenBy(x => x.b) : keyed.OrderByDescending(x => x.a).ThenByDescending(x => x.b);
+            var keyed = Items.Select(g => { var k = key(g); return new { g, first = byCol ? k.Item2 : k.Item1, second = byCol ? k.Item1 : k.Item2 }; });
+            var sorted = order == "true" ? keyed.OrderBy(x => x.first).ThenBy(x => x.second) : keyed.OrderByDescending(x => x.first).ThenByDescending(x => x.second);
             return new HRegion(sorted.Select(x => x.g.Copy()));
         }
     }
@@ -316,7 +316,7 @@ namespace HalconDotNet
             var o = new Rgn();
             if (!g.Bounds(out int r1, out int c1, out int r2, out int c2) || se.Dr.Length == 0) return o;
             var idx = RowIndex(g, r1, r2);
-            List<Run> acc = new List<Run>(), tmp = new List<Run>();
+            List<Run> acc = new List<Run>(), merged = new List<Run>();
             for (int y = r1 + se.Dr.Min(); y <= r2 + se.Dr.Max(); y++)
             {
                 acc.Clear();
@@ -324,20 +324,20 @@ namespace HalconDotNet
                 {
                     int src = y - se.Dr[k];
                     if (src < r1 || src > r2 || idx[src - r1] == idx[src - r1 + 1]) continue;
-                    tmp.Clear();
+                    merged.Clear();
                     int i = 0, j = idx[src - r1], e = idx[src - r1 + 1];
                     // merge acc with the widened runs of row src, both ordered by column, joining runs that overlap or touch
                     while (i < acc.Count || j < e)
                     {
-                        Run n = j >= e || (i < acc.Count && acc[i].C1 <= g.Runs[j].C1 - se.L[k]) ? acc[i++] : new Run(y, g.Runs[j].C1 - se.L[k], g.Runs[j++].C2 + se.R[k]);
-                        if (tmp.Count > 0 && n.C1 <= tmp[tmp.Count - 1].C2 + 1)
+                        Run next = j >= e || (i < acc.Count && acc[i].C1 <= g.Runs[j].C1 - se.L[k]) ? acc[i++] : new Run(y, g.Runs[j].C1 - se.L[k], g.Runs[j++].C2 + se.R[k]);
+                        if (merged.Count > 0 && next.C1 <= merged[merged.Count - 1].C2 + 1)
                         {
-                            var l = tmp[tmp.Count - 1];
-                            if (n.C2 > l.C2) tmp[tmp.Count - 1] = new Run(y, l.C1, n.C2);
+                            var last = merged[merged.Count - 1];
+                            if (next.C2 > last.C2) merged[merged.Count - 1] = new Run(y, last.C1, next.C2);
                         }
-                        else tmp.Add(n);
+                        else merged.Add(next);
                     }
-                    var sw = acc; acc = tmp; tmp = sw;
+                    var old = acc; acc = merged; merged = old;
                 }
                 o.Runs.AddRange(acc);
             }
@@ -356,13 +356,13 @@ namespace HalconDotNet
                 cur.Clear();
                 for (int k = 0; k < se.Dr.Length; k++)
                 {
-                    int rr = r + se.Dr[k];
+                    int src = r + se.Dr[k];
                     var next = new List<Run>();
-                    if (rr >= r1 && rr <= r2)
-                        for (int i = idx[rr - r1]; i < idx[rr - r1 + 1]; i++)
+                    if (src >= r1 && src <= r2)
+                        for (int i = idx[src - r1]; i < idx[src - r1 + 1]; i++)
                         {
-                            int a = g.Runs[i].C1 + se.L[k], b = g.Runs[i].C2 - se.R[k];
-                            if (a <= b) next.Add(new Run(r, a, b));
+                            int from = g.Runs[i].C1 + se.L[k], to = g.Runs[i].C2 - se.R[k];
+                            if (from <= to) next.Add(new Run(r, from, to));
                         }
                     cur = k == 0 ? next : Intersect(new Rgn { Runs = cur }, new Rgn { Runs = next }).Runs;
                     if (cur.Count == 0) break;
@@ -557,18 +557,18 @@ namespace HalconDotNet
                 double len = Math.Sqrt((b.X - a.X) * (b.X - a.X) + (b.Y - a.Y) * (b.Y - a.Y));
                 if (len < 1e-12) continue;
                 double ux = (b.X - a.X) / len, uy = (b.Y - a.Y) / len;
-                double u1 = double.MaxValue, u2 = double.MinValue, v1 = double.MaxValue, v2 = double.MinValue;
+                double uMin = double.MaxValue, uMax = double.MinValue, vMin = double.MaxValue, vMax = double.MinValue;
                 foreach (var p in h)
                 {
                     double u = p.X * ux + p.Y * uy, v = -p.X * uy + p.Y * ux;
-                    u1 = Math.Min(u1, u); u2 = Math.Max(u2, u); v1 = Math.Min(v1, v); v2 = Math.Max(v2, v);
+                    uMin = Math.Min(uMin, u); uMax = Math.Max(uMax, u); vMin = Math.Min(vMin, v); vMax = Math.Max(vMax, v);
                 }
-                double area = (u2 - u1) * (v2 - v1);
+                double area = (uMax - uMin) * (vMax - vMin);
                 if (area >= best - 1e-9) continue;
                 best = area;
-                double mu = (u1 + u2) / 2, mv = (v1 + v2) / 2;
+                double mu = (uMin + uMax) / 2, mv = (vMin + vMax) / 2;
                 col = mu * ux - mv * uy; row = mu * uy + mv * ux;
-                double lu = (u2 - u1) / 2, lv = (v2 - v1) / 2;
+                double lu = (uMax - uMin) / 2, lv = (vMax - vMin) / 2;
                 double ax = ux, ay = uy;
                 if (lv > lu + 1e-9) { ax = -uy; ay = ux; l1 = lv; l2 = lu; } else { l1 = lu; l2 = lv; }
                 phi = Math.Atan2(-ay, ax);
@@ -584,31 +584,31 @@ namespace HalconDotNet
             if (p.Count == 0) return;
             var rnd = new Random(0);
             p = p.OrderBy(_ => rnd.Next()).ToList();
-            double x = p[0].X, y = p[0].Y, rr = 0;
-            Func<Pt, bool> outside = q => (q.X - x) * (q.X - x) + (q.Y - y) * (q.Y - y) > rr + 1e-7;
+            double x = p[0].X, y = p[0].Y, rSq = 0;
+            Func<Pt, bool> outside = q => (q.X - x) * (q.X - x) + (q.Y - y) * (q.Y - y) > rSq + 1e-7;
             for (int i = 1; i < p.Count; i++)
             {
                 if (!outside(p[i])) continue;
-                x = p[i].X; y = p[i].Y; rr = 0;
+                x = p[i].X; y = p[i].Y; rSq = 0;
                 for (int j = 0; j < i; j++)
                 {
                     if (!outside(p[j])) continue;
                     x = (p[i].X + p[j].X) / 2; y = (p[i].Y + p[j].Y) / 2;
-                    rr = (p[i].X - x) * (p[i].X - x) + (p[i].Y - y) * (p[i].Y - y);
+                    rSq = (p[i].X - x) * (p[i].X - x) + (p[i].Y - y) * (p[i].Y - y);
                     for (int k = 0; k < j; k++)
                     {
                         if (!outside(p[k])) continue;
                         Pt a = p[i], b = p[j], c = p[k];
                         double d = 2 * (a.X * (b.Y - c.Y) + b.X * (c.Y - a.Y) + c.X * (a.Y - b.Y));
                         if (Math.Abs(d) < 1e-12) continue;
-                        double a2 = a.X * a.X + a.Y * a.Y, b2 = b.X * b.X + b.Y * b.Y, c2 = c.X * c.X + c.Y * c.Y;
-                        x = (a2 * (b.Y - c.Y) + b2 * (c.Y - a.Y) + c2 * (a.Y - b.Y)) / d;
-                        y = (a2 * (c.X - b.X) + b2 * (a.X - c.X) + c2 * (b.X - a.X)) / d;
-                        rr = (a.X - x) * (a.X - x) + (a.Y - y) * (a.Y - y);
+                        double aSq = a.X * a.X + a.Y * a.Y, bSq = b.X * b.X + b.Y * b.Y, cSq = c.X * c.X + c.Y * c.Y;
+                        x = (aSq * (b.Y - c.Y) + bSq * (c.Y - a.Y) + cSq * (a.Y - b.Y)) / d;
+                        y = (aSq * (c.X - b.X) + bSq * (a.X - c.X) + cSq * (b.X - a.X)) / d;
+                        rSq = (a.X - x) * (a.X - x) + (a.Y - y) * (a.Y - y);
                     }
                 }
             }
-            cx = x; cy = y; r = Math.Sqrt(rr);
+            cx = x; cy = y; r = Math.Sqrt(rSq);
         }
 
         static readonly int[] DR = { 0, 1, 1, 1, 0, -1, -1, -1 }, DC = { 1, 1, 0, -1, -1, -1, 0, 1 };
