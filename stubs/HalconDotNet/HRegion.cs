@@ -397,8 +397,7 @@ namespace HalconDotNet
             var runs = g.Runs;
             int n = runs.Count, k = eight ? 1 : 0;
             var parent = Enumerable.Range(0, n).ToArray();
-            Func<int, int> find = null;
-            find = x => { while (parent[x] != x) x = parent[x] = parent[parent[x]]; return x; };
+            Func<int, int> find = x => { while (parent[x] != x) x = parent[x] = parent[parent[x]]; return x; };
             for (int a = 0; a < n;)
             {
                 int b = a;
