@@ -284,7 +284,7 @@ namespace HalconDotNet
         {
             public int W, H;
             public byte[] P;
-            long[] s1, s2;
+            long[] sum, sumSq;
 
             public Tile(byte[] plane, int width, int height, int r1, int c1, int r2, int c2)
             {
@@ -304,16 +304,16 @@ namespace HalconDotNet
 
             void Integrate()
             {
-                s1 = new long[(W + 1) * (H + 1)]; s2 = new long[(W + 1) * (H + 1)];
+                sum = new long[(W + 1) * (H + 1)]; sumSq = new long[(W + 1) * (H + 1)];
                 for (int y = 0; y < H; y++)
                 {
-                    long a = 0, b = 0;
+                    long rowSum = 0, rowSumSq = 0;
                     for (int x = 0; x < W; x++)
                     {
                         int v = P[y * W + x];
-                        a += v; b += v * v;
-                        s1[(y + 1) * (W + 1) + x + 1] = s1[y * (W + 1) + x + 1] + a;
-                        s2[(y + 1) * (W + 1) + x + 1] = s2[y * (W + 1) + x + 1] + b;
+                        rowSum += v; rowSumSq += v * v;
+                        sum[(y + 1) * (W + 1) + x + 1] = sum[y * (W + 1) + x + 1] + rowSum;
+                        sumSq[(y + 1) * (W + 1) + x + 1] = sumSq[y * (W + 1) + x + 1] + rowSumSq;
                     }
                 }
             }
@@ -321,9 +321,9 @@ namespace HalconDotNet
             /// <summary>Mean and standard deviation of the h*w cells whose top-left cell is (y, x).</summary>
             public double Mean(int y, int x, int h, int w, out double dev)
             {
-                if (s1 == null) Integrate();
+                if (sum == null) Integrate();
                 int a = y * (W + 1) + x, b = a + w, c = a + h * (W + 1), d = c + w;
-                double n = w * h, m = (s1[d] - s1[b] - s1[c] + s1[a]) / n, q = (s2[d] - s2[b] - s2[c] + s2[a]) / n;
+                double n = w * h, m = (sum[d] - sum[b] - sum[c] + sum[a]) / n, q = (sumSq[d] - sumSq[b] - sumSq[c] + sumSq[a]) / n;
                 dev = Math.Sqrt(Math.Max(0, q - m * m));
                 return m;
             }
@@ -334,8 +334,8 @@ namespace HalconDotNet
 
         public HImage MeanImage(int maskWidth, int maskHeight)
         {
-            Half(maskWidth, out int l, out int rr); Half(maskHeight, out int t, out int b);
-            return Filter(t, b, l, rr, (y, x, tile) => Byte(tile.Mean(y - t, x - l, maskHeight, maskWidth, out double _)));
+            Half(maskWidth, out int left, out int right); Half(maskHeight, out int top, out int bottom);
+            return Filter(top, bottom, left, right, (y, x, tile) => Byte(tile.Mean(y - top, x - left, maskHeight, maskWidth, out double _)));
         }
 
         /// <summary>Median of the mask, with a histogram slid along each row.</summary>
@@ -344,13 +344,13 @@ namespace HalconDotNet
             Check();
             var res = CopyPlanes();
             if (!Domain.Bounds(out int r1, out int c1, out int r2, out int c2)) return With(res);
-            Half(maskWidth, out int l, out int rr); Half(maskHeight, out int t, out int b);
+            Half(maskWidth, out int left, out int right); Half(maskHeight, out int top, out int bottom);
             int bw = c2 - c1 + 1, half = maskWidth * maskHeight / 2;
             var inside = new bool[bw * (r2 - r1 + 1)];
             Domain.Paint(inside, r1, c1, bw, r2 - r1 + 1);
             for (int ch = 0; ch < Planes.Length; ch++)
             {
-                var tile = new Tile(Planes[ch], Width, Height, r1 - t, c1 - l, r2 + b, c2 + rr);
+                var tile = new Tile(Planes[ch], Width, Height, r1 - top, c1 - left, r2 + bottom, c2 + right);
                 for (int y = 0; y <= r2 - r1; y++)
                 {
                     var hist = new int[256];
@@ -362,9 +362,9 @@ namespace HalconDotNet
                         if (x > 0)
                             for (int i = y; i < y + maskHeight; i++)
                             {
-                                int o = tile.P[i * tile.W + x - 1], n = tile.P[i * tile.W + x - 1 + maskWidth];
-                                hist[o]--; if (o < med) below--;
-                                hist[n]++; if (n < med) below++;
+                                int leaving = tile.P[i * tile.W + x - 1], entering = tile.P[i * tile.W + x - 1 + maskWidth];
+                                hist[leaving]--; if (leaving < med) below--;
+                                hist[entering]++; if (entering < med) below++;
                             }
                         while (below > half) { med--; below -= hist[med]; }
                         while (below + hist[med] <= half) { below += hist[med]; med++; }
@@ -380,12 +380,12 @@ namespace HalconDotNet
 
         HImage Rank(int maskHeight, int maskWidth, bool max)
         {
-            Half(maskWidth, out int l, out int rr); Half(maskHeight, out int t, out int b);
-            return Filter(t, b, l, rr, (y, x, tile) =>
+            Half(maskWidth, out int left, out int right); Half(maskHeight, out int top, out int bottom);
+            return Filter(top, bottom, left, right, (y, x, tile) =>
             {
                 int v = max ? 0 : 255;
-                for (int i = y - t; i <= y + b; i++)
-                    for (int j = x - l; j <= x + rr; j++) v = max ? Math.Max(v, tile.P[i * tile.W + j]) : Math.Min(v, tile.P[i * tile.W + j]);
+                for (int i = y - top; i <= y + bottom; i++)
+                    for (int j = x - left; j <= x + right; j++) v = max ? Math.Max(v, tile.P[i * tile.W + j]) : Math.Min(v, tile.P[i * tile.W + j]);
                 return (byte)v;
             });
         }
@@ -397,9 +397,9 @@ namespace HalconDotNet
             return Filter(1, 1, 1, 1, (y, x, tile) =>
             {
                 Func<int, int, int> g = (dy, dx) => tile.P[(y + dy) * tile.W + x + dx];
-                int a = g(-1, -1) + 2 * g(-1, 0) + g(-1, 1) - g(1, -1) - 2 * g(1, 0) - g(1, 1);
-                int bb = g(-1, -1) + 2 * g(0, -1) + g(1, -1) - g(-1, 1) - 2 * g(0, 1) - g(1, 1);
-                return Byte((Math.Abs(a) + Math.Abs(bb)) / 4.0);
+                int dRow = g(-1, -1) + 2 * g(-1, 0) + g(-1, 1) - g(1, -1) - 2 * g(1, 0) - g(1, 1);
+                int dCol = g(-1, -1) + 2 * g(0, -1) + g(1, -1) - g(-1, 1) - 2 * g(0, 1) - g(1, 1);
+                return Byte((Math.Abs(dRow) + Math.Abs(dCol)) / 4.0);
             });
         }
 
@@ -451,9 +451,9 @@ namespace HalconDotNet
         public HRegion DynThreshold(HImage thresholdImage, double offset, string lightDark)
         {
             Check(); thresholdImage.Check();
-            byte[] o = Planes[0], t = thresholdImage.Planes[0];
+            byte[] original = Planes[0], reference = thresholdImage.Planes[0];
             var common = new HImage(Width, Height, Planes, Rl.Intersect(Domain, thresholdImage.Domain));
-            return common.Select(i => Light(lightDark, o[i], t[i], offset));
+            return common.Select(i => Light(lightDark, original[i], reference[i], offset));
         }
 
         /// <summary>Compares each pixel with the mean m and deviation d of its mask: the offset is max(stdDevScale*d, absThreshold)
@@ -462,15 +462,15 @@ namespace HalconDotNet
         {
             Check();
             if (!Domain.Bounds(out int r1, out int c1, out int r2, out int c2)) return Select(i => false);
-            Half(maskWidth, out int l, out int rr); Half(maskHeight, out int t, out int b);
-            var tile = new Tile(Planes[0], Width, Height, r1 - t, c1 - l, r2 + b, c2 + rr);
+            Half(maskWidth, out int left, out int right); Half(maskHeight, out int top, out int bottom);
+            var tile = new Tile(Planes[0], Width, Height, r1 - top, c1 - left, r2 + bottom, c2 + right);
             byte[] p = Planes[0];
             return Select(i =>
             {
                 int r = i / Width, c = i % Width;
                 double m = tile.Mean(r - r1, c - c1, maskHeight, maskWidth, out double d);
-                double v = stdDevScale >= 0 ? Math.Max(stdDevScale * d, absThreshold) : Math.Min(-stdDevScale * d, absThreshold);
-                return Light(lightDark, p[i], m, v);
+                double offset = stdDevScale >= 0 ? Math.Max(stdDevScale * d, absThreshold) : Math.Min(-stdDevScale * d, absThreshold);
+                return Light(lightDark, p[i], m, offset);
             });
         }
 
@@ -483,19 +483,19 @@ namespace HalconDotNet
             var hist = new double[256];
             foreach (var run in Domain.Runs)
                 for (int c = run.C1; c <= run.C2; c++) hist[Planes[0][run.R * Width + c]]++;
-            double[] s = hist;
-            List<int> peaks = Peaks(s);
+            double[] smoothed = hist;
+            List<int> peaks = Peaks(smoothed);
             for (double sigma = 1; peaks.Count > 2 && sigma < 256; sigma *= 1.25)
             {
-                s = Smooth(hist, sigma);
-                peaks = Peaks(s);
+                smoothed = Smooth(hist, sigma);
+                peaks = Peaks(smoothed);
             }
             int thr = peaks.Count == 0 ? 128 : peaks[0];
             if (peaks.Count == 2)
             {
-                for (int i = peaks[0]; i <= peaks[1]; i++) if (s[i] < s[thr]) thr = i;
+                for (int i = peaks[0]; i <= peaks[1]; i++) if (smoothed[i] < smoothed[thr]) thr = i;
                 int end = thr;
-                while (end < peaks[1] && s[end + 1] == s[thr]) end++;
+                while (end < peaks[1] && smoothed[end + 1] == smoothed[thr]) end++;
                 thr = (thr + end) / 2;
             }
             usedThreshold = thr;
@@ -511,10 +511,10 @@ namespace HalconDotNet
             var s = new double[h.Length];
             for (int i = 0; i < h.Length; i++)
             {
-                double a = 0, n = 0;
+                double sum = 0, weight = 0;
                 for (int j = -k; j <= k; j++)
-                    if (i + j >= 0 && i + j < h.Length) { a += w[j + k] * h[i + j]; n += w[j + k]; }
-                s[i] = a / n;
+                    if (i + j >= 0 && i + j < h.Length) { sum += w[j + k] * h[i + j]; weight += w[j + k]; }
+                s[i] = sum / weight;
             }
             return s;
         }
