@@ -13,11 +13,11 @@ namespace HalconDotNet
         public HXLDCont AffineTransContourXld(HHomMat2D homMat2D)
         {
             var res = new HXLDCont();
-            foreach (var k in Items)
+            foreach (var cont in Items)
             {
-                var t = new Cont { Rows = new double[k.Rows.Length], Cols = new double[k.Rows.Length] };
-                for (int i = 0; i < k.Rows.Length; i++) homMat2D.Map(k.Rows[i], k.Cols[i], out t.Rows[i], out t.Cols[i]);
-                res.Items.Add(t);
+                var mapped = new Cont { Rows = new double[cont.Rows.Length], Cols = new double[cont.Rows.Length] };
+                for (int i = 0; i < cont.Rows.Length; i++) homMat2D.Map(cont.Rows[i], cont.Cols[i], out mapped.Rows[i], out mapped.Cols[i]);
+                res.Items.Add(mapped);
             }
             return res;
         }
@@ -26,13 +26,13 @@ namespace HalconDotNet
         /// the last point, a full turn when they coincide within maxClosureDist.</summary>
         public void FitCircleContourXld(string algorithm, int maxNumPoints, double maxClosureDist, int clippingEndPoints, int iterations, double clippingFactor, out double row, out double column, out double radius, out double startPhi, out double endPhi, out string pointOrder)
         {
-            var k = Items[0];
-            int n = k.Rows.Length;
+            var cont = Items[0];
+            int n = cont.Rows.Length;
             // Minimizes the sum of (r^2 + c^2 + a*r + b*c + d)^2.
             var m = new double[3, 4];
             for (int i = 0; i < n; i++)
             {
-                double r = k.Rows[i], c = k.Cols[i];
+                double r = cont.Rows[i], c = cont.Cols[i];
                 var v = new[] { r, c, 1.0 };
                 for (int u = 0; u < 3; u++)
                 {
@@ -44,11 +44,11 @@ namespace HalconDotNet
             row = -s[0] / 2;
             column = -s[1] / 2;
             radius = Math.Sqrt(row * row + column * column - s[2]);
-            double area = HShapeModel.Area(Enumerable.Range(0, n).Select(i => new[] { k.Rows[i], k.Cols[i] }).ToList());
+            double area = HShapeModel.Area(Enumerable.Range(0, n).Select(i => new[] { cont.Rows[i], cont.Cols[i] }).ToList());
             pointOrder = area < 0 ? "positive" : "negative";
-            startPhi = Math.Atan2(-(k.Rows[0] - row), k.Cols[0] - column);
-            endPhi = Math.Atan2(-(k.Rows[n - 1] - row), k.Cols[n - 1] - column);
-            if (HMisc.DistancePp(k.Rows[0], k.Cols[0], k.Rows[n - 1], k.Cols[n - 1]) <= maxClosureDist)
+            startPhi = Math.Atan2(-(cont.Rows[0] - row), cont.Cols[0] - column);
+            endPhi = Math.Atan2(-(cont.Rows[n - 1] - row), cont.Cols[n - 1] - column);
+            if (HMisc.DistancePp(cont.Rows[0], cont.Cols[0], cont.Rows[n - 1], cont.Cols[n - 1]) <= maxClosureDist)
                 endPhi = startPhi + (area < 0 ? 2 * Math.PI : -2 * Math.PI);
         }
 
@@ -57,17 +57,17 @@ namespace HalconDotNet
         /// projected on the line; the line is nr*row + nc*col = dist.</summary>
         public void FitLineContourXld(string algorithm, int maxNumPoints, int clippingEndPoints, int iterations, double clippingFactor, out HTuple rowBegin, out HTuple colBegin, out HTuple rowEnd, out HTuple colEnd, out HTuple nr, out HTuple nc, out HTuple dist)
         {
-            var o = new List<double>[7];
-            for (int i = 0; i < 7; i++) o[i] = new List<double>();
-            foreach (var k in Items)
+            var values = new List<double>[7];
+            for (int i = 0; i < 7; i++) values[i] = new List<double>();
+            foreach (var cont in Items)
             {
-                int n = k.Rows.Length;
+                int n = cont.Rows.Length;
                 var w = Enumerable.Repeat(1.0, n).ToArray();
                 double r0 = 0, c0 = 0, a = 0, b = 0;
                 for (int it = 0; it <= iterations; it++)
                 {
-                    FitLine(k, w, out r0, out c0, out a, out b);
-                    var d = Enumerable.Range(0, n).Select(i => Math.Abs(a * (k.Rows[i] - r0) + b * (k.Cols[i] - c0))).ToArray();
+                    FitLine(cont, w, out r0, out c0, out a, out b);
+                    var d = Enumerable.Range(0, n).Select(i => Math.Abs(a * (cont.Rows[i] - r0) + b * (cont.Cols[i] - c0))).ToArray();
                     var sorted = d.OrderBy(x => x).ToArray();
                     double clip = clippingFactor * sorted[n / 2] / 0.6745;
                     if (clip == 0) break;
@@ -75,24 +75,24 @@ namespace HalconDotNet
                 }
                 double dst = a * r0 + b * c0;
                 if (dst < 0) { a = -a; b = -b; dst = -dst; }
-                double t0 = -b * (k.Rows[0] - r0) + a * (k.Cols[0] - c0), t1 = -b * (k.Rows[n - 1] - r0) + a * (k.Cols[n - 1] - c0);
-                o[0].Add(r0 - b * t0); o[1].Add(c0 + a * t0); o[2].Add(r0 - b * t1); o[3].Add(c0 + a * t1);
-                o[4].Add(a); o[5].Add(b); o[6].Add(dst);
+                double t0 = -b * (cont.Rows[0] - r0) + a * (cont.Cols[0] - c0), t1 = -b * (cont.Rows[n - 1] - r0) + a * (cont.Cols[n - 1] - c0);
+                values[0].Add(r0 - b * t0); values[1].Add(c0 + a * t0); values[2].Add(r0 - b * t1); values[3].Add(c0 + a * t1);
+                values[4].Add(a); values[5].Add(b); values[6].Add(dst);
             }
-            rowBegin = HMisc.Tup(o[0]); colBegin = HMisc.Tup(o[1]); rowEnd = HMisc.Tup(o[2]); colEnd = HMisc.Tup(o[3]);
-            nr = HMisc.Tup(o[4]); nc = HMisc.Tup(o[5]); dist = HMisc.Tup(o[6]);
+            rowBegin = HMisc.Tup(values[0]); colBegin = HMisc.Tup(values[1]); rowEnd = HMisc.Tup(values[2]); colEnd = HMisc.Tup(values[3]);
+            nr = HMisc.Tup(values[4]); nc = HMisc.Tup(values[5]); dist = HMisc.Tup(values[6]);
         }
 
         /// <summary>Weighted total least squares line: centroid (r0, c0) and unit normal (a, b).</summary>
-        private static void FitLine(Cont k, double[] w, out double r0, out double c0, out double a, out double b)
+        private static void FitLine(Cont cont, double[] w, out double r0, out double c0, out double a, out double b)
         {
             double sw = 0, srr = 0, scc = 0, src = 0;
             r0 = c0 = 0;
-            for (int i = 0; i < w.Length; i++) { sw += w[i]; r0 += w[i] * k.Rows[i]; c0 += w[i] * k.Cols[i]; }
+            for (int i = 0; i < w.Length; i++) { sw += w[i]; r0 += w[i] * cont.Rows[i]; c0 += w[i] * cont.Cols[i]; }
             r0 /= sw; c0 /= sw;
             for (int i = 0; i < w.Length; i++)
             {
-                double dr = k.Rows[i] - r0, dc = k.Cols[i] - c0;
+                double dr = cont.Rows[i] - r0, dc = cont.Cols[i] - c0;
                 srr += w[i] * dr * dr; scc += w[i] * dc * dc; src += w[i] * dr * dc;
             }
             // Direction of the largest spread; the normal is perpendicular to it.
@@ -110,31 +110,31 @@ namespace HalconDotNet
         public HRegion GenRegionContourXld(string mode)
         {
             var res = new HRegion();
-            foreach (var k in Items)
+            foreach (var cont in Items)
             {
                 var g = new Rgn();
-                int n = k.Rows.Length;
+                int n = cont.Rows.Length;
                 for (int i = 0; i < n; i++)
                 {
                     int j = Math.Min(i + 1, n - 1);
-                    double len = HMisc.DistancePp(k.Rows[i], k.Cols[i], k.Rows[j], k.Cols[j]);
+                    double len = HMisc.DistancePp(cont.Rows[i], cont.Cols[i], cont.Rows[j], cont.Cols[j]);
                     for (int s = 0, m = (int)Math.Ceiling(len * 2); s <= m; s++)
                     {
                         double f = m == 0 ? 0 : (double)s / m;
-                        int c = (int)Math.Floor(k.Cols[i] + f * (k.Cols[j] - k.Cols[i]) + 0.5);
-                        g.Runs.Add(new Run((int)Math.Floor(k.Rows[i] + f * (k.Rows[j] - k.Rows[i]) + 0.5), c, c));
+                        int c = (int)Math.Floor(cont.Cols[i] + f * (cont.Cols[j] - cont.Cols[i]) + 0.5);
+                        g.Runs.Add(new Run((int)Math.Floor(cont.Rows[i] + f * (cont.Rows[j] - cont.Rows[i]) + 0.5), c, c));
                     }
                 }
                 if (mode == "filled" && n > 2)
                 {
-                    for (int y = (int)Math.Ceiling(k.Rows.Min()); y <= k.Rows.Max(); y++)
+                    for (int y = (int)Math.Ceiling(cont.Rows.Min()); y <= cont.Rows.Max(); y++)
                     {
                         var xs = new List<double>();
                         for (int i = 0; i < n; i++)
                         {
                             int j = (i + 1) % n;
-                            double ra = k.Rows[i], rb = k.Rows[j];
-                            if ((ra <= y && y < rb) || (rb <= y && y < ra)) xs.Add(k.Cols[i] + (y - ra) * (k.Cols[j] - k.Cols[i]) / (rb - ra));
+                            double ra = cont.Rows[i], rb = cont.Rows[j];
+                            if ((ra <= y && y < rb) || (rb <= y && y < ra)) xs.Add(cont.Cols[i] + (y - ra) * (cont.Cols[j] - cont.Cols[i]) / (rb - ra));
                         }
                         xs.Sort();
                         for (int i = 0; i + 1 < xs.Count; i += 2)
@@ -154,7 +154,7 @@ namespace HalconDotNet
         /// maxShift of the other's line; repeated until nothing joins.</summary>
         public HXLDCont UnionCollinearContoursXld(double maxDistAbs, double maxDistRel, double maxShift, double maxAngle, string mode)
         {
-            var cs = Items.Where(k => k.Rows.Length > 0).Select(k => Enumerable.Range(0, k.Rows.Length).Select(i => new[] { k.Rows[i], k.Cols[i] }).ToList()).ToList();
+            var cs = Items.Where(cont => cont.Rows.Length > 0).Select(cont => Enumerable.Range(0, cont.Rows.Length).Select(i => new[] { cont.Rows[i], cont.Cols[i] }).ToList()).ToList();
             for (bool joined = true; joined;)
             {
                 joined = false;
@@ -202,8 +202,7 @@ namespace HalconDotNet
         /// <summary>Regression line of points: centroid p, unit direction d.</summary>
         private static void Line(List<double[]> pts, out double[] p, out double[] d)
         {
-            var k = ToCont(pts);
-            FitLine(k, Enumerable.Repeat(1.0, pts.Count).ToArray(), out double r0, out double c0, out double a, out double b);
+            FitLine(ToCont(pts), Enumerable.Repeat(1.0, pts.Count).ToArray(), out double r0, out double c0, out double a, out double b);
             p = new[] { r0, c0 };
             d = new[] { b, -a };
         }
@@ -228,8 +227,8 @@ namespace HalconDotNet
             Func<double, double, long> key = (r, c) => ((long)Math.Floor(r / maxDist) << 32) + (long)Math.Floor(c / maxDist) + (1L << 31);
             for (int i = 0; i < pts.Count; i++)
             {
-                long kk = key(pts[i][0], pts[i][1]);
-                if (!grid.TryGetValue(kk, out var l)) grid[kk] = l = new List<int>();
+                long cell = key(pts[i][0], pts[i][1]);
+                if (!grid.TryGetValue(cell, out var l)) grid[cell] = l = new List<int>();
                 l.Add(i);
             }
             var used = new bool[pts.Count];
@@ -244,8 +243,8 @@ namespace HalconDotNet
                     while (true)
                     {
                         var p = chain[chain.Count - 1];
-                        int bi = -1;
-                        double bd = maxDist;
+                        int best = -1;
+                        double bestDist = maxDist;
                         for (int dy = -1; dy <= 1; dy++)
                             for (int dx = -1; dx <= 1; dx++)
                             {
@@ -253,12 +252,12 @@ namespace HalconDotNet
                                 foreach (int i in l)
                                 {
                                     double d = HMisc.DistancePp(p[0], p[1], pts[i][0], pts[i][1]);
-                                    if (!used[i] && d <= bd) { bd = d; bi = i; }
+                                    if (!used[i] && d <= bestDist) { bestDist = d; best = i; }
                                 }
                             }
-                        if (bi < 0) break;
-                        used[bi] = true;
-                        chain.Add(pts[bi]);
+                        if (best < 0) break;
+                        used[best] = true;
+                        chain.Add(pts[best]);
                     }
                     chain.Reverse();
                 }
@@ -343,8 +342,8 @@ namespace HalconDotNet
                             if (l.Count > 1 && prev >= 0)
                                 for (int i = 0; i < l.Count; i++)
                                 {
-                                    int ir = cur / cw - prev / cw, ic = cur % cw - prev % cw, orr = l[i] / cw - cur / cw, oc = l[i] % cw - cur % cw;
-                                    if (ir * oc - ic * orr > 0) pick = i;
+                                    int inR = cur / cw - prev / cw, inC = cur % cw - prev % cw, outR = l[i] / cw - cur / cw, outC = l[i] % cw - cur % cw;
+                                    if (inR * outC - inC * outR > 0) pick = i;
                                 }
                             loop.Add(new[] { cur / cw + r1 - 1.5, cur % cw + c1 - 1.5 });
                             prev = cur;
@@ -433,7 +432,7 @@ namespace HalconDotNet
                     while (true)
                     {
                         int best = -1;
-                        double bc = double.MaxValue;
+                        double bestCost = double.MaxValue;
                         for (int ny = -1; ny <= 1; ny++)
                             for (int nx = -1; nx <= 1; nx++)
                             {
@@ -441,7 +440,7 @@ namespace HalconDotNet
                                 if ((ny == 0 && nx == 0) || yy < 0 || xx < 0 || yy >= h || xx >= w || ny * dr + nx * dc <= 0 || used.Contains(k) || !pts.TryGetValue(k, out var q)) continue;
                                 var p = pts[cur];
                                 double cost = HMisc.DistancePp(p[0], p[1], q[0], q[1]) + (1 - Math.Abs(q[3] * dr + q[4] * dc));
-                                if (cost < bc) { bc = cost; best = k; }
+                                if (cost < bestCost) { bestCost = cost; best = k; }
                             }
                         if (best < 0) break;
                         take(best);
@@ -461,23 +460,23 @@ namespace HalconDotNet
         private static double[] Conv(double[] im, int w, int h, double[] kr, double[] kc)
         {
             int m = kr.Length / 2;
-            var t = new double[w * h];
-            var o = new double[w * h];
+            var alongCols = new double[w * h];
+            var res = new double[w * h];
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
                     double s = 0;
                     for (int i = -m; i <= m; i++) s += kc[i + m] * im[y * w + Math.Min(w - 1, Math.Max(0, x - i))];
-                    t[y * w + x] = s;
+                    alongCols[y * w + x] = s;
                 }
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
                     double s = 0;
-                    for (int i = -m; i <= m; i++) s += kr[i + m] * t[Math.Min(h - 1, Math.Max(0, y - i)) * w + x];
-                    o[y * w + x] = s;
+                    for (int i = -m; i <= m; i++) s += kr[i + m] * alongCols[Math.Min(h - 1, Math.Max(0, y - i)) * w + x];
+                    res[y * w + x] = s;
                 }
-            return o;
+            return res;
         }
 
         private static double Erf(double x)
