@@ -48,7 +48,7 @@ namespace HalconDotNet
         private int _colored;
         private float _width = 1;
         private bool _fill = true;
-        private int _trow, _tcol;
+        private int _textRow, _textCol;
         private PointF? _from;   // the corners of the rectangle DrawRectangle1 draws, in image coordinates
         private PointF _to;
         private bool _drawing, _dragging;
@@ -134,8 +134,8 @@ namespace HalconDotNet
 
         public void SetTposition(int row, int column)
         {
-            _trow = row;
-            _tcol = column;
+            _textRow = row;
+            _textCol = column;
         }
 
         public void WriteString(string stringVal)
@@ -150,7 +150,7 @@ namespace HalconDotNet
 
         private void Add(object obj)
         {
-            _items.Add(new Item { Part = _part, Color = _color, Colored = _colored, Width = _width, Fill = _fill, Obj = obj, Row = _trow, Col = _tcol });
+            _items.Add(new Item { Part = _part, Color = _color, Colored = _colored, Width = _width, Fill = _fill, Obj = obj, Row = _textRow, Col = _textCol });
             _control.Invalidate();
         }
 
@@ -162,8 +162,8 @@ namespace HalconDotNet
         private RectangleF Drawn()
         {
             if (_from == null) return RectangleF.Empty;
-            var a = _from.Value;
-            return RectangleF.FromLTRB(Math.Min(a.X, _to.X), Math.Min(a.Y, _to.Y), Math.Max(a.X, _to.X), Math.Max(a.Y, _to.Y));
+            var from = _from.Value;
+            return RectangleF.FromLTRB(Math.Min(from.X, _to.X), Math.Min(from.Y, _to.Y), Math.Max(from.X, _to.X), Math.Max(from.Y, _to.Y));
         }
 
         private static RectangleF PartOf(RectangleF part, Size size)
@@ -242,9 +242,9 @@ namespace HalconDotNet
                             if (pts.Length > 1) g.DrawLines(pen, pts);
                         }
                     }
-                    else if (it.Obj is double[] l)
+                    else if (it.Obj is double[] line)
                     {
-                        g.DrawLine(pen, X(l[1]), Y(l[0]), X(l[3]), Y(l[2]));
+                        g.DrawLine(pen, X(line[1]), Y(line[0]), X(line[3]), Y(line[2]));
                     }
                     else if (it.Obj is string s)
                     {
