@@ -80,7 +80,7 @@ namespace HalconDotNet
         }
 
         public static HTuple operator +(HTuple t1, HTuple t2) { return Op(t1, t2, '+'); }
-        public static HTuple operator *(HTuple t1, float t2) { return Op(t1, (double)t2, '*'); }
+        public static HTuple operator *(HTuple t1, float t2) { return Op(t1, t2, '*'); }
         public static HTuple operator *(HTuple t1, HTuple t2) { return Op(t1, t2, '*'); }
         public static bool operator <(HTuple t1, int t2) { return Cmp(t1, t2) < 0; }
         public static bool operator >=(HTuple t1, int t2) { return Cmp(t1, t2) >= 0; }
