@@ -250,8 +250,7 @@ namespace Brivono.Common
                                     if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
                                     double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
                                     double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
-                                    bool isSort = SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort;
-                                    if (dis_x + dis_y < disMin && isSort == true)
+                                    if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
                                     {
                                         ref_index = f_k;
                                         disMin = dis_x + dis_y;
@@ -313,8 +312,7 @@ namespace Brivono.Common
                                     if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
 
                                     //需求改正向上排，所以这里与中心行
-                                    int c = maxCountRow;
-                                    for (; c < col_d; c++)
+                                    for (int c = maxCountRow; c < col_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
@@ -415,8 +413,7 @@ namespace Brivono.Common
                                             }
 
                                         }
-                                        int cc = maxCountRow;
-                                        for (int c = cc; c < col_d; c++)
+                                        for (int c = maxCountRow; c < col_d; c++)
                                         {
                                             for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                             {
@@ -489,7 +486,7 @@ namespace Brivono.Common
                                             if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                             {
                                                 disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
-                                                long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX); ;
+                                                long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
                                                 if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                                 {
                                                     if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
@@ -509,8 +506,7 @@ namespace Brivono.Common
 
 
                                         }
-                                        int dd = maxCountRow;
-                                        for (int c = dd; c < col_d; c++)
+                                        for (int c = maxCountRow; c < col_d; c++)
                                         {
                                             for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                             {
@@ -524,7 +520,7 @@ namespace Brivono.Common
                                                 if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
-                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX); ;
+                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
                                                     if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                     {
                                                         if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
@@ -627,8 +623,8 @@ namespace Brivono.Common
                                             {
                                                 double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column);
                                                 double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) * 1.0 % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) * 1.0 % distanceY) / distanceY;
+                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) % distanceX) / distanceX;
+                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) % distanceY) / distanceY;
                                                 // Same two-pass 20% window as the rows below. A
                                                 // same-row neighbour is used only if it is nearer
                                                 // than every qualifying chip in the rows below it.
@@ -714,8 +710,8 @@ namespace Brivono.Common
                                             {
                                                 double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column);
                                                 double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) * 1.0 % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) * 1.0 % distanceY) / distanceY;
+                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
+                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
                                                 if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
@@ -1026,8 +1022,7 @@ namespace Brivono.Common
                                     if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
                                     double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
                                     double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
-                                    bool isSort = SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort;
-                                    if (dis_x + dis_y < disMin && isSort == true)
+                                    if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
                                     {
                                         ref_index = f_k;
                                         disMin = dis_x + dis_y;
@@ -1079,8 +1074,7 @@ namespace Brivono.Common
                                     if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
 
                                     //需求改正向上排，所以这里与中心行
-                                    int c = maxCountRow;
-                                    for (; c < col_d; c++)
+                                    for (int c = maxCountRow; c < col_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
@@ -1159,8 +1153,7 @@ namespace Brivono.Common
                                             }
 
                                         }
-                                        int cc = maxCountRow;
-                                        for (int c = cc; c < col_d; c++)
+                                        for (int c = maxCountRow; c < col_d; c++)
                                         {
                                             for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                             {
@@ -1225,7 +1218,7 @@ namespace Brivono.Common
                                             if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                             {
                                                 disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
-                                                long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX); ;
+                                                long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
                                                 if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                                 {
                                                     if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
@@ -1245,8 +1238,7 @@ namespace Brivono.Common
 
 
                                         }
-                                        int dd = maxCountRow;
-                                        for (int c = dd; c < col_d; c++)
+                                        for (int c = maxCountRow; c < col_d; c++)
                                         {
                                             for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                             {
@@ -1260,7 +1252,7 @@ namespace Brivono.Common
                                                 if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
-                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX); ;
+                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
                                                     if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                     {
                                                         if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
@@ -1358,8 +1350,8 @@ namespace Brivono.Common
                                             {
                                                 double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column);
                                                 double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) * 1.0 % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) * 1.0 % distanceY) / distanceY;
+                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) % distanceX) / distanceX;
+                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) % distanceY) / distanceY;
                                                 if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
@@ -1442,8 +1434,8 @@ namespace Brivono.Common
                                             {
                                                 double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column);
                                                 double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) * 1.0 % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) * 1.0 % distanceY) / distanceY;
+                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
+                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
                                                 if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
@@ -1646,7 +1638,7 @@ namespace Brivono.Common
                                 long doyn = block.Y + 1;
 
 
-                                var Lefts = GetSmall(Leftx, block.Y); ;
+                                var Lefts = GetSmall(Leftx, block.Y);
                                 var Rights = GetSmall(Rightx, block.Y);
                                 var Ups = GetSmall(block.X, upy);
                                 var Downs = GetSmall(block.X, doyn);
