@@ -793,7 +793,7 @@ namespace Brivono.Common
                                     long Leftx = block.X - 1;
                                     long Rightx = block.X + 1;
                                     long upy = block.Y - 1;
-                                    long doyn = block.Y + 1;
+                                    long downy = block.Y + 1;
                                     // Neighbours are found by grid coordinate, not by pixel
                                     // distance. A chip whose neighbour got the same or a skipped
                                     // grid value is not compared.
@@ -853,7 +853,7 @@ namespace Brivono.Common
                                     }
 
 
-                                    var Downs = GetSmall(block.X, doyn);
+                                    var Downs = GetSmall(block.X, downy);
                                     if (Downs != null)
                                     {
 
@@ -1514,7 +1514,7 @@ namespace Brivono.Common
                                     long Leftx = block.X - 1;
                                     long Rightx = block.X + 1;
                                     long upy = block.Y - 1;
-                                    long doyn = block.Y + 1;
+                                    long downy = block.Y + 1;
                                     var Lefts = GetSmall(Leftx, block.Y);
 
                                     if (Lefts != null)
@@ -1562,7 +1562,7 @@ namespace Brivono.Common
                                     }
 
 
-                                    var Downs = GetSmall(block.X, doyn);
+                                    var Downs = GetSmall(block.X, downy);
                                     if (Downs != null)
                                     {
 
@@ -1635,13 +1635,13 @@ namespace Brivono.Common
                                 long Leftx = block.X - 1;
                                 long Rightx = block.X + 1;
                                 long upy = block.Y - 1;
-                                long doyn = block.Y + 1;
+                                long downy = block.Y + 1;
 
 
                                 var Lefts = GetSmall(Leftx, block.Y);
                                 var Rights = GetSmall(Rightx, block.Y);
                                 var Ups = GetSmall(block.X, upy);
-                                var Downs = GetSmall(block.X, doyn);
+                                var Downs = GetSmall(block.X, downy);
                                 // A chip stays doubled when any side is too close; otherwise it is
                                 // graded again without the ShuangBao class.
                                 if (Lefts != null && Rights != null && Ups != null && Downs != null)
@@ -2029,20 +2029,20 @@ namespace Brivono.Common
         /// <returns></returns>
         private SmallInfo GetSmall(long x, long y)
         {
-            SmallInfo r = null;
+            SmallInfo found = null;
 
             for (int i = 1; i <= SmallsByRow.Count; i++)
             {
-                var tq = SmallsByRow[i].SmallInfos.Where(y1 => !y1.IsRepeat && y1.X == x && y1.Y == y).OrderBy(y2 => y2.X);
+                var matches = SmallsByRow[i].SmallInfos.Where(s => !s.IsRepeat && s.X == x && s.Y == y).OrderBy(s => s.X);
 
-                if (tq.Count() > 0)
+                if (matches.Count() > 0)
                 {
-                    r = tq.First();
+                    found = matches.First();
                     break;
                 }
             }
 
-            return r;
+            return found;
         }
 
         /// <summary>
