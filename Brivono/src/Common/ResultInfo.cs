@@ -1716,8 +1716,7 @@ namespace Brivono.Common
             }
 
             string smallInfoStr = "";
-            int index = 0;
-            bool isEmpty = false;
+            int chipCount = 0;
             if (SmallsByRow != null && SmallsByRow.Count > 0)
             {
                 //新版排序，必须加正确的补偿值，经过排序后的整个行数比原来要大
@@ -1728,10 +1727,9 @@ namespace Brivono.Common
                         // Repeat chips are never sent, so the number of records equals the chips
                         // that are not repeats.
                         if (SmallsByRow[i].SmallInfos[k1].IsRepeat) continue;
-                        isEmpty = true;
                         // Records end with CRLF locally and with "|" for the machine, including
                         // after the last record.
-                        string ch = isLocal ? "\r\n" : "|";
+                        string recordEnd = isLocal ? "\r\n" : "|";
                         // Pixel positions are shifted by the product's rectangle offset and
                         // truncated after the offset is added.
                         if (AppCfg.Cfg.saveReport)
@@ -1748,14 +1746,12 @@ namespace Brivono.Common
                         {
                             if (SmallsByRow[i].SmallInfos[k1].ChannelResult.Count > ni)
                             {
-                                string c = (ni != CurrProduct.ChannelCount - 1) ? " " : "";
                                 inlineStr += SmallsByRow[i].SmallInfos[k1].ChannelResult[ni].ToString();
-                                inlineStr += c;
+                                inlineStr += (ni != CurrProduct.ChannelCount - 1) ? " " : "";
                             }
                             else
                             {
-                                string c = (ni != CurrProduct.ChannelCount - 1) ? " " : "";
-                                inlineStr += c;
+                                inlineStr += (ni != CurrProduct.ChannelCount - 1) ? " " : "";
                             }
 
                         }
@@ -1795,8 +1791,8 @@ namespace Brivono.Common
 
                         }
 
-                        sendStr += smallInfoStr + inlineStr + dlInfoStr + aiReTypes + ch;
-                        index++;
+                        sendStr += smallInfoStr + inlineStr + dlInfoStr + aiReTypes + recordEnd;
+                        chipCount++;
                     }
                 }
             }
@@ -1809,27 +1805,24 @@ namespace Brivono.Common
                 //没有小料，则发送空包
                 smallInfoStr = "0 0 0 0 " + this.BigIndex.ToString() + " -1 0 0;";
                 sendStr += smallInfoStr;
-                isEmpty = true;
             }
 
             // The mark chip is appended after all other records with no separator before it. Its
             // position carries no rectangle offset, and its AI list holds only its own defect ID.
             if (SmallMark != null)
             {
-                string smallInfoStr1 = ((int)SmallMark.Column).ToString() + " " + ((int)SmallMark.Row).ToString() + " " + SmallMark.X.ToString() + " " + SmallMark.Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + SmallMark.defectID.ToString() + " 0";
-                string inlineStr1 = " ";
+                string markInfoStr = ((int)SmallMark.Column).ToString() + " " + ((int)SmallMark.Row).ToString() + " " + SmallMark.X.ToString() + " " + SmallMark.Y.ToString() + " " + this.BigIndex.ToString() + " 1 " + SmallMark.defectID.ToString() + " 0";
+                string markInlineStr = " ";
                 for (int ni = 0; ni < CurrProduct.ChannelCount; ni++)
                 {
                     if (SmallMark.ChannelResult.Count > ni)
                     {
-                        string c = (ni != CurrProduct.ChannelCount - 1) ? " " : "";
-                        inlineStr1 += SmallMark.ChannelResult[ni].ToString();
-                        inlineStr1 += c;
+                        markInlineStr += SmallMark.ChannelResult[ni].ToString();
+                        markInlineStr += (ni != CurrProduct.ChannelCount - 1) ? " " : "";
                     }
                     else
                     {
-                        string c = (ni != CurrProduct.ChannelCount - 1) ? " " : "";
-                        inlineStr1 += c;
+                        markInlineStr += (ni != CurrProduct.ChannelCount - 1) ? " " : "";
                     }
 
                 }
@@ -1840,12 +1833,12 @@ namespace Brivono.Common
                     aiReTypes = " [" + SmallMark.defectID.ToString() + "]";
                 }
 
-                sendStr += smallInfoStr1 + inlineStr1 + aiReTypes;
+                sendStr += markInfoStr + markInlineStr + aiReTypes;
             }
 
 
 
-            AppLog.Info("大图：" + this.BigIndex.ToString() + "小料个数：" + index.ToString());
+            AppLog.Info("大图：" + this.BigIndex.ToString() + "小料个数：" + chipCount.ToString());
 
             return sendStr;
 
