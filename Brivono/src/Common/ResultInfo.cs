@@ -1850,26 +1850,25 @@ namespace Brivono.Common
         /// <returns></returns>
         public bool LostChip()
         {
-            bool llError = false;
+            bool isLost = false;
             try
             {
                 HTuple rowCounts = new HTuple();
-                HTuple rowCounts1 = new HTuple();
+                HTuple innerRowCounts = new HTuple();
                 for (int i = 1; i <= SmallsByRow.Count; i++)
                 {
                     rowCounts[i - 1] = SmallsByRow[i].SmallInfos.Count;
-                    rowCounts1[i - 1] = SmallsByRow[i].SmallInfos.Count;
+                    innerRowCounts[i - 1] = SmallsByRow[i].SmallInfos.Count;
                 }
                 //移除最后一行的个数
-                int length = rowCounts1.TupleLength();
+                int length = innerRowCounts.TupleLength();
                 // The first and last rows are dropped, so only inner rows set the expected count.
                 // With one or two rows nothing is left to average.
-                rowCounts1 = rowCounts1.TupleRemove(length - 1);
-                rowCounts1 = rowCounts1.TupleRemove(0);
-                int length1 = rowCounts1.TupleLength();
+                innerRowCounts = innerRowCounts.TupleRemove(length - 1);
+                innerRowCounts = innerRowCounts.TupleRemove(0);
                 //取个数平均值
-                int average = (int)rowCounts1.TupleMean();
-                int max = (int)rowCounts1.TupleMax();
+                int average = (int)innerRowCounts.TupleMean();
+                int max = (int)innerRowCounts.TupleMax();
                 // The check applies only if the inner average is within 5 of the inner maximum.
                 // Rows 40, 41, 42 give an average of 41 and a maximum of 42, so it applies.
                 if (average > max - 5)
@@ -1877,7 +1876,7 @@ namespace Brivono.Common
                     //判断第一行个数及最后一行个数
                     if (rowCounts[0] < average - 2 || rowCounts[rowCounts.TupleLength() - 1] < average - 2)
                     {
-                        llError = true;
+                        isLost = true;
                     }
                 }
             }
@@ -1885,7 +1884,7 @@ namespace Brivono.Common
             {
                 AppLog.Error(ex.ToString());
             }
-            return llError;
+            return isLost;
         }
 
         /// <summary>
