@@ -1920,8 +1920,6 @@ namespace Brivono.Common
                 if (SmallsByRow != null && SmallsByRow.Count > 0)
                 {
                     int Smallcount = 0;
-
-                    long img_Index = 0;
                     for (int i = 1; i <= SmallsByRow.Count; i++)
                     {
                         // Repeat chips are included here, unlike in GetSendStr, so line numbers in
@@ -1940,9 +1938,9 @@ namespace Brivono.Common
                                 // Channel suffix letters come from ASCII: channel 0 is "a", 1 is "b",
                                 // and so on.
                                 Byte[] asciiEncodingByte = new Byte[] { (Byte)(ni + 97) };
-                                String output_aplha = asciiEncoding.GetString(asciiEncodingByte);
+                                String output_alpha = asciiEncoding.GetString(asciiEncodingByte);
 
-                                String output_name = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/" + this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_aplha + ".jpg";
+                                String output_name = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/" + this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_alpha + ".jpg";
                                 // The path is listed for every channel even when no image is written,
                                 // for example for OK chips or with save_ng off.
                                 out_image_names += output_name;
@@ -1958,17 +1956,16 @@ namespace Brivono.Common
                                     // into a folder per defect value.
                                     if (SmallsByRow[i].SmallInfos[k1].defect != DefectType.OK && AppCfg.Cfg.save_ng)
                                     {
-                                        string npy_ng_path = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/"; 
-                                        string out_image_name = this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_aplha + ".jpg";
-                                        if (!Directory.Exists(npy_ng_path))
+                                        string ng_path = AppCfg.Cfg.save_path + "/" + CurrProduct.model + "/" + this.WaferTitle + "/" + ((int)SmallsByRow[i].SmallInfos[k1].defect).ToString() + "/"; 
+                                        string out_image_name = this.WaferTitle + "_" + this.BigIndex.ToString() + "_" + Smallcount.ToString() + "_" + output_alpha + ".jpg";
+                                        if (!Directory.Exists(ng_path))
                                         {
-                                            Directory.CreateDirectory(npy_ng_path);
+                                            Directory.CreateDirectory(ng_path);
                                         }
-                                        SmallsByRow[i].SmallInfos[k1].Imgs[ni].WriteImage("jpg", 0, npy_ng_path + out_image_name);
+                                        SmallsByRow[i].SmallInfos[k1].Imgs[ni].WriteImage("jpg", 0, ng_path + out_image_name);
                                     }
 
                                 }
-                                img_Index++;
                             }
                             sw1.WriteLine(out_image_names);
                             // Smallcount numbers chips across the whole image, repeats included, so
