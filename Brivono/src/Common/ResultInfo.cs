@@ -49,7 +49,7 @@ namespace Brivono.Common
 
         public bool ProcDone { get; set; } = false;
 
-        private static readonly object _Obj = new object();
+        private static readonly object sortStatusLock = new object();
         private int sortStatus = 0;
 
         /// <summary>
@@ -60,14 +60,14 @@ namespace Brivono.Common
         {
             get
             {
-                lock (_Obj)
+                lock (sortStatusLock)
                 {
                     return sortStatus;
                 }
             }
             set
             {
-                lock (_Obj)
+                lock (sortStatusLock)
                 {
                     sortStatus = value;
                 }
