@@ -372,8 +372,8 @@ namespace Brivono.Common
                                         mid_d++;
                                         continue;
                                     }
-                                    bool isFind = true;
-                                    // The first pass (isFind true) accepts only references whose
+                                    bool pitchFilter = true;
+                                    // The first pass (pitchFilter true) accepts only references whose
                                     // offset is within 20% of a whole pitch in both axes. With a
                                     // pitch of 100, an offset of 215 gives 0.15 and is accepted,
                                     // while 250 gives 0.5 and is rejected. If nothing qualifies,
@@ -392,7 +392,7 @@ namespace Brivono.Common
                                             double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
                                             double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
                                             double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
-                                            if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                            if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                             {
                                                 disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
                                                 long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
@@ -424,7 +424,7 @@ namespace Brivono.Common
                                                 double dis_abs_y = Math.Abs(dis_y);
                                                 double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                 double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
                                                     long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
@@ -448,7 +448,7 @@ namespace Brivono.Common
                                         // The loop ends as soon as the chip has a position. In the
                                         // second pass any non-repeat reference qualifies.
                                         if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
-                                        isFind = false;
+                                        pitchFilter = false;
                                     }
 
                                 }
@@ -467,7 +467,7 @@ namespace Brivono.Common
                                         id_d--;
                                         continue;
                                     }
-                                    bool isFind = true;
+                                    bool pitchFilter = true;
                                     while (true)
                                     {
                                         double disMin = 999999999;
@@ -483,7 +483,7 @@ namespace Brivono.Common
                                             // the Math.Pow form used for the rows-above
                                             // candidates, so the two are compared on the same
                                             // scale.
-                                            if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                            if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                             {
                                                 disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
                                                 long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
@@ -517,7 +517,7 @@ namespace Brivono.Common
                                                 double dis_abs_y = Math.Abs(dis_y);
                                                 double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                 double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
                                                     long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
@@ -540,7 +540,7 @@ namespace Brivono.Common
                                         }
 
                                         if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
-                                        isFind = false;
+                                        pitchFilter = false;
                                     }
 
                                 }
@@ -612,7 +612,7 @@ namespace Brivono.Common
                                             mid_d++;
                                             continue;
                                         }
-                                        bool isFind = true;
+                                        bool pitchFilter = true;
                                         while (true)
                                         {
                                             // This reuses the outer disMin, which resets the seed
@@ -628,7 +628,7 @@ namespace Brivono.Common
                                                 // Same two-pass 20% window as the rows below. A
                                                 // same-row neighbour is used only if it is nearer
                                                 // than every qualifying chip in the rows below it.
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
                                                     long xVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
@@ -661,7 +661,7 @@ namespace Brivono.Common
                                                     double dis_abs_y = Math.Abs(dis_y);
                                                     double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                     double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                     {
                                                         disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
                                                         long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
@@ -685,7 +685,7 @@ namespace Brivono.Common
                                             }
 
                                             if (SmallsByRow[row_i].SmallInfos[mid_d].IsSort) break;
-                                            isFind = false;
+                                            pitchFilter = false;
                                         }
                                     }
                                     mid_d++;
@@ -701,7 +701,7 @@ namespace Brivono.Common
                                             mid_d1--;
                                             continue;
                                         }
-                                        bool isFind = true;
+                                        bool pitchFilter = true;
                                         while (true)
                                         {
                                             disMin = 999999999;
@@ -712,7 +712,7 @@ namespace Brivono.Common
                                                 double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
                                                 double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
                                                 double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
                                                     long xVal =
@@ -747,7 +747,7 @@ namespace Brivono.Common
                                                     double dis_abs_y = Math.Abs(dis_y);
                                                     double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                     double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                     {
                                                         disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
                                                         long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
@@ -769,7 +769,7 @@ namespace Brivono.Common
                                                 }
                                             }
                                             if (SmallsByRow[row_i].SmallInfos[mid_d1].IsSort) break;
-                                            isFind = false;
+                                            pitchFilter = false;
                                         }
 
                                     }
@@ -1122,7 +1122,7 @@ namespace Brivono.Common
                                         mid_d++;
                                         continue;
                                     }
-                                    bool isFind = true;
+                                    bool pitchFilter = true;
                                     while (true)
                                     {
                                         double disMin = 999999999;
@@ -1132,7 +1132,7 @@ namespace Brivono.Common
                                             double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
                                             double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
                                             double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
-                                            if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                            if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                             {
                                                 disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
                                                 long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
@@ -1164,7 +1164,7 @@ namespace Brivono.Common
                                                 double dis_abs_y = Math.Abs(dis_y);
                                                 double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                 double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
                                                     long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
@@ -1186,7 +1186,7 @@ namespace Brivono.Common
                                             }
                                         }
                                         if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
-                                        isFind = false;
+                                        pitchFilter = false;
                                     }
 
                                 }
@@ -1203,7 +1203,7 @@ namespace Brivono.Common
                                         id_d--;
                                         continue;
                                     }
-                                    bool isFind = true;
+                                    bool pitchFilter = true;
                                     while (true)
                                     {
                                         double disMin = 999999999;
@@ -1215,7 +1215,7 @@ namespace Brivono.Common
                                             double ref_abs_y = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
                                             double ref_mod_x = (ref_abs_x % distanceX) / distanceX;
                                             double ref_mod_y = (ref_abs_y % distanceY) / distanceY;
-                                            if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                            if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                             {
                                                 disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
                                                 long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
@@ -1249,7 +1249,7 @@ namespace Brivono.Common
                                                 double dis_abs_y = Math.Abs(dis_y);
                                                 double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                 double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
                                                     long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
@@ -1272,7 +1272,7 @@ namespace Brivono.Common
                                         }
 
                                         if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
-                                        isFind = false;
+                                        pitchFilter = false;
                                     }
 
                                 }
@@ -1342,7 +1342,7 @@ namespace Brivono.Common
                                             mid_d++;
                                             continue;
                                         }
-                                        bool isFind = true;
+                                        bool pitchFilter = true;
                                         while (true)
                                         {
                                             disMin = 999999999;
@@ -1352,7 +1352,7 @@ namespace Brivono.Common
                                                 double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row);
                                                 double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) % distanceX) / distanceX;
                                                 double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) % distanceY) / distanceY;
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
                                                     long xVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
@@ -1385,7 +1385,7 @@ namespace Brivono.Common
                                                     double dis_abs_y = Math.Abs(dis_y);
                                                     double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                     double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                     {
                                                         disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
                                                         long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
@@ -1409,7 +1409,7 @@ namespace Brivono.Common
                                             }
 
                                             if (SmallsByRow[row_i].SmallInfos[mid_d].IsSort) break;
-                                            isFind = false;
+                                            pitchFilter = false;
                                         }
                                     }
                                     mid_d++;
@@ -1425,7 +1425,7 @@ namespace Brivono.Common
                                             mid_d1--;
                                             continue;
                                         }
-                                        bool isFind = true;
+                                        bool pitchFilter = true;
                                         while (true)
                                         {
                                             disMin = 999999999;
@@ -1436,7 +1436,7 @@ namespace Brivono.Common
                                                 double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
                                                 double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
                                                 double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!isFind || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                                 {
                                                     disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
                                                     long xVal =
@@ -1471,7 +1471,7 @@ namespace Brivono.Common
                                                     double dis_abs_y = Math.Abs(dis_y);
                                                     double mod_x = (dis_abs_x % distanceX) / distanceX;
                                                     double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!isFind || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                                     {
                                                         disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
                                                         long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
@@ -1493,7 +1493,7 @@ namespace Brivono.Common
                                                 }
                                             }
                                             if (SmallsByRow[row_i].SmallInfos[mid_d1].IsSort) break;
-                                            isFind = false;
+                                            pitchFilter = false;
                                         }
 
                                     }
