@@ -337,7 +337,7 @@ namespace Brivono.Common
         /// </summary>
         public void SortDefectLevel()
         {
-            int loc = CurrProduct.OKClassID();
+            int classID = CurrProduct.OKClassID();
             if (AllDefectLevel.Count > 0)
             {
                 List<int> AllLevels = new List<int>();
@@ -366,14 +366,14 @@ namespace Brivono.Common
                 {
                     // This fallback cannot be reached in practice, because a non-empty
                     // AllDefectLevel always adds at least one level.
-                    DLInfo = new DefectLevelInfo(1, loc, 0, 0, "0", 0);
+                    DLInfo = new DefectLevelInfo(1, classID, 0, 0, "0", 0);
                 }
             }
             else
             {
                 // With no depth-map levels, DLInfo becomes a placeholder with ID 1 that points at
                 // the OK class, level 0 and channel 0.
-                DLInfo = new DefectLevelInfo(1, loc, 0, 0, "0", 0);
+                DLInfo = new DefectLevelInfo(1, classID, 0, 0, "0", 0);
             }
         }
 
@@ -382,7 +382,7 @@ namespace Brivono.Common
         /// </summary>
         public void SortNGLevel(bool reduce = false)
         {
-            int loc = CurrProduct.OKClassID();
+            int classID = CurrProduct.OKClassID();
                 List<int> AllLevels = new List<int>();
             if (DefectLst.Count > 0)
             {
@@ -425,20 +425,20 @@ namespace Brivono.Common
                     // Sorted ascending, so the class with the smallest NGLevel wins, and a smaller
                     // NGLevel number means a more severe grade. Example: NGLevels {3, 1, 2} give
                     // the class whose NGLevel is 1.
-                    loc = CurrProduct.GetDefectByLevel(AllLevels[0]).ID;
+                    classID = CurrProduct.GetDefectByLevel(AllLevels[0]).ID;
                 }
                 else
                 {
-                    loc = CurrProduct.OKClassID();
+                    classID = CurrProduct.OKClassID();
                 }
             }
 
             // NLevels always receives the list built here, so when DefectLst is empty it becomes a
             // new empty list rather than keeping its earlier contents.
             NLevels = AllLevels;
-            // With an empty DefectLst, loc keeps the OK class ID read at the top, so the piece is
+            // With an empty DefectLst, classID keeps the OK class ID read at the top, so the piece is
             // graded OK.
-            defectID = loc;
+            defectID = classID;
         }
     }
 
@@ -526,9 +526,8 @@ namespace Brivono.Common
         public override string ToString()
         {
             var Area = Math.Round(area, 0);
-            var Area_Rate = area_rate;
             var Circularity = Math.Round(circularity, 2);
-            return "面积：" + Area.ToString() + ",面积比例:" + Area_Rate.ToString() + "%,个数:" + num.ToString() + ",圆度:" + Circularity.ToString() + ",宽:" + width.ToString() + ",高:" + height.ToString() + ",圆满度:" + roundness.ToString() + ",紧密度:" + compactness.ToString() + "空洞个数:" + holenum.ToString() + ",空洞面积:" + holearea.ToString() + ",凸度:" + convexty.ToString() + ",矩形度:" + rectangularity.ToString() + ",矩形长度:" + rect2_len1.ToString() + ",矩形宽度:" + rect2_len2.ToString() + ",长宽比:" + rect2_rate.ToString()+ ",灰度:" + grayvalue.ToString();
+            return "面积：" + Area.ToString() + ",面积比例:" + area_rate.ToString() + "%,个数:" + num.ToString() + ",圆度:" + Circularity.ToString() + ",宽:" + width.ToString() + ",高:" + height.ToString() + ",圆满度:" + roundness.ToString() + ",紧密度:" + compactness.ToString() + "空洞个数:" + holenum.ToString() + ",空洞面积:" + holearea.ToString() + ",凸度:" + convexty.ToString() + ",矩形度:" + rectangularity.ToString() + ",矩形长度:" + rect2_len1.ToString() + ",矩形宽度:" + rect2_len2.ToString() + ",长宽比:" + rect2_rate.ToString()+ ",灰度:" + grayvalue.ToString();
         }
 
         public void CalFeatures()
@@ -567,22 +566,21 @@ namespace Brivono.Common
                 this.rect2_len2 = Math.Round((double)retVal[9], 2);
                 // When rect2_len2 is 0 (a degenerate region), this double division gives Infinity
                 // or NaN and does not throw. Example: 12 / 4 gives 3.
-                this.rect2_rate = Math.Round((double)this.rect2_len1 / this.rect2_len2, 2);
+                this.rect2_rate = Math.Round(this.rect2_len1 / this.rect2_len2, 2);
                 this.holenum = Math.Round((double)retVal[10], 2);
                 this.holearea = Math.Round((double)retVal[11], 2);
                 this.dis_dev = Math.Round((double)retVal[12], 2);
 
-                double length1, length2, CR, angle, rect2_ASLength;
+                double row, column, phi, length1, length2;
 
-                // Only the orientation CR is used from this call. The other outputs are discarded.
-                hRegion.SmallestRectangle2(out length1, out length2, out CR, out angle, out rect2_ASLength);
+                // Only the orientation phi is used from this call. The other outputs are discarded.
+                hRegion.SmallestRectangle2(out row, out column, out phi, out length1, out length2);
 
                 // This is the angle between the rectangle's main axis and the vertical, in
-                // radians, then converted to degrees. Example: CR = 0 gives 90°, and CR = ±π/2
+                // radians, then converted to degrees. Example: phi = 0 gives 90°, and phi = ±π/2
                 // gives 0°.
-                var dAngle = Math.PI / 2 - Math.Abs(CR);
-                HTuple dAngle1 = new HTuple(dAngle);
-                this.dif_angle = dAngle1.TupleDeg();
+                var dAngle = Math.PI / 2 - Math.Abs(phi);
+                this.dif_angle = new HTuple(dAngle).TupleDeg();
             }
         }
 
@@ -622,9 +620,8 @@ namespace Brivono.Common
         public override string ToString()
         {
             var Area = Math.Round(area, 0);
-            var Area_Rate = area_rate;
             var Circularity = Math.Round(circularity, 2);
-            return "面积：" + Area.ToString() + ",面积比例:" + Area_Rate.ToString() + "%,个数:" + num.ToString() + ",圆度:" + Circularity.ToString() + ",宽:" + width.ToString() + ",高:" + height.ToString() + ",圆满度:" + roundness.ToString() + ",紧密度:" + compactness.ToString() + "空洞个数:" + holenum.ToString() + ",空洞面积:" + holearea.ToString() + ",凸度:" + convexty.ToString() + ",矩形度:" + rectangularity.ToString() + ",矩形长度:" + rect2_len1.ToString() + ",矩形宽度:" + rect2_len2.ToString() + ",长宽比:" + rect2_rate.ToString()+ ",灰度:" + grayvalue.ToString();
+            return "面积：" + Area.ToString() + ",面积比例:" + area_rate.ToString() + "%,个数:" + num.ToString() + ",圆度:" + Circularity.ToString() + ",宽:" + width.ToString() + ",高:" + height.ToString() + ",圆满度:" + roundness.ToString() + ",紧密度:" + compactness.ToString() + "空洞个数:" + holenum.ToString() + ",空洞面积:" + holearea.ToString() + ",凸度:" + convexty.ToString() + ",矩形度:" + rectangularity.ToString() + ",矩形长度:" + rect2_len1.ToString() + ",矩形宽度:" + rect2_len2.ToString() + ",长宽比:" + rect2_rate.ToString()+ ",灰度:" + grayvalue.ToString();
         }
 
         public void CalFeatures()
@@ -659,19 +656,18 @@ namespace Brivono.Common
                 this.rect2_len2 = Math.Round((double)retVal[9], 2);
                 // This uses the same ratio rule as FlawInfo. A zero rect2_len2 gives Infinity or
                 // NaN.
-                this.rect2_rate = Math.Round((double)this.rect2_len1 / this.rect2_len2, 2);
+                this.rect2_rate = Math.Round(this.rect2_len1 / this.rect2_len2, 2);
                 this.holenum = Math.Round((double)retVal[10], 2);
                 this.holearea = Math.Round((double)retVal[11], 2);
                 this.dis_dev = Math.Round((double)retVal[12], 2);
 
-                double length1, length2, CR, angle, rect2_ASLength;
+                double row, column, phi, length1, length2;
 
-                hRegion.SmallestRectangle2(out length1, out length2, out CR, out angle, out rect2_ASLength);
+                hRegion.SmallestRectangle2(out row, out column, out phi, out length1, out length2);
 
-                // Degrees between the main axis and the vertical. Example: CR = π/4 gives 45.
-                var dAngle = Math.PI / 2 - Math.Abs(CR);
-                HTuple dAngle1 = new HTuple(dAngle);
-                this.dif_angle = dAngle1.TupleDeg();
+                // Degrees between the main axis and the vertical. Example: phi = π/4 gives 45.
+                var dAngle = Math.PI / 2 - Math.Abs(phi);
+                this.dif_angle = new HTuple(dAngle).TupleDeg();
             }
         }
 
