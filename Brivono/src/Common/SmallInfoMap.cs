@@ -67,7 +67,7 @@ namespace Brivono.Common
             try
             {
                 DefectTool tool = new DefectTool();
-                int mc = Product.model_channel - 1;
+                int modelChannel = Product.model_channel - 1;
                 foreach (SmallInfo s in SmallInfos)
                 {
                     if (s.IsRepeat)
@@ -83,9 +83,9 @@ namespace Brivono.Common
                         t.ModelRow = Product.RegionModelRows[c];
                         t.ModelCol = Product.RegionModelCols[c];
                         t.ModelAngle = Product.RegionModelAngles[c];
-                        t.MatchRow = s.Row + t.ModelRow - Product.RegionModelRows[mc] + RowOffset[c];
-                        t.MatchCol = s.Column + t.ModelCol - Product.RegionModelCols[mc] + ColOffset[c];
-                        t.MatchAngle = s.Angle + t.ModelAngle - Product.RegionModelAngles[mc] + AngleOffset[c];
+                        t.MatchRow = s.Row + t.ModelRow - Product.RegionModelRows[modelChannel] + RowOffset[c];
+                        t.MatchCol = s.Column + t.ModelCol - Product.RegionModelCols[modelChannel] + ColOffset[c];
+                        t.MatchAngle = s.Angle + t.ModelAngle - Product.RegionModelAngles[modelChannel] + AngleOffset[c];
                         HHomMat2D homMat = new HHomMat2D();
                         homMat.VectorAngleToRigid(t.ModelRow, t.ModelCol, t.ModelAngle, t.MatchRow, t.MatchCol, t.MatchAngle);
                         List<HRegion> trans = new List<HRegion>();
