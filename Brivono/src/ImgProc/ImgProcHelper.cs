@@ -15,18 +15,18 @@ namespace Brivono.ImgProc
         /// <param name="sAssembleName">程序集名称</param>
         public static IImgProc CreateProcByName(string sClassName, string sAssembleName = null)
         {
-            IImgProc p = null;
+            IImgProc proc = null;
             try
             {
                 // Type.GetType with no assembly-qualified name searches only the calling assembly
                 // and mscorlib, so a type in another assembly needs sAssembleName.
                 Type type = Type.GetType(sAssembleName == null ? sClassName : sClassName + ", " + sAssembleName, true);
-                object obj = Activator.CreateInstance(type);
-                if (obj != null)
+                object instance = Activator.CreateInstance(type);
+                if (instance != null)
                 {
-                    if (obj is IImgProc)
+                    if (instance is IImgProc)
                     {
-                        p = (IImgProc)obj;
+                        proc = (IImgProc)instance;
                     }
                 }
             }
@@ -34,7 +34,7 @@ namespace Brivono.ImgProc
             {
                 AppLog.Error(ex.ToString());
             }
-            return p;
+            return proc;
         }
     }
 }
