@@ -14,8 +14,8 @@ namespace Brivono.ImgProc
     {
         public ImgProc001() : base() { }
 
-        private ModelTool _TModel = null;
-        private DefectTool _TDefect = null;
+        private ModelTool _modelTool = null;
+        private DefectTool _defectTool = null;
         string modelPath = "";
         ProductInfo newProduct;
         int cvWidth = 0;
@@ -25,10 +25,10 @@ namespace Brivono.ImgProc
             base.Init();
             bool result = true;
 
-            _TModel = new ModelTool();
-            result &= _TModel.InitFiles();
+            _modelTool = new ModelTool();
+            result &= _modelTool.InitFiles();
 
-            _TDefect = new DefectTool();
+            _defectTool = new DefectTool();
             // The model folder comes from CDP.CurrProduct, while DoProcess uses the product passed
             // in here. The two products can differ.
             modelPath = CDP.CurrProduct.id + "/";
@@ -80,16 +80,16 @@ namespace Brivono.ImgProc
                         List<HRegion> list = new List<HRegion>();
                         for (Int32 i = 0; i < newProduct.MulRegions[j].Count; i++)
                         {
-                            HRegion tm = null;
+                            HRegion region = null;
                             if (File.Exists(modelPath + "region_" + j + "_" + newProduct.MulRegions[j][i].id + ".tif"))
                             {
-                                tm = new HRegion();
-                                tm.Dispose();
-                                tm.ReadRegion(modelPath + "region_" + j + "_" + newProduct.MulRegions[j][i].id + ".tif");
+                                region = new HRegion();
+                                region.Dispose();
+                                region.ReadRegion(modelPath + "region_" + j + "_" + newProduct.MulRegions[j][i].id + ".tif");
                             }
                             // A null is added even when the file is missing, so list indices stay
                             // aligned with MulRegions[j].
-                            list.Add(tm);
+                            list.Add(region);
                         }
                         mulregion.Add(list);
                     }
@@ -101,8 +101,7 @@ namespace Brivono.ImgProc
                         HShapeModel pattern = null;
                         var encoding = new System.Text.ASCIIEncoding();
                         // Channel j maps to the letter 'a'+j, so channel 0 reads small_a.shm.
-                        byte[] byteArray = new byte[] { (byte)(97 + j) };
-                        listStrIndex.Add(encoding.GetString(byteArray));
+                        listStrIndex.Add(encoding.GetString(new byte[] { (byte)(97 + j) }));
                         string filename = newProduct.id + "/small_" + listStrIndex[j] + ".shm";
                         if (File.Exists(filename))
                         {
@@ -116,7 +115,6 @@ namespace Brivono.ImgProc
                     HTuple rows = result.Rows, cols = result.Cols, angs = result.Angles, scores = result.Scores;
 
                     TimeCount tc = new TimeCount();
-                    tc.Reset();
                     int count = rows.TupleLength();
                     AppLog.Debug("BigIndex:" + result.BigIndex + "，切割耗时：" + tc.GetTime());
                     if (count > 0)
@@ -125,10 +123,10 @@ namespace Brivono.ImgProc
 
                         //全图匹配都会出现一个模板区域的移位现象，这里加上一个ROI的偏移量。
                         //生成圆心点
-                        HTuple retw = HTuple.TupleGenConst(count, cvWidth / 2);
-                        HTuple reth = HTuple.TupleGenConst(count, cvHeight / 2);
-                        rows += reth;
-                        cols += retw;
+                        HTuple halfWidths = HTuple.TupleGenConst(count, cvWidth / 2);
+                        HTuple halfHeights = HTuple.TupleGenConst(count, cvHeight / 2);
+                        rows += halfHeights;
+                        cols += halfWidths;
                         // Angles are reset to 0 and every score is fixed at 0.96, replacing the
                         // values from the match.
                         angs = HTuple.TupleGenConst(count, 0.0);
@@ -179,12 +177,12 @@ namespace Brivono.ImgProc
                         // sets ProcDone, this loop never ends.
                         while (true)
                         {
-                            bool proced = true;
+                            bool allDone = true;
                             foreach (var item in result.SmallsByRow.Values)
                             {
-                                proced = proced && item.ProcDone;
+                                allDone = allDone && item.ProcDone;
                             }
-                            if (proced)
+                            if (allDone)
                                 break;
                             Thread.Sleep(1);
                         }
