@@ -31,11 +31,11 @@ namespace Brivono.ImgProc
         {
             try
             {
-                HTuple SortRows = Row.TupleSortIndex();
-                HTuple Rows = Row.TupleSelect(SortRows);
-                HTuple Cols = Col.TupleSelect(SortRows);
-                HTuple Angles = Angle.TupleSelect(SortRows);
-                HTuple Scors = Scor.TupleSelect(SortRows);
+                HTuple rowOrder = Row.TupleSortIndex();
+                HTuple Rows = Row.TupleSelect(rowOrder);
+                HTuple Cols = Col.TupleSelect(rowOrder);
+                HTuple Angles = Angle.TupleSelect(rowOrder);
+                HTuple Scors = Scor.TupleSelect(rowOrder);
                 int MatchN = Row.TupleLength();
                 int rowN = 0;//集合中的行下标
 
@@ -64,17 +64,17 @@ namespace Brivono.ImgProc
                     if (i < MatchN - 1)
                     {
                         //行高度差>DistanceY /2 分行处理（或者直接寻找Col最小？这种简单，但有可能出现曲线）
-                        HTuple disY = new HTuple();
-                        HTuple fittedRow = new HTuple();
+                        HTuple disY;
+                        HTuple lineDisY = new HTuple();
                         HOperatorSet.TupleAbs(Rows.TupleSelect(i) - Rows.TupleSelect(i + 1), out disY);
                         // With only one or two points, a line fit has too few samples. Splitting
                         // then falls back to the plain row gap between consecutive sorted matches.
                         if (trows.TupleLength() > 2)
                         {
-                            HXLDCont cosXLD = new HXLDCont();
-                            cosXLD.GenContourPolygonXld(trows, tcols);
+                            HXLDCont rowXld = new HXLDCont();
+                            rowXld.GenContourPolygonXld(trows, tcols);
                             HTuple rowBegin, colBegin, rowEnd, colEnd, nr, nc, dist;
-                            cosXLD.FitLineContourXld("tukey", -1, 0, 5, 2, out rowBegin, out colBegin, out rowEnd, out colEnd,
+                            rowXld.FitLineContourXld("tukey", -1, 0, 5, 2, out rowBegin, out colBegin, out rowEnd, out colEnd,
                                 out nr, out nc, out dist);
                             //计算直线上的Y偏差
                             HTuple SRow, SCol, isP;
@@ -84,12 +84,12 @@ namespace Brivono.ImgProc
                             // the same result.
                             HOperatorSet.IntersectionLines(rowBegin, colBegin, rowEnd, colEnd, Rows.TupleSelect(i + 1), Cols.TupleSelect(i + 1),
                                                         Rows.TupleSelect(i + 1) - 250, Cols.TupleSelect(i + 1), out SRow, out SCol, out isP);
-                            HOperatorSet.TupleAbs(Rows.TupleSelect(i + 1) - SRow, out fittedRow);
+                            HOperatorSet.TupleAbs(Rows.TupleSelect(i + 1) - SRow, out lineDisY);
                             // The Y deviation is measured from the fitted line, not from the
                             // previous point, so a slowly sloping or curved row is not split. A
                             // new row starts when the next point lies more than DistanceY *
                             // DisRate off the line.
-                            if (fittedRow.TupleLength() > 0 && (double)fittedRow > DistanceY * newProduct.DisRate)
+                            if (lineDisY.TupleLength() > 0 && (double)lineDisY > DistanceY * newProduct.DisRate)
                             {
                                 // Points collected for a row are in Row order. Re-sorting them by
                                 // column gives each row a left-to-right order, which the neighbour
@@ -118,9 +118,9 @@ namespace Brivono.ImgProc
                                         sinfo.Rect.Dispose();
                                         sinfo.Rect.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
                                             newProduct.WaferWidth / 2, newProduct.WaferHeight / 2);
-                                        HRegion downReg = new HRegion();
-                                        downReg.GenEmptyRegion();
-                                        downReg.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
+                                        HRegion cropRect = new HRegion();
+                                        cropRect.GenEmptyRegion();
+                                        cropRect.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
                                             newProduct.CropWidth / 2, newProduct.CropHeight / 2);
                                         // One crop is taken per channel, and null is kept for
                                         // channels without an image or whose crop fails, so
@@ -132,7 +132,7 @@ namespace Brivono.ImgProc
                                             {
                                                 if (result.Imgs[imgIndex]!=null)
                                                 {
-                                                    HImage reduced = result.Imgs[imgIndex].ReduceDomain(downReg);
+                                                    HImage reduced = result.Imgs[imgIndex].ReduceDomain(cropRect);
                                                     sinfo.Imgs.Add(reduced.CropDomain());
                                                     reduced.Dispose();
                                                 }
@@ -146,7 +146,7 @@ namespace Brivono.ImgProc
                                                 sinfo.Imgs.Add(null);
                                             }
                                         }
-                                        downReg.Dispose();
+                                        cropRect.Dispose();
                                     }
                                     cmap.SmallInfos.Add(sinfo);
                                 }
@@ -180,7 +180,7 @@ namespace Brivono.ImgProc
                                 tpangles = new HTuple();
                                 tpscor = new HTuple();
                             }
-                            cosXLD.Dispose(); cosXLD = null;
+                            rowXld.Dispose(); rowXld = null;
                         }
                         else
                         {
@@ -211,15 +211,15 @@ namespace Brivono.ImgProc
                                         sinfo.Rect.Dispose();
                                         sinfo.Rect.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
                                             newProduct.WaferWidth / 2, newProduct.WaferHeight / 2);
-                                        HRegion downReg = new HRegion();
-                                        downReg.GenEmptyRegion();
-                                        downReg.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
+                                        HRegion cropRect = new HRegion();
+                                        cropRect.GenEmptyRegion();
+                                        cropRect.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
                                             newProduct.CropWidth / 2, newProduct.CropHeight / 2);
                                         for (int imgIndex = 0; imgIndex < newProduct.ChannelCount; imgIndex++)
                                         {
                                             if (result.Imgs[imgIndex] != null)
                                             {
-                                                HImage reduced = result.Imgs[imgIndex].ReduceDomain(downReg);
+                                                HImage reduced = result.Imgs[imgIndex].ReduceDomain(cropRect);
                                                 sinfo.Imgs.Add(reduced.CropDomain());
                                                 reduced.Dispose();
                                             }
@@ -228,7 +228,7 @@ namespace Brivono.ImgProc
                                                 sinfo.Imgs.Add(null);
                                             }
                                         }
-                                        downReg.Dispose();
+                                        cropRect.Dispose();
                                     }
                                     cmap.SmallInfos.Add(sinfo);
                                 }
@@ -252,7 +252,7 @@ namespace Brivono.ImgProc
                             }
                         }
                         disY.Dispose(); disY = null;
-                        fittedRow.Dispose(); fittedRow = null;
+                        lineDisY.Dispose(); lineDisY = null;
                     }
                     else//已经遍历到最后一个
                     {
@@ -277,15 +277,15 @@ namespace Brivono.ImgProc
                                 sinfo.Rect.Dispose();
                                 sinfo.Rect.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
                                     newProduct.WaferWidth / 2, newProduct.WaferHeight / 2);
-                                HRegion downReg = new HRegion();
-                                downReg.GenEmptyRegion();
-                                downReg.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
+                                HRegion cropRect = new HRegion();
+                                cropRect.GenEmptyRegion();
+                                cropRect.GenRectangle2(sinfo.Row + newProduct.RectOffRow, sinfo.Column + newProduct.RectOffCol, sinfo.Angle,
                                     newProduct.CropWidth / 2, newProduct.CropHeight / 2);
                                 for (int imgIndex = 0; imgIndex < newProduct.ChannelCount; imgIndex++)
                                 {                                    
                                     if (result.Imgs[imgIndex]!=null)
                                     {
-                                        HImage reduced = result.Imgs[imgIndex].ReduceDomain(downReg);
+                                        HImage reduced = result.Imgs[imgIndex].ReduceDomain(cropRect);
                                         sinfo.Imgs.Add(reduced.CropDomain());
                                         reduced.Dispose();
                                     }
@@ -294,7 +294,7 @@ namespace Brivono.ImgProc
                                         sinfo.Imgs.Add(null);
                                     }
                                 }
-                                downReg.Dispose();
+                                cropRect.Dispose();
                             }
                             cmap.SmallInfos.Add(sinfo);
                         }
@@ -315,12 +315,12 @@ namespace Brivono.ImgProc
                     {
                         if (!result.SmallsByRow[k].SmallInfos[j].IsRepeat)
                         {
-                            double tx = result.SmallsByRow[k].SmallInfos[j].Column;
-                            double ttx = result.SmallsByRow[k].SmallInfos[j + 1].Column;
-                            double ty = result.SmallsByRow[k].SmallInfos[j].Row;
-                            double tty = result.SmallsByRow[k].SmallInfos[j + 1].Row;
-                            double disx = Math.Abs(tx - ttx);
-                            double disy = Math.Abs(ty - tty);
+                            double x = result.SmallsByRow[k].SmallInfos[j].Column;
+                            double nextX = result.SmallsByRow[k].SmallInfos[j + 1].Column;
+                            double y = result.SmallsByRow[k].SmallInfos[j].Row;
+                            double nextY = result.SmallsByRow[k].SmallInfos[j + 1].Row;
+                            double disx = Math.Abs(x - nextX);
+                            double disy = Math.Abs(y - nextY);
                             if (disx < newProduct.DistanceX * 0.6 && disy < newProduct.DistanceY * 0.6)
                             {
                                 result.SmallsByRow[k].SmallInfos[j + 1].IsRepeat = true;
@@ -328,7 +328,7 @@ namespace Brivono.ImgProc
                         }
 
                     }
-                    List<int> tmpl = new List<int>();
+                    List<int> edgeDies = new List<int>();
                     for (int i = 0; i < result.SmallsByRow[k].SmallInfos.Count; i++)
                     {
                         if (!result.SmallsByRow[k].SmallInfos[i].IsRepeat)
@@ -340,7 +340,7 @@ namespace Brivono.ImgProc
                             double s2 = newProduct.ShmHeight - (result.SmallsByRow[k].SmallInfos[i].Row + newProduct.RectOffRow);//计算某个点到下边的距离
                             double s3 = result.SmallsByRow[k].SmallInfos[i].Column + newProduct.RectOffCol;
                             double s4 = (newProduct.ShmWidth) - (result.SmallsByRow[k].SmallInfos[i].Column + newProduct.RectOffCol);
-                            // hinf, vinf and tmpl are computed but not read afterwards.
+                            // hinf, vinf and edgeDies are computed but not read afterwards.
                             double hinf = (newProduct.DistanceX - newProduct.WaferWidth) / 2;
                             double vinf = (newProduct.DistanceY - newProduct.WaferHeight) / 2;
                             // A die whose half-size rectangle would cross an image edge is treated
@@ -352,7 +352,7 @@ namespace Brivono.ImgProc
                             || s4 < newProduct.WaferWidth / 2)
                             {
                                 result.SmallsByRow[k].SmallInfos[i].IsRepeat = true;
-                                tmpl.Add(i);
+                                edgeDies.Add(i);
                             }
                         }
                     }
@@ -363,9 +363,9 @@ namespace Brivono.ImgProc
                     List<double> ModelRowOffs = new List<double>();
                     List<double> ModelColOffs = new List<double>();
                     List<double> ModelAngleOffs = new List<double>();
-                    List<List<double>> tmpRowOffsets = new List<List<double>>();
-                    List<List<double>> tmpColOffsets = new List<List<double>>();
-                    List<List<double>> tmpAngleOffsets = new List<List<double>>();
+                    List<List<double>> rowOffsetSamples = new List<List<double>>();
+                    List<List<double>> colOffsetSamples = new List<List<double>>();
+                    List<List<double>> angleOffsetSamples = new List<List<double>>();
                     for (int k = 0; k < newProduct.ChannelCount; k++)
                     {
                         // Expected offsets between channels from the taught model positions,
@@ -374,15 +374,15 @@ namespace Brivono.ImgProc
                         ModelRowOffs.Add(newProduct.RegionModelRows[k] - newProduct.RegionModelRows[newProduct.model_channel - 1]);
                         ModelColOffs.Add(newProduct.RegionModelCols[k] - newProduct.RegionModelCols[newProduct.model_channel - 1]);
                         ModelAngleOffs.Add(newProduct.RegionModelAngles[k] - newProduct.RegionModelAngles[newProduct.model_channel - 1]);
-                        tmpRowOffsets.Add(new List<double>());
-                        tmpColOffsets.Add(new List<double>());
-                        tmpAngleOffsets.Add(new List<double>());
+                        rowOffsetSamples.Add(new List<double>());
+                        colOffsetSamples.Add(new List<double>());
+                        angleOffsetSamples.Add(new List<double>());
                     }
                         // At most 50 samples, and at most a third of the matches. Example: 30
                         // matches give 10 samples. Fewer than 3 matches give 0 samples; a channel
                         // without samples gets an offset of 0.
-                        int itemc = Math.Min(50, MatchN/3);
-                        for (int k = 0; k < itemc; k++)
+                        int sampleCount = Math.Min(50, MatchN/3);
+                        for (int k = 0; k < sampleCount; k++)
                         {
                             // Samples are taken from the unsorted input tuples (Row, Col, Angle),
                             // not the row-sorted ones. Any matches work, since only averages are
@@ -390,38 +390,38 @@ namespace Brivono.ImgProc
                             double row = Row[k];
                             double col = Col[k];
                             double angle = Angle[k];
-                            HRegion reg2 = new HRegion();
-                            reg2.GenEmptyRegion();
+                            HRegion searchRect = new HRegion();
+                            searchRect.GenEmptyRegion();
 
                             // The search domain is the die rectangle scaled by ModelZoomSize. Here
                             // the full width and height are used as half-lengths, so a factor of
                             // 0.5 gives a rectangle of exactly die size.
-                            reg2.GenRectangle2(
+                            searchRect.GenRectangle2(
                                         row + newProduct.RectOffRow, col + newProduct.RectOffCol, angle,
                                         newProduct.WaferWidth * newProduct.ModelZoomSize, newProduct.WaferHeight * newProduct.ModelZoomSize
                                          );
                             for (int z = 0; z < newProduct.ChannelCount; z++)
                             {
-                                var modelSec = newProduct.FineMatchs[z];
+                                var fineMatch = newProduct.FineMatchs[z];
                                 if (z != (newProduct.model_channel - 1))
                                 {
-                                    HImage img = result.Imgs[z].ReduceDomain(reg2);
+                                    HImage img = result.Imgs[z].ReduceDomain(searchRect);
                                     HTuple fineRows, fineCols, fineAngles, fineScores;
                                     // Each non-reference channel is re-matched with its own model,
                                     // searching for a single instance inside the die rectangle. A
                                     // channel with no match simply contributes no sample.
-                                    img.FindShapeModel(newModels[z], (double)new HTuple(modelSec.angleStart).TupleRad(),
-                                           (double)new HTuple(modelSec.angleEnd).TupleRad(), modelSec.minScore / 100.0, 1, modelSec.overLap,
-                                           "least_squares_very_high"/*不知道用几阶，只能写死*/, modelSec.numLevels, modelSec.greediness, out fineRows, out fineCols, out fineAngles, out fineScores
+                                    img.FindShapeModel(newModels[z], (double)new HTuple(fineMatch.angleStart).TupleRad(),
+                                           (double)new HTuple(fineMatch.angleEnd).TupleRad(), fineMatch.minScore / 100.0, 1, fineMatch.overLap,
+                                           "least_squares_very_high"/*不知道用几阶，只能写死*/, fineMatch.numLevels, fineMatch.greediness, out fineRows, out fineCols, out fineAngles, out fineScores
                                       );
                                     if (fineRows.TupleLength() > 0)
                                     {
                                         double rowoffset = (double)(fineRows[0] - row);
-                                        tmpRowOffsets[z].Add(rowoffset - ModelRowOffs[z]);
+                                        rowOffsetSamples[z].Add(rowoffset - ModelRowOffs[z]);
                                         double coloffset = (double)(fineCols[0] - col);
-                                        tmpColOffsets[z].Add(coloffset - ModelColOffs[z]);
+                                        colOffsetSamples[z].Add(coloffset - ModelColOffs[z]);
                                         double angleoffset = (double)(fineAngles[0] - angle);
-                                        tmpAngleOffsets[z].Add(angleoffset - ModelAngleOffs[z]);
+                                        angleOffsetSamples[z].Add(angleoffset - ModelAngleOffs[z]);
                                     }
                                     fineRows.Dispose(); fineCols.Dispose(); fineAngles.Dispose(); fineScores.Dispose();
                                     img.Dispose(); img = null;
@@ -429,12 +429,12 @@ namespace Brivono.ImgProc
                                 else
                                 {
                                     // The reference channel is defined to have zero offset.
-                                    tmpRowOffsets[z].Add(0);
-                                    tmpColOffsets[z].Add(0);
-                                    tmpAngleOffsets[z].Add(0);
+                                    rowOffsetSamples[z].Add(0);
+                                    colOffsetSamples[z].Add(0);
+                                    angleOffsetSamples[z].Add(0);
                                 }
                             }
-                            reg2.Dispose(); reg2 = null;
+                            searchRect.Dispose(); searchRect = null;
                         }
                     // The same averaged offsets are written to every row, so the per-row offset
                     // arrays all hold global values.
@@ -442,16 +442,16 @@ namespace Brivono.ImgProc
                     {
                         for (int z = 0; z < newProduct.ChannelCount; z++)
                         {
-                            result.SmallsByRow[k].RowOffset[z] = tmpRowOffsets[z].DefaultIfEmpty().Average();
-                            result.SmallsByRow[k].ColOffset[z] = tmpColOffsets[z].DefaultIfEmpty().Average();
-                            result.SmallsByRow[k].AngleOffset[z] = tmpAngleOffsets[z].DefaultIfEmpty().Average();
+                            result.SmallsByRow[k].RowOffset[z] = rowOffsetSamples[z].DefaultIfEmpty().Average();
+                            result.SmallsByRow[k].ColOffset[z] = colOffsetSamples[z].DefaultIfEmpty().Average();
+                            result.SmallsByRow[k].AngleOffset[z] = angleOffsetSamples[z].DefaultIfEmpty().Average();
                         }//每一个通道
                     }//每一行
                 }
 
 
                 //释放空间
-                SortRows.Dispose(); SortRows = null;
+                rowOrder.Dispose(); rowOrder = null;
                 Rows.Dispose(); Rows = null;
                 Cols.Dispose(); Cols = null;
                 Angles.Dispose(); Angles = null;
@@ -469,9 +469,6 @@ namespace Brivono.ImgProc
             catch (Exception ex)
             {
                 AppLog.Error("SortMatch Error:" + ex.ToString());
-            }
-            finally
-            {
             }
         }
 
