@@ -475,23 +475,23 @@ namespace Brivono.ImgProc
         //decompose IMG
         public static bool DecImage(HImage imgOriginal, out HImage imgR, out HImage imgG, out HImage imgB, out HImage imgH, out HImage imgS, out HImage imgV)
         {
-            bool blReslut = false;
+            bool decomposed = false;
             imgR = null; imgG = null; imgB = null; imgH = null; imgS = null; imgV = null;
             try
             {
-                int pInt = imgOriginal.CountChannels();
-                if (pInt == 3)
+                int channels = imgOriginal.CountChannels();
+                if (channels == 3)
                 {
                     imgR = imgOriginal.Decompose3(out imgG, out imgB);
                     imgH = imgR.TransFromRgb(imgG, imgB, out imgS, out imgV, "hsv");
-                    blReslut = true;
+                    decomposed = true;
                 }
             }
             catch (Exception ex)
             {
                 AppLog.Error(ex.ToString());
             }
-            return blReslut;
+            return decomposed;
         }
         /// <summary>
         /// Returns the mean grey value of image inside region, or 0 if either is null.
