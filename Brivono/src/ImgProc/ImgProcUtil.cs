@@ -819,8 +819,8 @@ namespace Brivono.ImgProc
                 allBigRegion.GenEmptyRegion();
                 for (int i = count; i > count - 5; i--)
                 {
-                    HRegion tmp = shrinked.SelectObj(i);
-                    allBigRegion = allBigRegion.ConcatObj(tmp);
+                    HRegion selected = shrinked.SelectObj(i);
+                    allBigRegion = allBigRegion.ConcatObj(selected);
                 }
             }
 
