@@ -530,25 +530,25 @@ namespace Brivono.ImgProc
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                 // Builds the model file name for the rotation channel: channel 1 maps to letter
                 // 'a', channel 2 to 'b', and so on (97 is ASCII 'a').
-                string rtmpStr = "small_" + asciiEncoding.GetString(new byte[] { (byte)(97 + newProduct.model_channel - 1) })[0].ToString() + ".shm";
+                string rotateModelFile = "small_" + asciiEncoding.GetString(new byte[] { (byte)(97 + newProduct.model_channel - 1) })[0].ToString() + ".shm";
 
                 string rootDir = newProduct.id + @"/";
                 regs = new List<List<HRegion>>();
                 for (int region_c = 0; region_c < newProduct.ChannelCount; region_c++)
                 {
-                    List<HRegion> tmpList = new List<HRegion>();
-                    for (int tmp_c = 0; tmp_c < newProduct.MulRegions[region_c].Count; tmp_c++)
+                    List<HRegion> channelRegions = new List<HRegion>();
+                    for (int region_i = 0; region_i < newProduct.MulRegions[region_c].Count; region_i++)
                     {
-                        HRegion tmp = null;
-                        if (File.Exists(rootDir + @"region_" + region_c + @"_" + newProduct.MulRegions[region_c][tmp_c].id + @".tif"))
+                        HRegion region = null;
+                        if (File.Exists(rootDir + @"region_" + region_c + @"_" + newProduct.MulRegions[region_c][region_i].id + @".tif"))
                         {
-                            tmp = new HRegion();
-                            tmp.Dispose();//先Dispose一下
-                            tmp.ReadRegion(rootDir + @"region_" + region_c + @"_" + newProduct.MulRegions[region_c][tmp_c].id + @".tif");
+                            region = new HRegion();
+                            region.Dispose();//先Dispose一下
+                            region.ReadRegion(rootDir + @"region_" + region_c + @"_" + newProduct.MulRegions[region_c][region_i].id + @".tif");
                         }
-                        tmpList.Add(tmp);
+                        channelRegions.Add(region);
                     }
-                    regs.Add(tmpList);
+                    regs.Add(channelRegions);
                 }
 
                 //加载所有的视觉模型
@@ -557,17 +557,17 @@ namespace Brivono.ImgProc
 
                 for (int model_c = 0; model_c < newProduct.ChannelCount; model_c++)
                 {
-                    HShapeModel tmpModel = null;
+                    HShapeModel model = null;
                     asciiEncoding = new ASCIIEncoding();
                     modelNames.Add(asciiEncoding.GetString(new byte[] { (byte)(97 + model_c) }));
                     //加载上一次保存的模型位置
                     var modelfullpath = newProduct.id + @"/small_" + modelNames[model_c] + @".shm";
                     if (File.Exists(modelfullpath))
                     {
-                        tmpModel = new HShapeModel();
-                        tmpModel.ReadShapeModel(modelfullpath);
+                        model = new HShapeModel();
+                        model.ReadShapeModel(modelfullpath);
                     }
-                    models.Add(tmpModel);
+                    models.Add(model);
                     if (model_c + 1 == newProduct.model_channel)//转角选取的通道增加
                     {
                         // Only the model channel gets an image copy. SortMatch must therefore be
@@ -581,22 +581,22 @@ namespace Brivono.ImgProc
                 }
 
 
-                HRegion pInvPairRgn = new HRegion();
+                HRegion dieRects = new HRegion();
 
-                if (File.Exists(rootDir + rtmpStr))
+                if (File.Exists(rootDir + rotateModelFile))
                 {
                     HShapeModel SmallShapeModel = new HShapeModel();
-                    SmallShapeModel.ReadShapeModel(rootDir + rtmpStr);
+                    SmallShapeModel.ReadShapeModel(rootDir + rotateModelFile);
                     HTuple rows, cols, angles, scores;
                     //模板匹配：从编号上图->转角模板匹配
                     HImage curImage = image;
-                    var matchObj = newProduct.RotateMatch;
-                    SmallShapeModel.SetShapeModelParam("min_contrast", matchObj.contrast);
+                    var rotateMatch = newProduct.RotateMatch;
+                    SmallShapeModel.SetShapeModelParam("min_contrast", rotateMatch.contrast);
 
                     curImage.FindShapeModel(SmallShapeModel,
-                        (double)new HTuple(matchObj.angleStart).TupleRad(),
-                        (double)new HTuple(matchObj.angleEnd).TupleRad(),
-                        matchObj.minScore / 100.0, 0, matchObj.overLap, "least_squares", matchObj.numLevels, matchObj.greediness,
+                        (double)new HTuple(rotateMatch.angleStart).TupleRad(),
+                        (double)new HTuple(rotateMatch.angleEnd).TupleRad(),
+                        rotateMatch.minScore / 100.0, 0, rotateMatch.overLap, "least_squares", rotateMatch.numLevels, rotateMatch.greediness,
                         out rows, out cols, out angles, out scores);
                     SmallShapeModel.Dispose(); SmallShapeModel = null;
 
@@ -609,10 +609,10 @@ namespace Brivono.ImgProc
                             if (angles[i] > Math.PI) { angles[i] -= Math.PI * 2; }
                             if (angles[i] < -Math.PI) { angles[i] += Math.PI * 2; }
                         }
-                        pInvPairRgn.GenEmptyRegion();
+                        dieRects.GenEmptyRegion();
                         HTuple halfWidths = HTuple.TupleGenConst(rows.TupleLength(), w / 2);
                         HTuple halfHeights = HTuple.TupleGenConst(rows.TupleLength(), h / 2);
-                        pInvPairRgn.GenRectangle2(rows, cols, angles, halfWidths, halfHeights);
+                        dieRects.GenRectangle2(rows, cols, angles, halfWidths, halfHeights);
                         halfWidths.Dispose(); halfWidths = null;
                         halfHeights.Dispose(); halfHeights = null;
                     }
@@ -634,9 +634,9 @@ namespace Brivono.ImgProc
                     {
                         // Keeps only rectangles within ±20% of the nominal die size, measured on
                         // the half-lengths that SelectShape's rect2 features use.
-                        pInvPairRgn = pInvPairRgn.SelectShape("rect2_len1", "and", w * 0.8 / 2, w * 1.2 / 2);
-                        pInvPairRgn = pInvPairRgn.SelectShape("rect2_len2", "and", h * 0.8 / 2, h * 1.2 / 2);
-                        pInvPairRgn.SmallestRectangle2(out Row, out Col, out Phi, out Len1, out Len2);
+                        dieRects = dieRects.SelectShape("rect2_len1", "and", w * 0.8 / 2, w * 1.2 / 2);
+                        dieRects = dieRects.SelectShape("rect2_len2", "and", h * 0.8 / 2, h * 1.2 / 2);
+                        dieRects.SmallestRectangle2(out Row, out Col, out Phi, out Len1, out Len2);
                         // In the landscape case, nA1 is the negated mean match angle. The
                         // smallest-rectangle results computed just above are not used for it.
                         HTuple AnglePhi = angles.TupleMean();
@@ -645,24 +645,24 @@ namespace Brivono.ImgProc
                     }
                     else
                     {
-                        pInvPairRgn = pInvPairRgn.SelectShape("rect2_len1", "and", h * 0.8 / 2, h * 1.2 / 2);
-                        pInvPairRgn = pInvPairRgn.SelectShape("rect2_len2", "and", w * 0.8 / 2, w * 1.2 / 2);
-                        pInvPairRgn.SmallestRectangle2(out Row, out Col, out Phi, out Len1, out Len2);
-                        HTuple PPPhi = new HTuple();
+                        dieRects = dieRects.SelectShape("rect2_len1", "and", h * 0.8 / 2, h * 1.2 / 2);
+                        dieRects = dieRects.SelectShape("rect2_len2", "and", w * 0.8 / 2, w * 1.2 / 2);
+                        dieRects.SmallestRectangle2(out Row, out Col, out Phi, out Len1, out Len2);
+                        HTuple phiOffsets = new HTuple();
                         // In the portrait case, the long axis is vertical, so each Phi is
                         // converted to its offset from ±90°.
                         for (int i = Phi.TupleLength(), j = 0; j < i; j++)
                         {
                             if (Phi[j] > 0)
                             {
-                                PPPhi[j] = Math.PI / 2 - Phi[j];
+                                phiOffsets[j] = Math.PI / 2 - Phi[j];
                             }
                             else
                             {
-                                PPPhi[j] = -1 * Math.PI / 2 - Phi[j];
+                                phiOffsets[j] = -1 * Math.PI / 2 - Phi[j];
                             }
                         }
-                        HTuple AnglePhi = PPPhi.TupleMean();
+                        HTuple AnglePhi = phiOffsets.TupleMean();
                         nA1 = AnglePhi.TupleDeg();
                     }
                     // Row-line fitting (nA2) is only done when the die aspect ratio is below 2.
@@ -741,7 +741,7 @@ namespace Brivono.ImgProc
                 {
                     return finalret;
                 }
-                pInvPairRgn.Dispose(); pInvPairRgn = null;
+                dieRects.Dispose(); dieRects = null;
                 // 0 is treated as "no estimate". If one estimate is missing the other is used,
                 // otherwise the two are averaged. Example: nA1 = 0.30, nA2 = 0.40 gives 0.35. An
                 // estimate that is truly 0 is indistinguishable from a missing one.
