@@ -530,7 +530,7 @@ namespace Brivono.ImgProc
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                 // Builds the model file name for the rotation channel: channel 1 maps to letter
                 // 'a', channel 2 to 'b', and so on (97 is ASCII 'a').
-                string rotateModelFile = "small_" + asciiEncoding.GetString(new byte[] { (byte)(97 + newProduct.model_channel - 1) })[0].ToString() + ".shm";
+                string rotateModelFile = "small_" + asciiEncoding.GetString(new byte[] { (byte)(97 + newProduct.model_channel - 1) }) + ".shm";
 
                 string rootDir = newProduct.id + @"/";
                 regs = new List<List<HRegion>>();
@@ -558,7 +558,6 @@ namespace Brivono.ImgProc
                 for (int model_c = 0; model_c < newProduct.ChannelCount; model_c++)
                 {
                     HShapeModel model = null;
-                    asciiEncoding = new ASCIIEncoding();
                     modelNames.Add(asciiEncoding.GetString(new byte[] { (byte)(97 + model_c) }));
                     //加载上一次保存的模型位置
                     var modelfullpath = newProduct.id + @"/small_" + modelNames[model_c] + @".shm";
@@ -589,11 +588,10 @@ namespace Brivono.ImgProc
                     SmallShapeModel.ReadShapeModel(rootDir + rotateModelFile);
                     HTuple rows, cols, angles, scores;
                     //模板匹配：从编号上图->转角模板匹配
-                    HImage curImage = image;
                     var rotateMatch = newProduct.RotateMatch;
                     SmallShapeModel.SetShapeModelParam("min_contrast", rotateMatch.contrast);
 
-                    curImage.FindShapeModel(SmallShapeModel,
+                    image.FindShapeModel(SmallShapeModel,
                         (double)new HTuple(rotateMatch.angleStart).TupleRad(),
                         (double)new HTuple(rotateMatch.angleEnd).TupleRad(),
                         rotateMatch.minScore / 100.0, 0, rotateMatch.overLap, "least_squares", rotateMatch.numLevels, rotateMatch.greediness,
@@ -623,11 +621,11 @@ namespace Brivono.ImgProc
                     }
 
                     #region 计算角度2
-                    HTuple Row = new HTuple(),
-                            Col = new HTuple(),
-                            Len1 = new HTuple(),
-                            Len2 = new HTuple(),
-                            Phi = new HTuple(),
+                    HTuple Row,
+                            Col,
+                            Len1,
+                            Len2,
+                            Phi,
                             PhiArr = new HTuple();
 
                     if (w > h)
@@ -666,7 +664,7 @@ namespace Brivono.ImgProc
                         nA1 = AnglePhi.TupleDeg();
                     }
                     // Row-line fitting (nA2) is only done when the die aspect ratio is below 2.
-                    if ((double)w / (double)h < 2)//本子视野宽高比大于2的话就不要再使用本子视野，因为本子视野只传一张大图
+                    if ((double)w / h < 2)//本子视野宽高比大于2的话就不要再使用本子视野，因为本子视野只传一张大图
                     {
                         int matchN = rows.TupleLength();
                         if (matchN > 0)
