@@ -2002,10 +2002,7 @@ namespace Brivono.ImgProc
                 gaps = gaps.Connection();
                 if (defect.smoothvalue > 0.0)
                 {
-                    if (defect.smoothvalue > 0.0)
-                    {
-                        gaps = gaps.OpeningCircle(defect.smoothvalue);
-                    }
+                    gaps = gaps.OpeningCircle(defect.smoothvalue);
                 }
                 gaps = gaps.Connection();
                 gaps = gaps.SelectShape("area", "and", 1.0, 99999.0);
@@ -2015,12 +2012,9 @@ namespace Brivono.ImgProc
                     gaps = convex.Difference(ring);
                     gaps = gaps.Connection();
                     if (defect.smoothvalue > 0.0)
-                {
-                    if (defect.smoothvalue > 0.0)
                     {
                         gaps = gaps.OpeningCircle(defect.smoothvalue);
                     }
-                }
                     gaps = gaps.Connection();
                     gaps = gaps.SelectShape("area", "and", 1.0, 99999.0);
                 }
