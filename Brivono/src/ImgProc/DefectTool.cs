@@ -33,7 +33,7 @@ namespace Brivono.ImgProc
                 }
                 // Contrast value 0 selects dark defects and any other value selects light ones.
                 // The dynamic filters below use this string as their polarity.
-                string polarity = (int)defect.contrast == 0 ? "dark" : "light";
+                string polarity = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                 if (defect.enabled)
                 {
                     double thresholdUp = defect.thresholdup;
@@ -317,7 +317,7 @@ namespace Brivono.ImgProc
                                 // in the other image channels. A channel is skipped when it is the
                                 // one this defect already runs on, when no logic is set, or when
                                 // fewer images were passed. Index 0 of images is channel 1.
-                                if (((int)defect.logicType1 > 0 && defect.imgchannel != 1) && pass && images.Count >= 1)
+                                if ((defect.logicType1 > LogicType.不启用 && defect.imgchannel != 1) && pass && images.Count >= 1)
                                 {
                                     double objGray = obj.Intensity(images[0], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[0], out double baseDev);
@@ -350,7 +350,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType2 > 0 && defect.imgchannel != 2) && pass && images.Count >= 2)
+                                if ((defect.logicType2 > LogicType.不启用 && defect.imgchannel != 2) && pass && images.Count >= 2)
                                 {
                                     double objGray = obj.Intensity(images[1], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[1], out double baseDev);
@@ -376,7 +376,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType3 > 0 && defect.imgchannel != 3) && pass && images.Count >= 3)
+                                if ((defect.logicType3 > LogicType.不启用 && defect.imgchannel != 3) && pass && images.Count >= 3)
                                 {
                                     double objGray = obj.Intensity(images[2], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[2], out double baseDev);
@@ -402,7 +402,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType4 > 0 && defect.imgchannel != 4) && pass && images.Count >= 4)
+                                if ((defect.logicType4 > LogicType.不启用 && defect.imgchannel != 4) && pass && images.Count >= 4)
                                 {
                                     double objGray = obj.Intensity(images[3], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[3], out double baseDev);
@@ -551,7 +551,7 @@ namespace Brivono.ImgProc
                             {
                                 HRegion obj = selRegion.SelectObj(idx);
                                 bool pass = true;
-                                if (((int)defect.logicType1 > 0 && defect.imgchannel != 1) && pass && images.Count >= 1)
+                                if ((defect.logicType1 > LogicType.不启用 && defect.imgchannel != 1) && pass && images.Count >= 1)
                                 {
                                     double objGray = obj.Intensity(images[0], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[0], out double baseDev);
@@ -577,7 +577,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType2 > 0 && defect.imgchannel != 2) && pass && images.Count >= 2)
+                                if ((defect.logicType2 > LogicType.不启用 && defect.imgchannel != 2) && pass && images.Count >= 2)
                                 {
                                     double objGray = obj.Intensity(images[1], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[1], out double baseDev);
@@ -603,7 +603,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType3 > 0 && defect.imgchannel != 3) && pass && images.Count >= 3)
+                                if ((defect.logicType3 > LogicType.不启用 && defect.imgchannel != 3) && pass && images.Count >= 3)
                                 {
                                     double objGray = obj.Intensity(images[2], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[2], out double baseDev);
@@ -629,7 +629,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType4 > 0 && defect.imgchannel != 4) && pass && images.Count >= 4)
+                                if ((defect.logicType4 > LogicType.不启用 && defect.imgchannel != 4) && pass && images.Count >= 4)
                                 {
                                     double objGray = obj.Intensity(images[3], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[3], out double baseDev);
@@ -711,7 +711,7 @@ namespace Brivono.ImgProc
                             {
                                 HRegion obj = selRegion.SelectObj(idx);
                                 bool pass = true;
-                                if (((int)defect.logicType1 > 0 && defect.imgchannel != 1) && pass && images.Count >= 1)
+                                if ((defect.logicType1 > LogicType.不启用 && defect.imgchannel != 1) && pass && images.Count >= 1)
                                 {
                                     double objGray = obj.Intensity(images[0], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[0], out double baseDev);
@@ -737,7 +737,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType2 > 0 && defect.imgchannel != 2) && pass && images.Count >= 2)
+                                if ((defect.logicType2 > LogicType.不启用 && defect.imgchannel != 2) && pass && images.Count >= 2)
                                 {
                                     double objGray = obj.Intensity(images[1], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[1], out double baseDev);
@@ -763,7 +763,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType3 > 0 && defect.imgchannel != 3) && pass && images.Count >= 3)
+                                if ((defect.logicType3 > LogicType.不启用 && defect.imgchannel != 3) && pass && images.Count >= 3)
                                 {
                                     double objGray = obj.Intensity(images[2], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[2], out double baseDev);
@@ -789,7 +789,7 @@ namespace Brivono.ImgProc
                                             break;
                                     }
                                 }
-                                if (((int)defect.logicType4 > 0 && defect.imgchannel != 4) && pass && images.Count >= 4)
+                                if ((defect.logicType4 > LogicType.不启用 && defect.imgchannel != 4) && pass && images.Count >= 4)
                                 {
                                     double objGray = obj.Intensity(images[3], out double objDev);
                                     double baseGray = regionTrans.Intensity(images[3], out double baseDev);
@@ -1560,7 +1560,7 @@ namespace Brivono.ImgProc
                 double meanGray = 0.0;
                 double deviation = 0.0;
                 meanGray = reducedImage.Intensity(regionTrans, out deviation);
-                string mode = (int)defect.contrast == 0 ? "dark" : "light";
+                string mode = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                 HRegion binRegion = reducedImage.BinaryThreshold("smooth_histo", mode, out HTuple usedThreshold);
                 binRegion = binRegion.Connection();
                 if (defect.openValue > 0.0)
@@ -2212,7 +2212,7 @@ namespace Brivono.ImgProc
                     }
                     else
                     {
-                        string polarity = (int)defect.contrast == 0 ? "dark" : "light";
+                        string polarity = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                         barRegion = barImage.VarThreshold(15, 15, 0.2, (double)defect.threfun, polarity);
                     }
                     // Closing by 4.5 and FillUp bridge small breaks before the opening separates
@@ -2996,7 +2996,7 @@ namespace Brivono.ImgProc
                 {
                     defectData.TransRegion = regionTrans.Clone();
                 }
-                string mode = (int)defect.contrast == 0 ? "dark" : "light";
+                string mode = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                 if (defect.enabled)
                 {
                     HXLDCont lines = imgReduce.LinesGauss(defect.smoothvalue, defect.low, defect.high, mode, "true", "bar-shaped", "true");
@@ -3124,7 +3124,7 @@ namespace Brivono.ImgProc
                         redChip.SmallestRectangle2(out double row, out double column, out double phi, out double length, out double width);
                         // Tilt is the deviation from a vertical long axis. For example, phi 1.5
                         // rad gives 0.0708 rad, about 4.06°.
-                        double tilt = 1.5707963267948966 - Math.Abs(phi);
+                        double tilt = Math.PI / 2 - Math.Abs(phi);
                         HTuple tiltTuple = new HTuple(tilt);
                         double tiltDeg = (double)tiltTuple.TupleDeg();
                         if (tiltDeg > defect.RedLoc.AngleDiff)
@@ -3160,7 +3160,7 @@ namespace Brivono.ImgProc
                     if (greenChip != null)
                     {
                         greenChip.SmallestRectangle2(out double row, out double column, out double phi, out double length, out double width);
-                        double tilt = 1.5707963267948966 - Math.Abs(phi);
+                        double tilt = Math.PI / 2 - Math.Abs(phi);
                         HTuple tiltTuple = new HTuple(tilt);
                         double tiltDeg = (double)tiltTuple.TupleDeg();
                         if (tiltDeg > defect.GreenLoc.AngleDiff)
@@ -3196,7 +3196,7 @@ namespace Brivono.ImgProc
                     if (blueChip != null)
                     {
                         blueChip.SmallestRectangle2(out double row, out double column, out double phi, out double length, out double width);
-                        double tilt = 1.5707963267948966 - Math.Abs(phi);
+                        double tilt = Math.PI / 2 - Math.Abs(phi);
                         HTuple tiltTuple = new HTuple(tilt);
                         double tiltDeg = (double)tiltTuple.TupleDeg();
                         if (tiltDeg > defect.BlueLoc.AngleDiff)
