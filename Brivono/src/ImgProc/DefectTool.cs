@@ -103,7 +103,7 @@ namespace Brivono.ImgProc
                     // A value of num1 = 0 disables it.
                     if (defect.num1 > 0)
                     {
-                        HRegion countRegion = regionSingle.SelectShape("area", "and", (double)defect.num1area, 9.9999999E+07);
+                        HRegion countRegion = regionSingle.SelectShape("area", "and", defect.num1area, 9.9999999E+07);
                         count = countRegion.CountObj();
                         if (count > defect.num1)
                         {
@@ -539,8 +539,8 @@ namespace Brivono.ImgProc
                     if (defect.areaScale > 0.0)
                     {
                         HTuple minAreaTuple = (defect.areaScale / 100.0) * regionBase.Area;
-                        double minArea = (double)minAreaTuple[0].D;
-                        HRegion scaleRegion = regionSingle.SelectShape("area", "and", (double)defect.areaScalearea, 9.999999E+06);
+                        double minArea = minAreaTuple[0].D;
+                        HRegion scaleRegion = regionSingle.SelectShape("area", "and", defect.areaScalearea, 9.999999E+06);
                         // After Union1 there is at most one object, so count here is 0 or 1.
                         selRegion = scaleRegion.Union1().SelectShape("area", "and", minArea, 9.999999E+06);
                         count = selRegion.CountObj();
@@ -701,7 +701,7 @@ namespace Brivono.ImgProc
                     // together cover areaAdd px or more.
                     if (defect.areaAdd > 0.0)
                     {
-                        HRegion addRegion = regionSingle.SelectShape("area", "and", (double)defect.areaAddarea, 9.999999E+06);
+                        HRegion addRegion = regionSingle.SelectShape("area", "and", defect.areaAddarea, 9.999999E+06);
                         selRegion = addRegion.Union1().SelectShape("area", "and", defect.areaAdd, 9.999999E+06);
                         count = selRegion.CountObj();
                         indices = new HTuple();
@@ -926,7 +926,7 @@ namespace Brivono.ImgProc
                                 HImage innerImage = paintImage.ReduceDomain(regionTrans);
                                 // In VarThreshold, 0.8 is the standard-deviation factor and
                                 // threfun is the absolute minimum gray difference.
-                                funRegion = innerImage.VarThreshold(defect.matrixwidth, defect.matrixheight, 0.8, (double)defect.threfun, polarity);
+                                funRegion = innerImage.VarThreshold(defect.matrixwidth, defect.matrixheight, 0.8, defect.threfun, polarity);
                                 if (painted)
                                 {
                                     paintImage.SetGrayval(rows, cols, oldGray);
@@ -1009,12 +1009,12 @@ namespace Brivono.ImgProc
                     // As in the static pass, area receives the number of blobs here.
                     if (defect.num2 > 0)
                     {
-                        HRegion countRegion = funRegion.SelectShape("area", "and", (double)defect.num2area, 9.999999E+06);
+                        HRegion countRegion = funRegion.SelectShape("area", "and", defect.num2area, 9.999999E+06);
                         count = countRegion.CountObj();
                         if (count > defect.num2)
                         {
                             HTuple areas = countRegion.RegionFeatures("area");
-                            defectData.area = (double)areas.TupleLength();
+                            defectData.area = areas.TupleLength();
                             defectData.DefectCount = count;
                             if (AppCfg.Cfg.showMode)
                             {
@@ -1248,8 +1248,8 @@ namespace Brivono.ImgProc
                     if (defect.areafunScale > 0.0)
                     {
                         HTuple minAreaTuple = (defect.areafunScale / 100.0) * regionBase.Area;
-                        double minArea = (double)minAreaTuple[0].D;
-                        HRegion scaleRegion = funRegion.SelectShape("area", "and", (double)defect.areafunScalearea, 9.999999E+06);
+                        double minArea = minAreaTuple[0].D;
+                        HRegion scaleRegion = funRegion.SelectShape("area", "and", defect.areafunScalearea, 9.999999E+06);
                         selRegion = scaleRegion.Union1().SelectShape("area", "and", minArea, 9.999999E+06);
                         count = selRegion.CountObj();
                         if (count > 0)
@@ -1290,7 +1290,7 @@ namespace Brivono.ImgProc
                     }
                     if (defect.areafunAdd > 0.0)
                     {
-                        HRegion addRegion = funRegion.SelectShape("area", "and", (double)defect.areafunAddarea, 9.999999E+06);
+                        HRegion addRegion = funRegion.SelectShape("area", "and", defect.areafunAddarea, 9.999999E+06);
                         selRegion = addRegion.Union1().SelectShape("area", "and", defect.areafunAdd, 9.999999E+06);
                         count = selRegion.CountObj();
                         if (count > 0)
@@ -1570,7 +1570,7 @@ namespace Brivono.ImgProc
                 binRegion = binRegion.Connection();
                 // The upper bound of half the region rejects a split where the background itself
                 // is selected.
-                binRegion = binRegion.SelectShape("area", "and", (double)defect.area, (double)regionTrans.Area / 2.0);
+                binRegion = binRegion.SelectShape("area", "and", defect.area, (double)regionTrans.Area / 2.0);
                 int count = binRegion.CountObj();
                 if (count > 0)
                 {
@@ -1580,12 +1580,12 @@ namespace Brivono.ImgProc
                     double grayDiff = Math.Abs(usedThreshold[0].D - meanGray);
                     if (defect.contrast == DefectContrast.暗瑕疵)
                     {
-                        if (usedThreshold[0].D < meanGray && grayDiff > (double)defect.usethreshold)
+                        if (usedThreshold[0].D < meanGray && grayDiff > defect.usethreshold)
                         {
                             found = true;
                         }
                     }
-                    else if (defect.contrast == DefectContrast.亮瑕疵 && usedThreshold[0].D > meanGray && grayDiff > (double)defect.usethreshold)
+                    else if (defect.contrast == DefectContrast.亮瑕疵 && usedThreshold[0].D > meanGray && grayDiff > defect.usethreshold)
                     {
                         found = true;
                     }
@@ -1650,11 +1650,11 @@ namespace Brivono.ImgProc
                 // For example, a mean of 100 with lowthreshold 30 gives a dark range of 0..70. If
                 // the mean equals the threshold, only gray 0..1 is used, and below it the dark
                 // side is skipped.
-                if (meanGray > (double)defect.lowthreshold)
+                if (meanGray > defect.lowthreshold)
                 {
-                    lowRegion = reducedImage.Threshold(0.0, meanGray - (double)defect.lowthreshold);
+                    lowRegion = reducedImage.Threshold(0.0, meanGray - defect.lowthreshold);
                 }
-                else if (meanGray == (double)defect.lowthreshold)
+                else if (meanGray == defect.lowthreshold)
                 {
                     lowRegion = reducedImage.Threshold(0.0, 1.0);
                 }
@@ -1665,11 +1665,11 @@ namespace Brivono.ImgProc
                 HRegion highRegion;
                 // The bright range is skipped when mean + highthreshold is above 255, and it
                 // shrinks to exactly 255 when the sum is equal to 255.
-                if (meanGray + (double)defect.highthreshold < 255.0)
+                if (meanGray + defect.highthreshold < 255.0)
                 {
-                    highRegion = reducedImage.Threshold(meanGray + (double)defect.highthreshold, 255.0);
+                    highRegion = reducedImage.Threshold(meanGray + defect.highthreshold, 255.0);
                 }
-                else if (meanGray + (double)defect.highthreshold == 255.0)
+                else if (meanGray + defect.highthreshold == 255.0)
                 {
                     highRegion = reducedImage.Threshold(255.0, 255.0);
                 }
@@ -1697,7 +1697,7 @@ namespace Brivono.ImgProc
                         defectRegion = defectRegion.Intersection(regionTrans.ErosionRectangle1(defect.erowidth, defect.eroheight));
                     }
                     defectRegion = defectRegion.Connection();
-                    HRegion bigRegion = defectRegion.SelectShape("area", "and", (double)defect.area, 999999.0);
+                    HRegion bigRegion = defectRegion.SelectShape("area", "and", defect.area, 999999.0);
                     int bigCount = bigRegion.CountObj();
                     if (bigCount > 0)
                     {
@@ -1717,7 +1717,7 @@ namespace Brivono.ImgProc
                     }
                     else
                     {
-                        HRegion smallRegion = defectRegion.SelectShape("area", "and", (double)defect.areasmall, 99999.0);
+                        HRegion smallRegion = defectRegion.SelectShape("area", "and", defect.areasmall, 99999.0);
                         int smallCount = smallRegion.CountObj();
                         if (smallCount > defect.numsmall)
                         {
@@ -1763,11 +1763,11 @@ namespace Brivono.ImgProc
                 double meanGray = reducedImage.Intensity(regionTrans, out double _);
                 // For example, a mean of 140 with threfun 40 thresholds at 0..100. If the mean
                 // does not exceed threfun, the upper bound falls to 1.
-                double upper = ((meanGray > (double)defect.threfun) ? (meanGray - (double)defect.threfun) : 1.0);
+                double upper = ((meanGray > defect.threfun) ? (meanGray - defect.threfun) : 1.0);
                 HRegion darkRegion = reducedImage.Threshold(0.0, upper);
                 darkRegion = darkRegion.ClosingCircle(1.5).OpeningCircle(1.5);
                 darkRegion = darkRegion.Connection();
-                HRegion candidates = darkRegion.SelectShape("area", "and", (double)defect.area, 999999.0);
+                HRegion candidates = darkRegion.SelectShape("area", "and", defect.area, 999999.0);
                 int count = candidates.CountObj();
                 HTuple indices = new HTuple();
                 double circularity = 0.0;
@@ -1784,7 +1784,7 @@ namespace Brivono.ImgProc
                         // Both values are rounded to two decimals before the strict comparison, so
                         // a rate of 0.304 equals 0.30 here.
                         double objHoleRate = Math.Round((double)holes.Area / (double)convex.Area, 2);
-                        if (objCircularity > (double)defect.circularity && objHoleRate > (double)defect.areaholerate)
+                        if (objCircularity > defect.circularity && objHoleRate > defect.areaholerate)
                         {
                             indices = indices.TupleConcat(i);
                             circularity = objCircularity;
@@ -1870,12 +1870,12 @@ namespace Brivono.ImgProc
                     paintImage.SetGrayval(rows, cols, fillGray);
                 }
                 HImage innerImage = paintImage.ReduceDomain(regionTrans);
-                HRegion defects = innerImage.VarThreshold(30, 30, 0.2, (double)defect.threfun, "dark");
+                HRegion defects = innerImage.VarThreshold(30, 30, 0.2, defect.threfun, "dark");
                 // The opening radius is never below 2 px, even when openvalue is smaller or 0.
                 double openRadius = Math.Max(2.0, defect.openvalue);
                 defects = defects.OpeningCircle(openRadius);
                 defects = defects.Connection();
-                defects = defects.SelectShape("area", "and", (double)defect.area, 9.999999E+06);
+                defects = defects.SelectShape("area", "and", defect.area, 9.999999E+06);
                 int count = defects.CountObj();
                 if (count > 0)
                 {
@@ -1936,7 +1936,7 @@ namespace Brivono.ImgProc
             {
                 HRegion dilated = regionTrans.DilationCircle(10.5);
                 HImage reducedImage = image.ReduceDomain(dilated);
-                HRegion brightRegion = reducedImage.Threshold((double)defect.thredown, 255.0);
+                HRegion brightRegion = reducedImage.Threshold(defect.thredown, 255.0);
                 brightRegion = brightRegion.ClosingCircle(8.0);
                 brightRegion = brightRegion.FillUp();
                 // Opening with the same 10.5 radius as the dilation removes thin bright bits
@@ -1951,7 +1951,7 @@ namespace Brivono.ImgProc
                 int pointCount = rows.TupleLength();
                 HTuple fillGray = HTuple.TupleGenConst(pointCount, 230);
                 ringImage.SetGrayval(rows, cols, fillGray);
-                HRegion ring = ringImage.VarThreshold(6, 6, 0.2, (double)defect.threfun, "dark");
+                HRegion ring = ringImage.VarThreshold(6, 6, 0.2, defect.threfun, "dark");
                 if (defect.smoothvalue > 0.0)
                 {
                     ring = ring.DilationCircle(defect.smoothvalue);
@@ -1965,7 +1965,7 @@ namespace Brivono.ImgProc
                 }
                 // The ring's outer radius must reach half the configured diameter. A smaller ring
                 // counts as missing.
-                ring = ring.SelectShape("outer_radius", "and", (double)(defect.diameter / 2), 99999.0);
+                ring = ring.SelectShape("outer_radius", "and", defect.diameter / 2, 99999.0);
                 int ringCount = ring.CountObj();
                 if (ringCount == 0)
                 {
@@ -2029,7 +2029,7 @@ namespace Brivono.ImgProc
                     circularity = Math.Round(circularity, 2);
                     double diameter = (double)maxGap.RegionFeatures("outer_radius") * 2.0;
                     diameter = Math.Round(diameter, 2);
-                    if (circularity < (double)defect.circularity)
+                    if (circularity < defect.circularity)
                     {
                         if (AppCfg.Cfg.showMode)
                         {
@@ -2048,7 +2048,7 @@ namespace Brivono.ImgProc
                         defectData.area = circularity;
                         defectData.Found = true;
                     }
-                    else if (diameter < (double)defect.diameter)
+                    else if (diameter < defect.diameter)
                     {
                         if (AppCfg.Cfg.showMode)
                         {
@@ -2170,7 +2170,7 @@ namespace Brivono.ImgProc
                     {
                         if (defect.thredown > 0)
                         {
-                            HRegion lowRegion = barImage.Threshold(0.0, (double)defect.thredown);
+                            HRegion lowRegion = barImage.Threshold(0.0, defect.thredown);
                             lowRegion.GetRegionPoints(out lowRows, out lowCols);
                             lowOldGray = image.GetGrayval(lowRows, lowCols);
                             pointCount = lowRows.TupleLength();
@@ -2203,7 +2203,7 @@ namespace Brivono.ImgProc
                         // region's mean. For example, a mean of 110 with threfun 40 keeps pixels
                         // of gray 0..70, and the limit never falls below 5.
                         double baseGray = image.Intensity(regionBase, out double _);
-                        double upper = baseGray - (double)defect.threfun;
+                        double upper = baseGray - defect.threfun;
                         if (upper <= 0.0)
                         {
                             upper = 5.0;
@@ -2213,7 +2213,7 @@ namespace Brivono.ImgProc
                     else
                     {
                         string polarity = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
-                        barRegion = barImage.VarThreshold(15, 15, 0.2, (double)defect.threfun, polarity);
+                        barRegion = barImage.VarThreshold(15, 15, 0.2, defect.threfun, polarity);
                     }
                     // Closing by 4.5 and FillUp bridge small breaks before the opening separates
                     // real gaps.
@@ -2222,7 +2222,7 @@ namespace Brivono.ImgProc
                     barRegion = barRegion.FillUp();
                     barRegion = barRegion.OpeningCircle((double)defect.length1min);
                     barRegion = barRegion.Connection();
-                    barRegion = barRegion.SelectShape("area", "and", (double)defect.minlength2, 9.999999E+06);
+                    barRegion = barRegion.SelectShape("area", "and", defect.minlength2, 9.999999E+06);
                     int count = barRegion.CountObj();
                     if (count > 1)
                     {
@@ -2311,7 +2311,7 @@ namespace Brivono.ImgProc
                 if (defect.funtype > 0)
                 {
                     double baseGray = image.Intensity(baseRegion, out double _);
-                    double upper = baseGray - (double)defect.threfun;
+                    double upper = baseGray - defect.threfun;
                     if (upper <= 0.0)
                     {
                         upper = 5.0;
@@ -2334,7 +2334,7 @@ namespace Brivono.ImgProc
                 filledMesa = filledMesa.Connection();
                 filledMesa = filledMesa.SelectShapeStd("max_area", 70.0);
                 double rectangularity = (double)filledMesa.Rectangularity();
-                if (rectangularity < (double)defect.rectangularity)
+                if (rectangularity < defect.rectangularity)
                 {
                     if (AppCfg.Cfg.showMode)
                     {
@@ -2421,7 +2421,7 @@ namespace Brivono.ImgProc
                     residue = residue.Intersection(convex.ErosionCircle(defect.eroValue));
                 }
                 residue = residue.Connection();
-                residue = residue.SelectShape("area", "and", (double)defect.area, 999999.0);
+                residue = residue.SelectShape("area", "and", defect.area, 999999.0);
                 // Zero requires blobs without holes. Any other value keeps blobs with holenum to
                 // 90 holes.
                 if (defect.holenum == 0)
@@ -2430,7 +2430,7 @@ namespace Brivono.ImgProc
                 }
                 else
                 {
-                    residue = residue.SelectShape("holes_num", "and", (double)defect.holenum, 90.0);
+                    residue = residue.SelectShape("holes_num", "and", defect.holenum, 90.0);
                 }
                 int count = residue.CountObj();
                 if (count > 0)
@@ -2780,11 +2780,11 @@ namespace Brivono.ImgProc
                         double upper = 255.0;
                         if (defect.contrast == DefectContrast.暗瑕疵)
                         {
-                            upper = Math.Max(baseGray - (double)defect.threfun, 5.0);
+                            upper = Math.Max(baseGray - defect.threfun, 5.0);
                         }
                         else if (defect.contrast == DefectContrast.亮瑕疵)
                         {
-                            lower = Math.Min(baseGray + (double)defect.threfun, 250.0);
+                            lower = Math.Min(baseGray + defect.threfun, 250.0);
                         }
                         lines = partImage.Threshold(lower, upper);
                     }
@@ -2852,7 +2852,7 @@ namespace Brivono.ImgProc
                         {
                             lines.SmallestRectangle2(out double row2, out double column2, out double phi, out double length, out double width);
                             double lengthRate = Math.Round(length / rectLen1 * 100.0, 1);
-                            if (lengthRate < (double)defect.splitRate)
+                            if (lengthRate < defect.splitRate)
                             {
                                 defectData.Found = true;
                                 defectData.funtype = "单条长度比例";
