@@ -538,8 +538,7 @@ namespace Brivono.ImgProc
                     // areaScale 2 over a base of 50000 px needs 1000 px.
                     if (defect.areaScale > 0.0)
                     {
-                        HTuple minAreaTuple = (defect.areaScale / 100.0) * regionBase.Area;
-                        double minArea = minAreaTuple[0].D;
+                        double minArea = ((defect.areaScale / 100.0) * regionBase.Area)[0].D;
                         HRegion scaleRegion = regionSingle.SelectShape("area", "and", defect.areaScalearea, 9.999999E+06);
                         // After Union1 there is at most one object, so count here is 0 or 1.
                         selRegion = scaleRegion.Union1().SelectShape("area", "and", minArea, 9.999999E+06);
@@ -1247,8 +1246,7 @@ namespace Brivono.ImgProc
                     // same way as the static one.
                     if (defect.areafunScale > 0.0)
                     {
-                        HTuple minAreaTuple = (defect.areafunScale / 100.0) * regionBase.Area;
-                        double minArea = minAreaTuple[0].D;
+                        double minArea = ((defect.areafunScale / 100.0) * regionBase.Area)[0].D;
                         HRegion scaleRegion = funRegion.SelectShape("area", "and", defect.areafunScalearea, 9.999999E+06);
                         selRegion = scaleRegion.Union1().SelectShape("area", "and", minArea, 9.999999E+06);
                         count = selRegion.CountObj();
@@ -1557,9 +1555,7 @@ namespace Brivono.ImgProc
             try
             {
                 HImage reducedImage = image.ReduceDomain(regionTrans);
-                double meanGray = 0.0;
-                double deviation = 0.0;
-                meanGray = reducedImage.Intensity(regionTrans, out deviation);
+                double meanGray = reducedImage.Intensity(regionTrans, out double deviation);
                 string mode = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                 HRegion binRegion = reducedImage.BinaryThreshold("smooth_histo", mode, out HTuple usedThreshold);
                 binRegion = binRegion.Connection();
@@ -2179,8 +2175,7 @@ namespace Brivono.ImgProc
                         }
                         if (defect.threup > 0)
                         {
-                            double threUp = defect.threup;
-                            HRegion highRegion = barImage.Threshold(threUp, 255.0);
+                            HRegion highRegion = barImage.Threshold(defect.threup, 255.0);
                             highRegion.GetRegionPoints(out highRows, out highCols);
                             highOldGray = image.GetGrayval(highRows, highCols);
                             pointCount = highRows.TupleLength();
@@ -2829,7 +2824,7 @@ namespace Brivono.ImgProc
                             // The close rate is the hole area as a percent of the filled area. For
                             // example, a 400 px hole inside 1000 px filled gives 40, which is
                             // below 50 and so reported.
-                            double closeRate = (double)((HTuple)(double)holes.Area / filled.Area * 100.0);
+                            double closeRate = (double)holes.Area / (double)filled.Area * 100.0;
                             if (closeRate < 50.0)
                             {
                                 defectData.Found = true;
@@ -2881,7 +2876,7 @@ namespace Brivono.ImgProc
                                 HRegion line = lines.SelectObj(j);
                                 HRegion filledLine = line.FillUp();
                                 HRegion lineHoles = filledLine.Difference(line);
-                                double lineCloseRate = (double)((HTuple)(double)lineHoles.Area / filledLine.Area * 100.0);
+                                double lineCloseRate = (double)lineHoles.Area / (double)filledLine.Area * 100.0;
                                 if (lineCloseRate > 50.0)
                                 {
                                     closed = true;
@@ -3104,8 +3099,7 @@ namespace Brivono.ImgProc
                     homMat.VectorAngleToRigid(transData.ModelRow, transData.ModelCol, transData.ModelAngle, transData.MatchRow, transData.MatchCol, transData.MatchAngle);
                     HRegion redRegion = colors.SelectObj(3);
                     redRegion = redRegion.AffineTransRegion(homMat, "nearest_neighbor");
-                    HRegion redPre = null;
-                    HRegion redChip = CheckChip(redRegion, image, defect.RedLoc, chipModel, out redPre);
+                    HRegion redChip = CheckChip(redRegion, image, defect.RedLoc, chipModel, out HRegion redPre);
                     if (AppCfg.Cfg.showMode && redPre != null)
                     {
                         for (int i = 1; i <= redPre.CountObj(); i++)
@@ -3125,8 +3119,7 @@ namespace Brivono.ImgProc
                         // Tilt is the deviation from a vertical long axis. For example, phi 1.5
                         // rad gives 0.0708 rad, about 4.06°.
                         double tilt = Math.PI / 2 - Math.Abs(phi);
-                        HTuple tiltTuple = new HTuple(tilt);
-                        double tiltDeg = (double)tiltTuple.TupleDeg();
+                        double tiltDeg = (double)new HTuple(tilt).TupleDeg();
                         if (tiltDeg > defect.RedLoc.AngleDiff)
                         {
                             defectData.Found = true;
@@ -3142,8 +3135,7 @@ namespace Brivono.ImgProc
                     }
                     HRegion greenRegion = colors.SelectObj(2);
                     greenRegion = greenRegion.AffineTransRegion(homMat, "nearest_neighbor");
-                    HRegion greenPre = null;
-                    HRegion greenChip = CheckChip(greenRegion, image, defect.GreenLoc, chipModel, out greenPre);
+                    HRegion greenChip = CheckChip(greenRegion, image, defect.GreenLoc, chipModel, out HRegion greenPre);
                     if (AppCfg.Cfg.showMode && greenPre != null)
                     {
                         for (int j = 1; j <= greenPre.CountObj(); j++)
@@ -3161,8 +3153,7 @@ namespace Brivono.ImgProc
                     {
                         greenChip.SmallestRectangle2(out double row, out double column, out double phi, out double length, out double width);
                         double tilt = Math.PI / 2 - Math.Abs(phi);
-                        HTuple tiltTuple = new HTuple(tilt);
-                        double tiltDeg = (double)tiltTuple.TupleDeg();
+                        double tiltDeg = (double)new HTuple(tilt).TupleDeg();
                         if (tiltDeg > defect.GreenLoc.AngleDiff)
                         {
                             defectData.Found = true;
@@ -3178,8 +3169,7 @@ namespace Brivono.ImgProc
                     }
                     HRegion blueRegion = colors.SelectObj(1);
                     blueRegion = blueRegion.AffineTransRegion(homMat, "nearest_neighbor");
-                    HRegion bluePre = null;
-                    HRegion blueChip = CheckChip(blueRegion, image, defect.BlueLoc, chipModel, out bluePre);
+                    HRegion blueChip = CheckChip(blueRegion, image, defect.BlueLoc, chipModel, out HRegion bluePre);
                     if (AppCfg.Cfg.showMode && bluePre != null)
                     {
                         for (int k = 1; k <= bluePre.CountObj(); k++)
@@ -3197,8 +3187,7 @@ namespace Brivono.ImgProc
                     {
                         blueChip.SmallestRectangle2(out double row, out double column, out double phi, out double length, out double width);
                         double tilt = Math.PI / 2 - Math.Abs(phi);
-                        HTuple tiltTuple = new HTuple(tilt);
-                        double tiltDeg = (double)tiltTuple.TupleDeg();
+                        double tiltDeg = (double)new HTuple(tilt).TupleDeg();
                         if (tiltDeg > defect.BlueLoc.AngleDiff)
                         {
                             defectData.Found = true;
