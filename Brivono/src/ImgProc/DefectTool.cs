@@ -1703,9 +1703,6 @@ namespace Brivono.ImgProc
                         if (AppCfg.Cfg.showMode)
                         {
                             defectData.TransRegion = regionTrans.Clone();
-                        }
-                        if (AppCfg.Cfg.showMode)
-                        {
                             defectData.DefectRegion = bigRegion.Clone();
                         }
                         defectData.area = (double)areas.TupleMax();
@@ -1723,9 +1720,6 @@ namespace Brivono.ImgProc
                             if (AppCfg.Cfg.showMode)
                             {
                                 defectData.TransRegion = regionTrans.Clone();
-                            }
-                            if (AppCfg.Cfg.showMode)
-                            {
                                 defectData.DefectRegion = smallRegion.Clone();
                             }
                             defectData.area = (double)smallAreas.TupleMax();
@@ -1983,7 +1977,6 @@ namespace Brivono.ImgProc
                 HXLDCont contour = convexRing.GenContourRegionXld("border");
                 contour.FitCircleContourXld("algebraic", -1, 0.0, 0, 3, 2.0, out double circleRow, out double circleCol, out double radius, out double _, out double _, out string _);
                 HRegion outerCircle = new HRegion();
-                outerCircle.GenEmptyRegion();
                 outerCircle.GenCircle(circleRow, circleCol, radius);
                 HRegion innerCircle = new HRegion();
                 // Only a 5 px band inside the fitted circle is kept, which trims protrusions
@@ -2566,10 +2559,8 @@ namespace Brivono.ImgProc
                 HRegion rect = regionTrans.ShapeTrans("rectangle2");
                 rect.SmallestRectangle2(out double rectRow, out double rectCol, out double rectPhi, out double rectLen1, out double rectLen2);
                 HRegion outerRect = new HRegion();
-                outerRect.GenEmptyRegion();
                 outerRect.GenRectangle2(rectRow, rectCol, rectPhi, rectLen1 + defect.convexvalue + 1.0, rectLen2 + defect.convexvalue + 1.0);
                 HRegion innerRect = new HRegion();
-                innerRect.GenEmptyRegion();
                 innerRect.GenRectangle2(rectRow, rectCol, rectPhi, rectLen1 + defect.convexvalue, rectLen2 + defect.convexvalue);
                 HRegion frame = outerRect.Difference(innerRect);
                 regionTrans = frame.Clone();
@@ -3277,8 +3268,6 @@ namespace Brivono.ImgProc
                                 flawInfo.CalFeatures();
                                 flawInfo.imgChannel = defect.imgchannel;
                                 defectData.flawInfos.Add(flawInfo);
-                                defectData.Found = true;
-                                defectData.defectID = defect.defectID1;
                                 FlawInfo flawInfo2 = new FlawInfo();
                                 flawInfo2.desc = (string)((HTuple)"红绿间距错误:" + minDistance);
                                 flawInfo2.hRegion = greenChip.Clone();
@@ -3298,8 +3287,6 @@ namespace Brivono.ImgProc
                                 flawInfo.CalFeatures();
                                 flawInfo.imgChannel = defect.imgchannel;
                                 defectData.flawInfos.Add(flawInfo);
-                                defectData.Found = true;
-                                defectData.defectID = defect.defectID1;
                                 FlawInfo flawInfo3 = new FlawInfo();
                                 flawInfo3.desc = (string)((HTuple)"绿蓝间距错误:" + minDistance);
                                 flawInfo3.hRegion = blueChip.Clone();
