@@ -156,7 +156,7 @@ namespace Brivono.ImgProc
                             {
                                 for (int idx = 1; idx <= count; idx++)
                                 {
-                                    HRegion obj = selRegion.SelectObj(idx);
+                                    HRegion blob = selRegion.SelectObj(idx);
                                     HTuple featureNames = new HTuple();
                                     featureNames.Dispose();
                                     featureNames[0] = "area";
@@ -172,8 +172,8 @@ namespace Brivono.ImgProc
                                     featureNames[10] = "holes_num";
                                     featureNames[11] = "area_holes";
                                     featureNames[12] = "dist_deviation";
-                                    HTuple features = obj.RegionFeatures(featureNames);
-                                    double area = (double)obj.Area.TupleMax();
+                                    HTuple features = blob.RegionFeatures(featureNames);
+                                    double area = (double)blob.Area.TupleMax();
                                     double circularity = (double)features[1];
                                     double width = (double)features[2];
                                     double height = (double)features[3];
@@ -255,7 +255,7 @@ namespace Brivono.ImgProc
                             {
                                 for (int idx = 1; idx <= count; idx++)
                                 {
-                                    HRegion obj = selRegion.SelectObj(idx);
+                                    HRegion blob = selRegion.SelectObj(idx);
                                     HTuple featureNames = new HTuple();
                                     featureNames.Dispose();
                                     featureNames[0] = "area";
@@ -271,8 +271,8 @@ namespace Brivono.ImgProc
                                     featureNames[10] = "holes_num";
                                     featureNames[11] = "area_holes";
                                     featureNames[12] = "dist_deviation";
-                                    HTuple features = obj.RegionFeatures(featureNames);
-                                    double area = (double)obj.Area.TupleMax();
+                                    HTuple features = blob.RegionFeatures(featureNames);
+                                    double area = (double)blob.Area.TupleMax();
                                     double circularity = (double)features[1];
                                     double width = (double)features[2];
                                     double height = (double)features[3];
@@ -311,7 +311,7 @@ namespace Brivono.ImgProc
                         {
                             for (int idx = 1; idx <= count; idx++)
                             {
-                                HRegion obj = selRegion.SelectObj(idx);
+                                HRegion blob = selRegion.SelectObj(idx);
                                 bool pass = true;
                                 // Gray checks compare the blob's mean with the whole region's mean
                                 // in the other image channels. A channel is skipped when it is the
@@ -319,7 +319,7 @@ namespace Brivono.ImgProc
                                 // fewer images were passed. Index 0 of images is channel 1.
                                 if ((defect.logicType1 > LogicType.不启用 && defect.imgchannel != 1) && pass && images.Count >= 1)
                                 {
-                                    double objGray = obj.Intensity(images[0], out double objDev);
+                                    double blobGray = blob.Intensity(images[0], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[0], out double baseDev);
                                     switch (defect.logicType1)
                                     {
@@ -327,7 +327,7 @@ namespace Brivono.ImgProc
                                         // the region mean. For example, a mean of 120 and a value
                                         // of 15 require a blob gray of 105 or less.
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue1)
+                                            if (blobGray > baseGray - defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
@@ -335,7 +335,7 @@ namespace Brivono.ImgProc
                                         // In light mode the blob must be at least logicvalue1
                                         // above the region mean.
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue1)
+                                            if (blobGray < baseGray + defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
@@ -343,7 +343,7 @@ namespace Brivono.ImgProc
                                         // In equal mode the blob mean must stay within
                                         // ±logicvalue1 of the region mean.
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue1 || objGray > baseGray + defect.logicvalue1)
+                                            if (blobGray < baseGray - defect.logicvalue1 || blobGray > baseGray + defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
@@ -352,24 +352,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType2 > LogicType.不启用 && defect.imgchannel != 2) && pass && images.Count >= 2)
                                 {
-                                    double objGray = obj.Intensity(images[1], out double objDev);
+                                    double blobGray = blob.Intensity(images[1], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[1], out double baseDev);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue2)
+                                            if (blobGray > baseGray - defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue2)
+                                            if (blobGray < baseGray + defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue2 || objGray > baseGray + defect.logicvalue2)
+                                            if (blobGray < baseGray - defect.logicvalue2 || blobGray > baseGray + defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
@@ -378,24 +378,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType3 > LogicType.不启用 && defect.imgchannel != 3) && pass && images.Count >= 3)
                                 {
-                                    double objGray = obj.Intensity(images[2], out double objDev);
+                                    double blobGray = blob.Intensity(images[2], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[2], out double baseDev);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue3)
+                                            if (blobGray > baseGray - defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue3)
+                                            if (blobGray < baseGray + defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue3 || objGray > baseGray + defect.logicvalue3)
+                                            if (blobGray < baseGray - defect.logicvalue3 || blobGray > baseGray + defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
@@ -404,24 +404,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType4 > LogicType.不启用 && defect.imgchannel != 4) && pass && images.Count >= 4)
                                 {
-                                    double objGray = obj.Intensity(images[3], out double objDev);
+                                    double blobGray = blob.Intensity(images[3], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[3], out double baseDev);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue4)
+                                            if (blobGray > baseGray - defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue4)
+                                            if (blobGray < baseGray + defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue4 || objGray > baseGray + defect.logicvalue4)
+                                            if (blobGray < baseGray - defect.logicvalue4 || blobGray > baseGray + defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
@@ -432,8 +432,8 @@ namespace Brivono.ImgProc
                                 {
                                     indices = indices.TupleConcat(idx);
                                 }
-                                obj.Dispose();
-                                obj = null;
+                                blob.Dispose();
+                                blob = null;
                             }
                             // From here, count is the number of blobs that passed every gray
                             // check.
@@ -457,8 +457,8 @@ namespace Brivono.ImgProc
                                 indices = new HTuple();
                                 for (int idx = 1; idx <= count; idx++)
                                 {
-                                    HRegion obj = selRegion.SelectObj(idx);
-                                    obj.AreaCenter(out double centerRow, out double centerCol);
+                                    HRegion blob = selRegion.SelectObj(idx);
+                                    blob.AreaCenter(out double centerRow, out double centerCol);
                                     double distLeft = Math.Abs(centerCol - rectCol1);
                                     double distRight = Math.Abs(centerCol - rectCol2);
                                     double distTop = Math.Abs(centerRow - rectRow1);
@@ -482,7 +482,7 @@ namespace Brivono.ImgProc
                                     {
                                         homMat2D.VectorAngleToRigid(centerRow, centerCol, 0.0, centerRow + defect.OffSetValue, centerCol, 0.0);
                                     }
-                                    HRegion shifted = obj.AffineTransRegion(homMat2D, "nearest_neighbor");
+                                    HRegion shifted = blob.AffineTransRegion(homMat2D, "nearest_neighbor");
                                     double neighborGray = shifted.Intensity(image, out double neighborDev);
                                     if (neighborGray >= defect.NeiberThreDown && neighborGray <= defect.NeiberThreUp)
                                     {
@@ -548,28 +548,28 @@ namespace Brivono.ImgProc
                         {
                             for (int idx = 1; idx <= count; idx++)
                             {
-                                HRegion obj = selRegion.SelectObj(idx);
+                                HRegion blob = selRegion.SelectObj(idx);
                                 bool pass = true;
                                 if ((defect.logicType1 > LogicType.不启用 && defect.imgchannel != 1) && pass && images.Count >= 1)
                                 {
-                                    double objGray = obj.Intensity(images[0], out double objDev);
+                                    double blobGray = blob.Intensity(images[0], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[0], out double baseDev);
                                     switch (defect.logicType1)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue1)
+                                            if (blobGray > baseGray - defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue1)
+                                            if (blobGray < baseGray + defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue1 || objGray > baseGray + defect.logicvalue1)
+                                            if (blobGray < baseGray - defect.logicvalue1 || blobGray > baseGray + defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
@@ -578,24 +578,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType2 > LogicType.不启用 && defect.imgchannel != 2) && pass && images.Count >= 2)
                                 {
-                                    double objGray = obj.Intensity(images[1], out double objDev);
+                                    double blobGray = blob.Intensity(images[1], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[1], out double baseDev);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue2)
+                                            if (blobGray > baseGray - defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue2)
+                                            if (blobGray < baseGray + defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue2 || objGray > baseGray + defect.logicvalue2)
+                                            if (blobGray < baseGray - defect.logicvalue2 || blobGray > baseGray + defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
@@ -604,24 +604,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType3 > LogicType.不启用 && defect.imgchannel != 3) && pass && images.Count >= 3)
                                 {
-                                    double objGray = obj.Intensity(images[2], out double objDev);
+                                    double blobGray = blob.Intensity(images[2], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[2], out double baseDev);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue3)
+                                            if (blobGray > baseGray - defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue3)
+                                            if (blobGray < baseGray + defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue3 || objGray > baseGray + defect.logicvalue3)
+                                            if (blobGray < baseGray - defect.logicvalue3 || blobGray > baseGray + defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
@@ -630,24 +630,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType4 > LogicType.不启用 && defect.imgchannel != 4) && pass && images.Count >= 4)
                                 {
-                                    double objGray = obj.Intensity(images[3], out double objDev);
+                                    double blobGray = blob.Intensity(images[3], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[3], out double baseDev);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue4)
+                                            if (blobGray > baseGray - defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue4)
+                                            if (blobGray < baseGray + defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue4 || objGray > baseGray + defect.logicvalue4)
+                                            if (blobGray < baseGray - defect.logicvalue4 || blobGray > baseGray + defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
@@ -658,8 +658,8 @@ namespace Brivono.ImgProc
                                 {
                                     indices = indices.TupleConcat(idx);
                                 }
-                                obj.Dispose();
-                                obj = null;
+                                blob.Dispose();
+                                blob = null;
                             }
                             count = indices.TupleLength();
                         }
@@ -708,28 +708,28 @@ namespace Brivono.ImgProc
                         {
                             for (int idx = 1; idx <= count; idx++)
                             {
-                                HRegion obj = selRegion.SelectObj(idx);
+                                HRegion blob = selRegion.SelectObj(idx);
                                 bool pass = true;
                                 if ((defect.logicType1 > LogicType.不启用 && defect.imgchannel != 1) && pass && images.Count >= 1)
                                 {
-                                    double objGray = obj.Intensity(images[0], out double objDev);
+                                    double blobGray = blob.Intensity(images[0], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[0], out double baseDev);
                                     switch (defect.logicType1)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue1)
+                                            if (blobGray > baseGray - defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue1)
+                                            if (blobGray < baseGray + defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue1 || objGray > baseGray + defect.logicvalue1)
+                                            if (blobGray < baseGray - defect.logicvalue1 || blobGray > baseGray + defect.logicvalue1)
                                             {
                                                 pass = false;
                                             }
@@ -738,24 +738,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType2 > LogicType.不启用 && defect.imgchannel != 2) && pass && images.Count >= 2)
                                 {
-                                    double objGray = obj.Intensity(images[1], out double objDev);
+                                    double blobGray = blob.Intensity(images[1], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[1], out double baseDev);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue2)
+                                            if (blobGray > baseGray - defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue2)
+                                            if (blobGray < baseGray + defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue2 || objGray > baseGray + defect.logicvalue2)
+                                            if (blobGray < baseGray - defect.logicvalue2 || blobGray > baseGray + defect.logicvalue2)
                                             {
                                                 pass = false;
                                             }
@@ -764,24 +764,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType3 > LogicType.不启用 && defect.imgchannel != 3) && pass && images.Count >= 3)
                                 {
-                                    double objGray = obj.Intensity(images[2], out double objDev);
+                                    double blobGray = blob.Intensity(images[2], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[2], out double baseDev);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue3)
+                                            if (blobGray > baseGray - defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue3)
+                                            if (blobGray < baseGray + defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue3 || objGray > baseGray + defect.logicvalue3)
+                                            if (blobGray < baseGray - defect.logicvalue3 || blobGray > baseGray + defect.logicvalue3)
                                             {
                                                 pass = false;
                                             }
@@ -790,24 +790,24 @@ namespace Brivono.ImgProc
                                 }
                                 if ((defect.logicType4 > LogicType.不启用 && defect.imgchannel != 4) && pass && images.Count >= 4)
                                 {
-                                    double objGray = obj.Intensity(images[3], out double objDev);
+                                    double blobGray = blob.Intensity(images[3], out double blobDev);
                                     double baseGray = regionTrans.Intensity(images[3], out double baseDev);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (objGray > baseGray - defect.logicvalue4)
+                                            if (blobGray > baseGray - defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (objGray < baseGray + defect.logicvalue4)
+                                            if (blobGray < baseGray + defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
                                             break;
                                         case LogicType.相等:
-                                            if (objGray < baseGray - defect.logicvalue4 || objGray > baseGray + defect.logicvalue4)
+                                            if (blobGray < baseGray - defect.logicvalue4 || blobGray > baseGray + defect.logicvalue4)
                                             {
                                                 pass = false;
                                             }
@@ -818,8 +818,8 @@ namespace Brivono.ImgProc
                                 {
                                     indices = indices.TupleConcat(idx);
                                 }
-                                obj.Dispose();
-                                obj = null;
+                                blob.Dispose();
+                                blob = null;
                             }
                             count = indices.TupleLength();
                         }
@@ -1060,7 +1060,7 @@ namespace Brivono.ImgProc
                             {
                                 for (int idx = 1; idx <= count; idx++)
                                 {
-                                    HRegion obj = selRegion.SelectObj(idx);
+                                    HRegion blob = selRegion.SelectObj(idx);
                                     HTuple featureNames = new HTuple();
                                     featureNames.Dispose();
                                     featureNames[0] = "area";
@@ -1076,8 +1076,8 @@ namespace Brivono.ImgProc
                                     featureNames[10] = "holes_num";
                                     featureNames[11] = "area_holes";
                                     featureNames[12] = "dist_deviation";
-                                    HTuple features = obj.RegionFeatures(featureNames);
-                                    double area = (double)obj.Area.TupleMax();
+                                    HTuple features = blob.RegionFeatures(featureNames);
+                                    double area = (double)blob.Area.TupleMax();
                                     double circularity = (double)features[1];
                                     double width = (double)features[2];
                                     double height = (double)features[3];
@@ -1154,7 +1154,7 @@ namespace Brivono.ImgProc
                             {
                                 for (int idx = 1; idx <= count; idx++)
                                 {
-                                    HRegion obj = selRegion.SelectObj(idx);
+                                    HRegion blob = selRegion.SelectObj(idx);
                                     HTuple featureNames = new HTuple();
                                     featureNames.Dispose();
                                     featureNames[0] = "area";
@@ -1170,8 +1170,8 @@ namespace Brivono.ImgProc
                                     featureNames[10] = "holes_num";
                                     featureNames[11] = "area_holes";
                                     featureNames[12] = "dist_deviation";
-                                    HTuple features = obj.RegionFeatures(featureNames);
-                                    double area = (double)obj.Area.TupleMax();
+                                    HTuple features = blob.RegionFeatures(featureNames);
+                                    double area = (double)blob.Area.TupleMax();
                                     double circularity = (double)features[1];
                                     double width = (double)features[2];
                                     double height = (double)features[3];
@@ -1766,22 +1766,22 @@ namespace Brivono.ImgProc
                 {
                     for (int i = 1; i <= count; i++)
                     {
-                        HRegion obj = candidates.SelectObj(i);
-                        HRegion filled = obj.FillUp();
+                        HRegion blob = candidates.SelectObj(i);
+                        HRegion filled = blob.FillUp();
                         HRegion convex = filled.ShapeTrans("convex");
-                        HRegion holes = filled.Difference(obj);
-                        double objCircularity = Math.Round((double)filled.Circularity(), 2);
+                        HRegion holes = filled.Difference(blob);
+                        double blobCircularity = Math.Round((double)filled.Circularity(), 2);
                         // Both values are rounded to two decimals before the strict comparison, so
                         // a rate of 0.304 equals 0.30 here.
-                        double objHoleRate = Math.Round((double)holes.Area / (double)convex.Area, 2);
-                        if (objCircularity > defect.circularity && objHoleRate > defect.areaholerate)
+                        double blobHoleRate = Math.Round((double)holes.Area / (double)convex.Area, 2);
+                        if (blobCircularity > defect.circularity && blobHoleRate > defect.areaholerate)
                         {
                             indices = indices.TupleConcat(i);
-                            circularity = objCircularity;
-                            holeRate = objHoleRate;
+                            circularity = blobCircularity;
+                            holeRate = blobHoleRate;
                         }
-                        obj.Dispose();
-                        obj = null;
+                        blob.Dispose();
+                        blob = null;
                         filled.Dispose();
                         filled = null;
                         convex.Dispose();
@@ -3268,12 +3268,12 @@ namespace Brivono.ImgProc
                                 flawInfo.CalFeatures();
                                 flawInfo.imgChannel = defect.imgchannel;
                                 defectData.flawInfos.Add(flawInfo);
-                                FlawInfo flawInfo2 = new FlawInfo();
-                                flawInfo2.desc = (string)((HTuple)"红绿间距错误:" + minDistance);
-                                flawInfo2.hRegion = greenChip.Clone();
-                                flawInfo2.CalFeatures();
-                                flawInfo2.imgChannel = defect.imgchannel;
-                                defectData.flawInfos.Add(flawInfo2);
+                                FlawInfo greenFlawInfo = new FlawInfo();
+                                greenFlawInfo.desc = (string)((HTuple)"红绿间距错误:" + minDistance);
+                                greenFlawInfo.hRegion = greenChip.Clone();
+                                greenFlawInfo.CalFeatures();
+                                greenFlawInfo.imgChannel = defect.imgchannel;
+                                defectData.flawInfos.Add(greenFlawInfo);
                                 return true;
                             }
                             minDistance = greenChip.DistanceRrMin(blueChip, out row1, out col1, out row2, out col2);
@@ -3287,12 +3287,12 @@ namespace Brivono.ImgProc
                                 flawInfo.CalFeatures();
                                 flawInfo.imgChannel = defect.imgchannel;
                                 defectData.flawInfos.Add(flawInfo);
-                                FlawInfo flawInfo3 = new FlawInfo();
-                                flawInfo3.desc = (string)((HTuple)"绿蓝间距错误:" + minDistance);
-                                flawInfo3.hRegion = blueChip.Clone();
-                                flawInfo3.CalFeatures();
-                                flawInfo3.imgChannel = defect.imgchannel;
-                                defectData.flawInfos.Add(flawInfo3);
+                                FlawInfo blueFlawInfo = new FlawInfo();
+                                blueFlawInfo.desc = (string)((HTuple)"绿蓝间距错误:" + minDistance);
+                                blueFlawInfo.hRegion = blueChip.Clone();
+                                blueFlawInfo.CalFeatures();
+                                blueFlawInfo.imgChannel = defect.imgchannel;
+                                defectData.flawInfos.Add(blueFlawInfo);
                                 return true;
                             }
                         }
