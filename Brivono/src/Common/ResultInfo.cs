@@ -171,56 +171,53 @@ namespace Brivono.Common
                         // itself, by Manhattan pixel distance.
                         while (NG1Index < SmallsByRow[maxCountRow].SmallInfos.Count)
                         {
-                            if (NG1Index < SmallsByRow[maxCountRow].SmallInfos.Count)
+                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
                             {
-                                if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
-                                {
-                                    NG1Index++;
-                                    continue;
-                                }
-                                // The preceding index is the fallback reference if every chip
-                                // between the origin and here is a repeat.
-                                int refer_index = NG1Index - 1;
-
-                                double disMin = 99999999;
-                                for (int f_k = mid; f_k <= NG1Index - 1; f_k++)
-                                {
-                                    if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                    double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                    double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
-                                    if (dis_x + dis_y < disMin)
-                                    {
-                                        refer_index = f_k;
-                                        disMin = dis_x + dis_y;
-                                    }
-                                }
-
-                                //以refer_index为参考 ，计算相应的X值 和 Y值
-                                long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
-                                // The remainder is taken on the signed offset and only ever adds
-                                // one, so a negative offset is never rounded further from zero
-                                // here, unlike the other branches.
-                                if ((SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
-                                    xVal = xVal + 1;
-
-                                long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
-                                long yVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].Y + ysub / distanceY;
-                                // Signed rounding for rows. With DistanceY 80, ysub -130 gives -1
-                                // from the division, and remainder 50 > 40 makes it -2.
-                                if (Math.Abs(ysub % distanceY) > (distanceY / 2))
-                                {
-                                    if (ysub > 0)
-                                        yVal = yVal + 1;
-                                    else
-                                        yVal = yVal - 1;
-                                }
-
-
-
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                                NG1Index++;
+                                continue;
                             }
+                            // The preceding index is the fallback reference if every chip
+                            // between the origin and here is a repeat.
+                            int refer_index = NG1Index - 1;
+
+                            double disMin = 99999999;
+                            for (int f_k = mid; f_k <= NG1Index - 1; f_k++)
+                            {
+                                if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                if (dis_x + dis_y < disMin)
+                                {
+                                    refer_index = f_k;
+                                    disMin = dis_x + dis_y;
+                                }
+                            }
+
+                            //以refer_index为参考 ，计算相应的X值 和 Y值
+                            long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
+                            // The remainder is taken on the signed offset and only ever adds
+                            // one, so a negative offset is never rounded further from zero
+                            // here, unlike the other branches.
+                            if ((SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
+                                xVal = xVal + 1;
+
+                            long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
+                            long yVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].Y + ysub / distanceY;
+                            // Signed rounding for rows. With DistanceY 80, ysub -130 gives -1
+                            // from the division, and remainder 50 > 40 makes it -2.
+                            if (Math.Abs(ysub % distanceY) > (distanceY / 2))
+                            {
+                                if (ysub > 0)
+                                    yVal = yVal + 1;
+                                else
+                                    yVal = yVal - 1;
+                            }
+
+
+
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
 
                             NG1Index++;
                         }
@@ -232,59 +229,56 @@ namespace Brivono.Common
                         // placed earlier in this pass count too.
                         while (NG1Index >= 0)
                         {
-                            if (NG1Index >= 0)
+                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
                             {
-                                if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
-                                {
-                                    NG1Index--;
-                                    continue;
-                                }
-
-                                // If no sorted non-repeat chip is found, the right neighbour is
-                                // used even when it is unsorted or a repeat.
-                                int ref_index = NG1Index + 1;
-
-                                double disMin = 99999999;
-                                for (int f_k = 0; f_k < SmallsByRow[maxCountRow].SmallInfos.Count; f_k++)
-                                {
-                                    if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                    double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                    double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
-                                    if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
-                                    {
-                                        ref_index = f_k;
-                                        disMin = dis_x + dis_y;
-                                    }
-                                }
-
-                                //step1: 用中心行的小料位置 与当前行的小料计算差值
-                                long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
-                                //step2: 将差值除以补偿值，余数超过一半时进位
-                                long xVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].X + (int)ref_x / distanceX;
-                                // Here the rounding goes away from zero on both sides. With
-                                // DistanceX 100: ref_x -260 gives -2 - 1 = -3, and ref_x 260 gives
-                                // 3.
-                                if (Math.Abs(ref_x % distanceX) > (distanceX / 2))
-                                {
-                                    if (ref_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                }
-
-
-                                long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
-                                long yVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].Y + ref_y / distanceY;
-
-                                if (Math.Abs(ref_y % distanceY) > (distanceY / 2))
-                                {
-                                    if (ref_y > 0)
-                                        yVal = yVal + 1;
-                                    else
-                                        yVal = yVal - 1;
-                                }
-
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                                NG1Index--;
+                                continue;
                             }
+
+                            // If no sorted non-repeat chip is found, the right neighbour is
+                            // used even when it is unsorted or a repeat.
+                            int ref_index = NG1Index + 1;
+
+                            double disMin = 99999999;
+                            for (int f_k = 0; f_k < SmallsByRow[maxCountRow].SmallInfos.Count; f_k++)
+                            {
+                                if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
+                                {
+                                    ref_index = f_k;
+                                    disMin = dis_x + dis_y;
+                                }
+                            }
+
+                            //step1: 用中心行的小料位置 与当前行的小料计算差值
+                            long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
+                            //step2: 将差值除以补偿值，余数超过一半时进位
+                            long xVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].X + (int)ref_x / distanceX;
+                            // Here the rounding goes away from zero on both sides. With
+                            // DistanceX 100: ref_x -260 gives -2 - 1 = -3, and ref_x 260 gives
+                            // 3.
+                            if (Math.Abs(ref_x % distanceX) > (distanceX / 2))
+                            {
+                                if (ref_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                            }
+
+
+                            long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
+                            long yVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].Y + ref_y / distanceY;
+
+                            if (Math.Abs(ref_y % distanceY) > (distanceY / 2))
+                            {
+                                if (ref_y > 0)
+                                    yVal = yVal + 1;
+                                else
+                                    yVal = yVal - 1;
+                            }
+
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
 
                             NG1Index--;
                         }
@@ -296,47 +290,132 @@ namespace Brivono.Common
                         for (int col_d = maxCountRow + 1; col_d <= SmallsByRow.Count; col_d++)
                         {
                             //先根据中心行来确定下面一行
-                            if (col_d <= SmallsByRow.Count)
+                            // The seed chip of this row is the one closest to any non-repeat
+                            // chip in the rows from the centre row down to the row above. The
+                            // seed index is kept in mid, and the rest of the row spreads out
+                            // from it.
+                            mid = 0;
+                            // The seed search only accepts pairs whose Manhattan distance is
+                            // under 9999 pixels. If none qualify, mid stays 0 and no seed gets
+                            // a position in this pass.
+                            double seedDisMin = 9999;
+                            for (int d = 0; d < SmallsByRow[col_d].SmallInfos.Count; d++)
                             {
-                                // The seed chip of this row is the one closest to any non-repeat
-                                // chip in the rows from the centre row down to the row above. The
-                                // seed index is kept in mid, and the rest of the row spreads out
-                                // from it.
-                                mid = 0;
-                                // The seed search only accepts pairs whose Manhattan distance is
-                                // under 9999 pixels. If none qualify, mid stays 0 and no seed gets
-                                // a position in this pass.
-                                double disMin = 9999;
-                                for (int d = 0; d < SmallsByRow[col_d].SmallInfos.Count; d++)
-                                {
-                                    if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
+                                if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
 
-                                    //需求改正向上排，所以这里与中心行
+                                //需求改正向上排，所以这里与中心行
+                                for (int c = maxCountRow; c < col_d; c++)
+                                {
+                                    for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
+                                    {
+                                        if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
+
+                                        double dis_x = (SmallsByRow[col_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                        double dis_abs_x = Math.Abs(dis_x);
+                                        double dis_y = (SmallsByRow[col_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                        double dis_abs_y = Math.Abs(dis_y);
+
+                                        // Each closer pair overwrites the previous one. The
+                                        // last assignment that wins is the one with the
+                                        // overall smallest distance, but every chip that once
+                                        // led the search keeps IsSort = true with its own
+                                        // value.
+                                        if (dis_abs_x + dis_abs_y < seedDisMin)
+                                        {
+                                            seedDisMin = dis_abs_x + dis_abs_y;
+                                            mid = d;
+
+                                            // Truncation by cast to int on a double rounds
+                                            // toward zero, and the remainder test on the
+                                            // absolute value then steps one further from zero.
+                                            // With DistanceX 100, dis_x -151 gives -1, then -2.
+                                            long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
+                                            if ((dis_abs_x) % distanceX > (distanceX / 2))
+                                            {
+                                                if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
+                                            if ((dis_abs_y) % distanceY > (distanceY / 2))
+                                            {
+                                                if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[col_d].SmallInfos[d].X = xVal;
+                                            SmallsByRow[col_d].SmallInfos[d].Y = yVal;
+                                            SmallsByRow[col_d].SmallInfos[d].IsSort = true;
+                                        }
+
+                                    }
+                                }
+                            }
+
+                            // Chips right of the seed in a lower row. Each is placed from its left
+                            // neighbour in the same row or from any chip in the rows above it down
+                            // to the centre row, whichever is nearer by squared pixel distance.
+                            int mid_d = mid + 1;
+                            while (mid_d < SmallsByRow[col_d].SmallInfos.Count)
+                            {
+                                if (SmallsByRow[col_d].SmallInfos[mid_d].IsRepeat)
+                                {
+                                    mid_d++;
+                                    continue;
+                                }
+                                bool pitchFilter = true;
+                                // The first pass (pitchFilter true) accepts only references whose
+                                // offset is within 20% of a whole pitch in both axes. With a
+                                // pitch of 100, an offset of 215 gives 0.15 and is accepted,
+                                // while 250 gives 0.5 and is rejected. If nothing qualifies,
+                                // the loop repeats once with the filter off.
+                                while (true)
+                                {
+                                    // disMin is shared by the same-row candidate and the
+                                    // rows-above candidates, so a rows-above chip only
+                                    // replaces the same-row result when it is strictly nearer.
+                                    double disMin = 999999999;
+                                    // A repeat left neighbour is skipped as a reference. Then
+                                    // only the rows above can place this chip.
+                                    if (!SmallsByRow[col_d].SmallInfos[mid_d - 1].IsRepeat)
+                                    {
+                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[col_d].SmallInfos[mid_d - 1].Column);
+                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
+                                        double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
+                                        double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
+                                        if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                        {
+                                            disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
+                                            long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                            {
+                                                if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
+                                            SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
+                                            SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
+                                        }
+
+                                    }
                                     for (int c = maxCountRow; c < col_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
                                             if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-
-                                            double dis_x = (SmallsByRow[col_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_x = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[col_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_y = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
-
-                                            // Each closer pair overwrites the previous one. The
-                                            // last assignment that wins is the one with the
-                                            // overall smallest distance, but every chip that once
-                                            // led the search keeps IsSort = true with its own
-                                            // value.
-                                            if (dis_abs_x + dis_abs_y < disMin)
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                             {
-                                                disMin = dis_abs_x + dis_abs_y;
-                                                mid = d;
-
-                                                // Truncation by cast to int on a double rounds
-                                                // toward zero, and the remainder test on the
-                                                // absolute value then steps one further from zero.
-                                                // With DistanceX 100, dis_x -151 gives -1, then -2.
+                                                disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
                                                 long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
                                                 if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                 {
@@ -349,109 +428,18 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[col_d].SmallInfos[d].X = xVal;
-                                                SmallsByRow[col_d].SmallInfos[d].Y = yVal;
-                                                SmallsByRow[col_d].SmallInfos[d].IsSort = true;
-                                            }
-
-                                        }
-                                    }
-                                }
-
-                            }
-                            // Chips right of the seed in a lower row. Each is placed from its left
-                            // neighbour in the same row or from any chip in the rows above it down
-                            // to the centre row, whichever is nearer by squared pixel distance.
-                            int mid_d = mid + 1;
-                            while (mid_d < SmallsByRow[col_d].SmallInfos.Count)
-                            {
-                                if (mid_d < SmallsByRow[col_d].SmallInfos.Count)
-                                {
-                                    if (SmallsByRow[col_d].SmallInfos[mid_d].IsRepeat)
-                                    {
-                                        mid_d++;
-                                        continue;
-                                    }
-                                    bool pitchFilter = true;
-                                    // The first pass (pitchFilter true) accepts only references whose
-                                    // offset is within 20% of a whole pitch in both axes. With a
-                                    // pitch of 100, an offset of 215 gives 0.15 and is accepted,
-                                    // while 250 gives 0.5 and is rejected. If nothing qualifies,
-                                    // the loop repeats once with the filter off.
-                                    while (true)
-                                    {
-                                        // disMin is shared by the same-row candidate and the
-                                        // rows-above candidates, so a rows-above chip only
-                                        // replaces the same-row result when it is strictly nearer.
-                                        double disMin = 999999999;
-                                        // A repeat left neighbour is skipped as a reference. Then
-                                        // only the rows above can place this chip.
-                                        if (!SmallsByRow[col_d].SmallInfos[mid_d - 1].IsRepeat)
-                                        {
-                                            double ref_dx = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[col_d].SmallInfos[mid_d - 1].Column);
-                                            double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
-                                            double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
-                                            double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
-                                            if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
-                                            {
-                                                disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
-                                                long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
-                                                if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
-                                                {
-                                                    if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                }
-
-                                                long yVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
-                                                if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
-                                                {
-                                                    if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                }
-
                                                 SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
                                                 SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
                                                 SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
                                             }
-
                                         }
-                                        for (int c = maxCountRow; c < col_d; c++)
-                                        {
-                                            for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
-                                            {
-                                                if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                                double dis_x = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
-                                                double dis_abs_x = Math.Abs(dis_x);
-                                                double dis_y = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
-                                                double dis_abs_y = Math.Abs(dis_y);
-                                                double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
-                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
-                                                    if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                    }
-
-                                                    long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
-                                                    if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                    }
-
-                                                    SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
-                                                    SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
-                                                    SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
-                                                }
-                                            }
-                                        }
-                                        // The loop ends as soon as the chip has a position. In the
-                                        // second pass any non-repeat reference qualifies.
-                                        if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
-                                        pitchFilter = false;
                                     }
-
+                                    // The loop ends as soon as the chip has a position. In the
+                                    // second pass any non-repeat reference qualifies.
+                                    if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
+                                    pitchFilter = false;
                                 }
+
                                 mid_d++;
                             }
 
@@ -460,90 +448,87 @@ namespace Brivono.Common
                             int id_d = mid - 1;
                             while (id_d >= 0)
                             {
-                                if (id_d >= 0)
+                                if (SmallsByRow[col_d].SmallInfos[id_d].IsRepeat)
                                 {
-                                    if (SmallsByRow[col_d].SmallInfos[id_d].IsRepeat)
+                                    id_d--;
+                                    continue;
+                                }
+                                bool pitchFilter = true;
+                                while (true)
+                                {
+                                    double disMin = 999999999;
+                                    if (!SmallsByRow[col_d].SmallInfos[id_d + 1].IsRepeat)
                                     {
-                                        id_d--;
-                                        continue;
-                                    }
-                                    bool pitchFilter = true;
-                                    while (true)
-                                    {
-                                        double disMin = 999999999;
-                                        if (!SmallsByRow[col_d].SmallInfos[id_d + 1].IsRepeat)
+                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
+                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
+                                        double ref_abs_x = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
+                                        double ref_abs_y = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
+                                        double ref_mod_x = (ref_abs_x % distanceX) / distanceX;
+                                        double ref_mod_y = (ref_abs_y % distanceY) / distanceY;
+                                        // Squared distance written out by hand. It is equal to
+                                        // the Math.Pow form used for the rows-above
+                                        // candidates, so the two are compared on the same
+                                        // scale.
+                                        if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                         {
-                                            double ref_dx = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                            double ref_dy = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
-                                            double ref_abs_x = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                            double ref_abs_y = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
-                                            double ref_mod_x = (ref_abs_x % distanceX) / distanceX;
-                                            double ref_mod_y = (ref_abs_y % distanceY) / distanceY;
-                                            // Squared distance written out by hand. It is equal to
-                                            // the Math.Pow form used for the rows-above
-                                            // candidates, so the two are compared on the same
-                                            // scale.
-                                            if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                            disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
+                                            long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                             {
-                                                disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
-                                                long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
-                                                if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                                if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[col_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
+                                            SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
+                                            SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
+
+                                        }
+
+
+                                    }
+                                    for (int c = maxCountRow; c < col_d; c++)
+                                    {
+                                        for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
+                                        {
+                                            if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
+                                            double dis_x = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_abs_x = Math.Abs(dis_x);
+                                            double dis_y = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_abs_y = Math.Abs(dis_y);
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                            {
+                                                disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
+                                                long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
+                                                if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                 {
-                                                    if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                                    if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
                                                 }
 
-                                                long yVal = SmallsByRow[col_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
-                                                if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                                long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
+                                                if ((dis_abs_y) % distanceY > (distanceY / 2))
                                                 {
-                                                    if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                                    if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
                                                 SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
                                                 SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
                                                 SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
-
-                                            }
-
-
-                                        }
-                                        for (int c = maxCountRow; c < col_d; c++)
-                                        {
-                                            for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
-                                            {
-                                                if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                                double dis_x = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
-                                                double dis_abs_x = Math.Abs(dis_x);
-                                                double dis_y = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
-                                                double dis_abs_y = Math.Abs(dis_y);
-                                                double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
-                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
-                                                    if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                    }
-
-                                                    long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
-                                                    if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                    }
-
-                                                    SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
-                                                    SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
-                                                    SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
-                                                }
                                             }
                                         }
-
-                                        if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
-                                        pitchFilter = false;
                                     }
 
+                                    if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
+                                    pitchFilter = false;
                                 }
+
 
                                 id_d--;
                             }
@@ -553,32 +538,113 @@ namespace Brivono.Common
                         //再往上排
                         for (int row_i = maxCountRow - 1; row_i >= 1; row_i--)
                         {
-                            if (row_i >= 1)
+                            mid = 0;
+                            double disMin = 9999;
+                            for (int row_k = 0; row_k < SmallsByRow[row_i].SmallInfos.Count; row_k++)
                             {
-                                mid = 0;
-                                double disMin = 9999;
-                                for (int row_k = 0; row_k < SmallsByRow[row_i].SmallInfos.Count; row_k++)
+                                if (SmallsByRow[row_i].SmallInfos[row_k].IsRepeat) continue;
+                                // Candidates come from the centre row and the rows between it
+                                // and this one, searched from the centre row outward.
+                                for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
                                 {
-                                    if (SmallsByRow[row_i].SmallInfos[row_k].IsRepeat) continue;
-                                    // Candidates come from the centre row and the rows between it
-                                    // and this one, searched from the centre row outward.
+                                    for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
+                                    {
+                                        if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
+                                        double dis_x = (SmallsByRow[row_i].SmallInfos[row_k].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
+                                        double dis_abs_x = Math.Abs(dis_x);
+                                        double dis_y = (SmallsByRow[row_i].SmallInfos[row_k].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
+                                        double dis_abs_y = Math.Abs(dis_y);
+
+                                        if (dis_abs_x + dis_abs_y < disMin)
+                                        {
+                                            disMin = dis_abs_x + dis_abs_y;
+                                            mid = row_k;
+
+                                            //查找对应的坐标
+
+                                            long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
+                                            if ((dis_abs_x) % distanceX > (distanceX / 2))
+                                            {
+                                                if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
+                                            if ((dis_abs_y) % distanceY > (distanceY / 2))
+                                            {
+                                                if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[row_i].SmallInfos[row_k].X = xVal;
+                                            SmallsByRow[row_i].SmallInfos[row_k].Y = yVal;
+                                            SmallsByRow[row_i].SmallInfos[row_k].IsSort = true;
+                                        }
+
+                                    }
+                                }
+                            }
+
+
+
+                            int mid_d = mid + 1;
+                            while (mid_d < SmallsByRow[row_i].SmallInfos.Count)
+                            {
+                                if (SmallsByRow[row_i].SmallInfos[mid_d].IsRepeat)
+                                {
+                                    mid_d++;
+                                    continue;
+                                }
+                                bool pitchFilter = true;
+                                while (true)
+                                {
+                                    // This reuses the outer disMin, which resets the seed
+                                    // threshold. That is harmless only because the seed
+                                    // search for this row has already finished.
+                                    disMin = 999999999;
+                                    if (!SmallsByRow[row_i].SmallInfos[mid_d - 1].IsRepeat)
+                                    {
+                                        double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column);
+                                        double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row);
+                                        double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) % distanceX) / distanceX;
+                                        double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) % distanceY) / distanceY;
+                                        // Same two-pass 20% window as the rows below. A
+                                        // same-row neighbour is used only if it is nearer
+                                        // than every qualifying chip in the rows below it.
+                                        if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                        {
+                                            disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
+                                            long xVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                            {
+                                                if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
+                                        }
+                                    }
+
+                                    //直接用上一行排，没有中心排序准确
                                     for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
                                     {
                                         for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
                                         {
                                             if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
-                                            double dis_x = (SmallsByRow[row_i].SmallInfos[row_k].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
+                                            double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[row_i].SmallInfos[row_k].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
+                                            double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
-
-                                            if (dis_abs_x + dis_abs_y < disMin)
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                             {
-                                                disMin = dis_abs_x + dis_abs_y;
-                                                mid = row_k;
-
-                                                //查找对应的坐标
-
+                                                disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
                                                 long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
                                                 if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                 {
@@ -591,191 +657,101 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[row_i].SmallInfos[row_k].X = xVal;
-                                                SmallsByRow[row_i].SmallInfos[row_k].Y = yVal;
-                                                SmallsByRow[row_i].SmallInfos[row_k].IsSort = true;
+                                                SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
                                             }
 
                                         }
                                     }
+
+                                    if (SmallsByRow[row_i].SmallInfos[mid_d].IsSort) break;
+                                    pitchFilter = false;
                                 }
+                                mid_d++;
+                            }
 
-
-
-                                int mid_d = mid + 1;
-                                while (mid_d < SmallsByRow[row_i].SmallInfos.Count)
+                            int mid_d1 = mid - 1;
+                            while (mid_d1 >= 0)
+                            {
+                                if (SmallsByRow[row_i].SmallInfos[mid_d1].IsRepeat)
                                 {
-                                    if (mid_d < SmallsByRow[row_i].SmallInfos.Count)
-                                    {
-                                        if (SmallsByRow[row_i].SmallInfos[mid_d].IsRepeat)
-                                        {
-                                            mid_d++;
-                                            continue;
-                                        }
-                                        bool pitchFilter = true;
-                                        while (true)
-                                        {
-                                            // This reuses the outer disMin, which resets the seed
-                                            // threshold. That is harmless only because the seed
-                                            // search for this row has already finished.
-                                            disMin = 999999999;
-                                            if (!SmallsByRow[row_i].SmallInfos[mid_d - 1].IsRepeat)
-                                            {
-                                                double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column);
-                                                double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) % distanceY) / distanceY;
-                                                // Same two-pass 20% window as the rows below. A
-                                                // same-row neighbour is used only if it is nearer
-                                                // than every qualifying chip in the rows below it.
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
-                                                    long xVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
-                                                    if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                    }
-
-                                                    long yVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
-                                                    if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                    }
-
-                                                    SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
-                                                }
-                                            }
-
-                                            //直接用上一行排，没有中心排序准确
-                                            for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
-                                            {
-                                                for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
-                                                {
-                                                    if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
-                                                    double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
-                                                    double dis_abs_x = Math.Abs(dis_x);
-                                                    double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
-                                                    double dis_abs_y = Math.Abs(dis_y);
-                                                    double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                    double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                    {
-                                                        disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
-                                                        long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
-                                                        if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                        {
-                                                            if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                        }
-
-                                                        long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
-                                                        if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                        {
-                                                            if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                        }
-
-                                                        SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
-                                                    }
-
-                                                }
-                                            }
-
-                                            if (SmallsByRow[row_i].SmallInfos[mid_d].IsSort) break;
-                                            pitchFilter = false;
-                                        }
-                                    }
-                                    mid_d++;
-                                }
-
-                                int mid_d1 = mid - 1;
-                                while (mid_d1 >= 0)
-                                {
-                                    if (mid_d1 >= 0)
-                                    {
-                                        if (SmallsByRow[row_i].SmallInfos[mid_d1].IsRepeat)
-                                        {
-                                            mid_d1--;
-                                            continue;
-                                        }
-                                        bool pitchFilter = true;
-                                        while (true)
-                                        {
-                                            disMin = 999999999;
-
-                                            if (!SmallsByRow[row_i].SmallInfos[mid_d1 + 1].IsRepeat)
-                                            {
-                                                double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column);
-                                                double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
-                                                    long xVal =
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1 + 1].X +
-                                                              (int)(ref_dx / distanceX);
-                                                    if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (ref_dx > 0) xVal++; else xVal--;
-                                                    }
-
-                                                    long yVal = SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Y + (int)(ref_dy / distanceY);
-                                                    if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (ref_dy > 0) yVal++; else yVal--;
-                                                    }
-
-                                                    SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
-                                                }
-                                            }
-
-                                            for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
-                                            {
-                                                for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
-                                                {
-                                                    if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
-
-                                                    double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
-                                                    double dis_abs_x = Math.Abs(dis_x);
-                                                    double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
-                                                    double dis_abs_y = Math.Abs(dis_y);
-                                                    double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                    double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                    {
-                                                        disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
-                                                        long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
-                                                        if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                        {
-                                                            if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                        }
-
-                                                        long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
-                                                        if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                        {
-                                                            if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                        }
-
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
-                                                    }
-                                                }
-                                            }
-                                            if (SmallsByRow[row_i].SmallInfos[mid_d1].IsSort) break;
-                                            pitchFilter = false;
-                                        }
-
-                                    }
-
                                     mid_d1--;
+                                    continue;
                                 }
+                                bool pitchFilter = true;
+                                while (true)
+                                {
+                                    disMin = 999999999;
+
+                                    if (!SmallsByRow[row_i].SmallInfos[mid_d1 + 1].IsRepeat)
+                                    {
+                                        double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column);
+                                        double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
+                                        double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
+                                        double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
+                                        if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                        {
+                                            disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
+                                            long xVal =
+                                                SmallsByRow[row_i].SmallInfos[mid_d1 + 1].X +
+                                                      (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                            {
+                                                if (ref_dx > 0) xVal++; else xVal--;
+                                            }
+
+                                            long yVal = SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal++; else yVal--;
+                                            }
+
+                                            SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
+                                        }
+                                    }
+
+                                    for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
+                                    {
+                                        for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
+                                        {
+                                            if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
+
+                                            double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
+                                            double dis_abs_x = Math.Abs(dis_x);
+                                            double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
+                                            double dis_abs_y = Math.Abs(dis_y);
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                            {
+                                                disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
+                                                long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
+                                                if ((dis_abs_x) % distanceX > (distanceX / 2))
+                                                {
+                                                    if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                                }
+
+                                                long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
+                                                if ((dis_abs_y) % distanceY > (distanceY / 2))
+                                                {
+                                                    if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                                }
+
+                                                SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
+                                            }
+                                        }
+                                    }
+                                    if (SmallsByRow[row_i].SmallInfos[mid_d1].IsSort) break;
+                                    pitchFilter = false;
+                                }
+
+
+                                mid_d1--;
                             }
 
                         }
@@ -955,49 +931,46 @@ namespace Brivono.Common
                         int NG1Index = mid + 1;
                         while (NG1Index < SmallsByRow[maxCountRow].SmallInfos.Count)
                         {
-                            if (NG1Index < SmallsByRow[maxCountRow].SmallInfos.Count)
+                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
                             {
-                                if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
-                                {
-                                    NG1Index++;
-                                    continue;
-                                }
-                                int refer_index = NG1Index - 1;
-
-                                double disMin = 99999999;
-                                for (int f_k = mid; f_k <= NG1Index - 1; f_k++)
-                                {
-                                    if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                    double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                    double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
-                                    if (dis_x + dis_y < disMin)
-                                    {
-                                        refer_index = f_k;
-                                        disMin = dis_x + dis_y;
-                                    }
-                                }
-
-                                //以refer_index为参考 ，计算相应的X值 和 Y值
-                                long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
-                                if ((SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
-                                    xVal = xVal + 1;
-
-                                long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
-                                long yVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].Y + ysub / distanceY;
-                                if (Math.Abs(ysub % distanceY) > (distanceY / 2))
-                                {
-                                    if (ysub > 0)
-                                        yVal = yVal + 1;
-                                    else
-                                        yVal = yVal - 1;
-                                }
-
-
-
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                                NG1Index++;
+                                continue;
                             }
+                            int refer_index = NG1Index - 1;
+
+                            double disMin = 99999999;
+                            for (int f_k = mid; f_k <= NG1Index - 1; f_k++)
+                            {
+                                if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                if (dis_x + dis_y < disMin)
+                                {
+                                    refer_index = f_k;
+                                    disMin = dis_x + dis_y;
+                                }
+                            }
+
+                            //以refer_index为参考 ，计算相应的X值 和 Y值
+                            long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
+                            if ((SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
+                                xVal = xVal + 1;
+
+                            long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
+                            long yVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].Y + ysub / distanceY;
+                            if (Math.Abs(ysub % distanceY) > (distanceY / 2))
+                            {
+                                if (ysub > 0)
+                                    yVal = yVal + 1;
+                                else
+                                    yVal = yVal - 1;
+                            }
+
+
+
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
 
                             NG1Index++;
                         }
@@ -1006,54 +979,51 @@ namespace Brivono.Common
                         NG1Index = mid - 1;
                         while (NG1Index >= 0)
                         {
-                            if (NG1Index >= 0)
+                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
                             {
-                                if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
-                                {
-                                    NG1Index--;
-                                    continue;
-                                }
-
-                                int ref_index = NG1Index + 1;
-
-                                double disMin = 99999999;
-                                for (int f_k = 0; f_k < SmallsByRow[maxCountRow].SmallInfos.Count; f_k++)
-                                {
-                                    if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                    double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                    double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
-                                    if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
-                                    {
-                                        ref_index = f_k;
-                                        disMin = dis_x + dis_y;
-                                    }
-                                }
-
-                                //step1: 用中心行的小料位置 与当前行的小料计算差值
-                                long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
-                                //step2: 将差值除以补偿值，余数超过一半时进位
-                                long xVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].X + (int)ref_x / distanceX;
-                                if (Math.Abs(ref_x % distanceX) > (distanceX / 2))
-                                {
-                                    if (ref_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                }
-
-
-                                long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
-                                long yVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].Y + ref_y / distanceY;
-
-                                if (Math.Abs(ref_y % distanceY) > (distanceY / 2))
-                                {
-                                    if (ref_y > 0)
-                                        yVal = yVal + 1;
-                                    else
-                                        yVal = yVal - 1;
-                                }
-
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                                SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                                NG1Index--;
+                                continue;
                             }
+
+                            int ref_index = NG1Index + 1;
+
+                            double disMin = 99999999;
+                            for (int f_k = 0; f_k < SmallsByRow[maxCountRow].SmallInfos.Count; f_k++)
+                            {
+                                if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
+                                {
+                                    ref_index = f_k;
+                                    disMin = dis_x + dis_y;
+                                }
+                            }
+
+                            //step1: 用中心行的小料位置 与当前行的小料计算差值
+                            long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
+                            //step2: 将差值除以补偿值，余数超过一半时进位
+                            long xVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].X + (int)ref_x / distanceX;
+                            if (Math.Abs(ref_x % distanceX) > (distanceX / 2))
+                            {
+                                if (ref_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                            }
+
+
+                            long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
+                            long yVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].Y + ref_y / distanceY;
+
+                            if (Math.Abs(ref_y % distanceY) > (distanceY / 2))
+                            {
+                                if (ref_y > 0)
+                                    yVal = yVal + 1;
+                                else
+                                    yVal = yVal - 1;
+                            }
+
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
 
                             NG1Index--;
                         }
@@ -1065,31 +1035,103 @@ namespace Brivono.Common
                         for (int col_d = maxCountRow + 1; col_d <= SmallsByRow.Count; col_d++)
                         {
                             //先根据中心行来确定下面一行
-                            if (col_d <= SmallsByRow.Count)
+                            mid = 0;
+                            double seedDisMin = 9999;
+                            for (int d = 0; d < SmallsByRow[col_d].SmallInfos.Count; d++)
                             {
-                                mid = 0;
-                                double disMin = 9999;
-                                for (int d = 0; d < SmallsByRow[col_d].SmallInfos.Count; d++)
-                                {
-                                    if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
+                                if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
 
-                                    //需求改正向上排，所以这里与中心行
+                                //需求改正向上排，所以这里与中心行
+                                for (int c = maxCountRow; c < col_d; c++)
+                                {
+                                    for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
+                                    {
+                                        if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
+
+                                        double dis_x = (SmallsByRow[col_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                        double dis_abs_x = Math.Abs(dis_x);
+                                        double dis_y = (SmallsByRow[col_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                        double dis_abs_y = Math.Abs(dis_y);
+
+                                        if (dis_abs_x + dis_abs_y < seedDisMin)
+                                        {
+                                            seedDisMin = dis_abs_x + dis_abs_y;
+                                            mid = d;
+
+                                            long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
+                                            if ((dis_abs_x) % distanceX > (distanceX / 2))
+                                            {
+                                                if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
+                                            if ((dis_abs_y) % distanceY > (distanceY / 2))
+                                            {
+                                                if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[col_d].SmallInfos[d].X = xVal;
+                                            SmallsByRow[col_d].SmallInfos[d].Y = yVal;
+                                            SmallsByRow[col_d].SmallInfos[d].IsSort = true;
+                                        }
+
+                                    }
+                                }
+                            }
+
+                            int mid_d = mid + 1;
+                            while (mid_d < SmallsByRow[col_d].SmallInfos.Count)
+                            {
+                                if (SmallsByRow[col_d].SmallInfos[mid_d].IsRepeat)
+                                {
+                                    mid_d++;
+                                    continue;
+                                }
+                                bool pitchFilter = true;
+                                while (true)
+                                {
+                                    double disMin = 999999999;
+                                    if (!SmallsByRow[col_d].SmallInfos[mid_d - 1].IsRepeat)
+                                    {
+                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[col_d].SmallInfos[mid_d - 1].Column);
+                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
+                                        double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
+                                        double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
+                                        if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                        {
+                                            disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
+                                            long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                            {
+                                                if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
+                                            SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
+                                            SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
+                                        }
+
+                                    }
                                     for (int c = maxCountRow; c < col_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
                                             if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-
-                                            double dis_x = (SmallsByRow[col_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_x = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[col_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_y = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
-
-                                            if (dis_abs_x + dis_abs_y < disMin)
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                             {
-                                                disMin = dis_abs_x + dis_abs_y;
-                                                mid = d;
-
+                                                disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
                                                 long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
                                                 if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                 {
@@ -1102,180 +1144,99 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[col_d].SmallInfos[d].X = xVal;
-                                                SmallsByRow[col_d].SmallInfos[d].Y = yVal;
-                                                SmallsByRow[col_d].SmallInfos[d].IsSort = true;
-                                            }
-
-                                        }
-                                    }
-                                }
-
-                            }
-                            int mid_d = mid + 1;
-                            while (mid_d < SmallsByRow[col_d].SmallInfos.Count)
-                            {
-                                if (mid_d < SmallsByRow[col_d].SmallInfos.Count)
-                                {
-                                    if (SmallsByRow[col_d].SmallInfos[mid_d].IsRepeat)
-                                    {
-                                        mid_d++;
-                                        continue;
-                                    }
-                                    bool pitchFilter = true;
-                                    while (true)
-                                    {
-                                        double disMin = 999999999;
-                                        if (!SmallsByRow[col_d].SmallInfos[mid_d - 1].IsRepeat)
-                                        {
-                                            double ref_dx = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[col_d].SmallInfos[mid_d - 1].Column);
-                                            double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
-                                            double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
-                                            double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
-                                            if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
-                                            {
-                                                disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
-                                                long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
-                                                if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
-                                                {
-                                                    if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                }
-
-                                                long yVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
-                                                if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
-                                                {
-                                                    if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                }
-
                                                 SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
                                                 SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
                                                 SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
                                             }
-
                                         }
-                                        for (int c = maxCountRow; c < col_d; c++)
-                                        {
-                                            for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
-                                            {
-                                                if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                                double dis_x = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
-                                                double dis_abs_x = Math.Abs(dis_x);
-                                                double dis_y = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
-                                                double dis_abs_y = Math.Abs(dis_y);
-                                                double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
-                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
-                                                    if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                    }
-
-                                                    long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
-                                                    if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                    }
-
-                                                    SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
-                                                    SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
-                                                    SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
-                                                }
-                                            }
-                                        }
-                                        if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
-                                        pitchFilter = false;
                                     }
-
+                                    if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
+                                    pitchFilter = false;
                                 }
+
                                 mid_d++;
                             }
 
                             int id_d = mid - 1;
                             while (id_d >= 0)
                             {
-                                if (id_d >= 0)
+                                if (SmallsByRow[col_d].SmallInfos[id_d].IsRepeat)
                                 {
-                                    if (SmallsByRow[col_d].SmallInfos[id_d].IsRepeat)
+                                    id_d--;
+                                    continue;
+                                }
+                                bool pitchFilter = true;
+                                while (true)
+                                {
+                                    double disMin = 999999999;
+                                    if (!SmallsByRow[col_d].SmallInfos[id_d + 1].IsRepeat)
                                     {
-                                        id_d--;
-                                        continue;
-                                    }
-                                    bool pitchFilter = true;
-                                    while (true)
-                                    {
-                                        double disMin = 999999999;
-                                        if (!SmallsByRow[col_d].SmallInfos[id_d + 1].IsRepeat)
+                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
+                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
+                                        double ref_abs_x = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
+                                        double ref_abs_y = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
+                                        double ref_mod_x = (ref_abs_x % distanceX) / distanceX;
+                                        double ref_mod_y = (ref_abs_y % distanceY) / distanceY;
+                                        if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                         {
-                                            double ref_dx = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                            double ref_dy = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
-                                            double ref_abs_x = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                            double ref_abs_y = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
-                                            double ref_mod_x = (ref_abs_x % distanceX) / distanceX;
-                                            double ref_mod_y = (ref_abs_y % distanceY) / distanceY;
-                                            if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                            disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
+                                            long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                             {
-                                                disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
-                                                long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
-                                                if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                                if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[col_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
+                                            SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
+                                            SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
+
+                                        }
+
+
+                                    }
+                                    for (int c = maxCountRow; c < col_d; c++)
+                                    {
+                                        for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
+                                        {
+                                            if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
+                                            double dis_x = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_abs_x = Math.Abs(dis_x);
+                                            double dis_y = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_abs_y = Math.Abs(dis_y);
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                            {
+                                                disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
+                                                long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
+                                                if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                 {
-                                                    if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                                    if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
                                                 }
 
-                                                long yVal = SmallsByRow[col_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
-                                                if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                                long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
+                                                if ((dis_abs_y) % distanceY > (distanceY / 2))
                                                 {
-                                                    if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                                    if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
                                                 SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
                                                 SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
                                                 SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
-
-                                            }
-
-
-                                        }
-                                        for (int c = maxCountRow; c < col_d; c++)
-                                        {
-                                            for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
-                                            {
-                                                if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                                double dis_x = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
-                                                double dis_abs_x = Math.Abs(dis_x);
-                                                double dis_y = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
-                                                double dis_abs_y = Math.Abs(dis_y);
-                                                double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                if (Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(dis_abs_x, 2) + Math.Pow(dis_abs_y, 2);
-                                                    long xVal = SmallsByRow[c].SmallInfos[d_i].X + (int)(dis_x / distanceX);
-                                                    if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                    }
-
-                                                    long yVal = SmallsByRow[c].SmallInfos[d_i].Y + (int)(dis_y / distanceY);
-                                                    if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                    }
-
-                                                    SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
-                                                    SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
-                                                    SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
-                                                }
                                             }
                                         }
-
-                                        if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
-                                        pitchFilter = false;
                                     }
 
+                                    if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
+                                    pitchFilter = false;
                                 }
+
 
                                 id_d--;
                             }
@@ -1285,30 +1246,105 @@ namespace Brivono.Common
                         //再往上排
                         for (int row_i = maxCountRow - 1; row_i >= 1; row_i--)
                         {
-                            if (row_i >= 1)
+                            mid = 0;
+                            double disMin = 9999;
+                            for (int row_k = 0; row_k < SmallsByRow[row_i].SmallInfos.Count; row_k++)
                             {
-                                mid = 0;
-                                double disMin = 9999;
-                                for (int row_k = 0; row_k < SmallsByRow[row_i].SmallInfos.Count; row_k++)
+                                if (SmallsByRow[row_i].SmallInfos[row_k].IsRepeat) continue;
+                                for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
                                 {
-                                    if (SmallsByRow[row_i].SmallInfos[row_k].IsRepeat) continue;
+                                    for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
+                                    {
+                                        if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
+                                        double dis_x = (SmallsByRow[row_i].SmallInfos[row_k].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
+                                        double dis_abs_x = Math.Abs(dis_x);
+                                        double dis_y = (SmallsByRow[row_i].SmallInfos[row_k].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
+                                        double dis_abs_y = Math.Abs(dis_y);
+
+                                        if (dis_abs_x + dis_abs_y < disMin)
+                                        {
+                                            disMin = dis_abs_x + dis_abs_y;
+                                            mid = row_k;
+
+                                            //查找对应的坐标
+
+                                            long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
+                                            if ((dis_abs_x) % distanceX > (distanceX / 2))
+                                            {
+                                                if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
+                                            if ((dis_abs_y) % distanceY > (distanceY / 2))
+                                            {
+                                                if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[row_i].SmallInfos[row_k].X = xVal;
+                                            SmallsByRow[row_i].SmallInfos[row_k].Y = yVal;
+                                            SmallsByRow[row_i].SmallInfos[row_k].IsSort = true;
+                                        }
+
+                                    }
+                                }
+                            }
+
+
+
+                            int mid_d = mid + 1;
+                            while (mid_d < SmallsByRow[row_i].SmallInfos.Count)
+                            {
+                                if (SmallsByRow[row_i].SmallInfos[mid_d].IsRepeat)
+                                {
+                                    mid_d++;
+                                    continue;
+                                }
+                                bool pitchFilter = true;
+                                while (true)
+                                {
+                                    disMin = 999999999;
+                                    if (!SmallsByRow[row_i].SmallInfos[mid_d - 1].IsRepeat)
+                                    {
+                                        double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column);
+                                        double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row);
+                                        double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) % distanceX) / distanceX;
+                                        double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) % distanceY) / distanceY;
+                                        if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                        {
+                                            disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
+                                            long xVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                            {
+                                                if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                            }
+
+                                            long yVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                            }
+
+                                            SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
+                                        }
+                                    }
+
+                                    //直接用上一行排，没有中心排序准确
                                     for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
                                     {
                                         for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
                                         {
                                             if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
-                                            double dis_x = (SmallsByRow[row_i].SmallInfos[row_k].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
+                                            double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[row_i].SmallInfos[row_k].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
+                                            double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
-
-                                            if (dis_abs_x + dis_abs_y < disMin)
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
                                             {
-                                                disMin = dis_abs_x + dis_abs_y;
-                                                mid = row_k;
-
-                                                //查找对应的坐标
-
+                                                disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
                                                 long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
                                                 if ((dis_abs_x) % distanceX > (distanceX / 2))
                                                 {
@@ -1321,185 +1357,101 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[row_i].SmallInfos[row_k].X = xVal;
-                                                SmallsByRow[row_i].SmallInfos[row_k].Y = yVal;
-                                                SmallsByRow[row_i].SmallInfos[row_k].IsSort = true;
+                                                SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
                                             }
 
                                         }
                                     }
+
+                                    if (SmallsByRow[row_i].SmallInfos[mid_d].IsSort) break;
+                                    pitchFilter = false;
                                 }
+                                mid_d++;
+                            }
 
-
-
-                                int mid_d = mid + 1;
-                                while (mid_d < SmallsByRow[row_i].SmallInfos.Count)
+                            int mid_d1 = mid - 1;
+                            while (mid_d1 >= 0)
+                            {
+                                if (SmallsByRow[row_i].SmallInfos[mid_d1].IsRepeat)
                                 {
-                                    if (mid_d < SmallsByRow[row_i].SmallInfos.Count)
-                                    {
-                                        if (SmallsByRow[row_i].SmallInfos[mid_d].IsRepeat)
-                                        {
-                                            mid_d++;
-                                            continue;
-                                        }
-                                        bool pitchFilter = true;
-                                        while (true)
-                                        {
-                                            disMin = 999999999;
-                                            if (!SmallsByRow[row_i].SmallInfos[mid_d - 1].IsRepeat)
-                                            {
-                                                double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column);
-                                                double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_i].SmallInfos[mid_d - 1].Column) % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_i].SmallInfos[mid_d - 1].Row) % distanceY) / distanceY;
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
-                                                    long xVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
-                                                    if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                    }
-
-                                                    long yVal = SmallsByRow[row_i].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
-                                                    if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                    }
-
-                                                    SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
-                                                }
-                                            }
-
-                                            //直接用上一行排，没有中心排序准确
-                                            for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
-                                            {
-                                                for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
-                                                {
-                                                    if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
-                                                    double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
-                                                    double dis_abs_x = Math.Abs(dis_x);
-                                                    double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
-                                                    double dis_abs_y = Math.Abs(dis_y);
-                                                    double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                    double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                    {
-                                                        disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
-                                                        long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
-                                                        if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                        {
-                                                            if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                        }
-
-                                                        long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
-                                                        if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                        {
-                                                            if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                        }
-
-                                                        SmallsByRow[row_i].SmallInfos[mid_d].X = xVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d].Y = yVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d].IsSort = true;
-                                                    }
-
-                                                }
-                                            }
-
-                                            if (SmallsByRow[row_i].SmallInfos[mid_d].IsSort) break;
-                                            pitchFilter = false;
-                                        }
-                                    }
-                                    mid_d++;
-                                }
-
-                                int mid_d1 = mid - 1;
-                                while (mid_d1 >= 0)
-                                {
-                                    if (mid_d1 >= 0)
-                                    {
-                                        if (SmallsByRow[row_i].SmallInfos[mid_d1].IsRepeat)
-                                        {
-                                            mid_d1--;
-                                            continue;
-                                        }
-                                        bool pitchFilter = true;
-                                        while (true)
-                                        {
-                                            disMin = 999999999;
-
-                                            if (!SmallsByRow[row_i].SmallInfos[mid_d1 + 1].IsRepeat)
-                                            {
-                                                double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column);
-                                                double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
-                                                double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
-                                                double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
-                                                if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
-                                                {
-                                                    disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
-                                                    long xVal =
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1 + 1].X +
-                                                              (int)(ref_dx / distanceX);
-                                                    if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
-                                                    {
-                                                        if (ref_dx > 0) xVal++; else xVal--;
-                                                    }
-
-                                                    long yVal = SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Y + (int)(ref_dy / distanceY);
-                                                    if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
-                                                    {
-                                                        if (ref_dy > 0) yVal++; else yVal--;
-                                                    }
-
-                                                    SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
-                                                    SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
-                                                }
-                                            }
-
-                                            for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
-                                            {
-                                                for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
-                                                {
-                                                    if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
-
-                                                    double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
-                                                    double dis_abs_x = Math.Abs(dis_x);
-                                                    double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
-                                                    double dis_abs_y = Math.Abs(dis_y);
-                                                    double mod_x = (dis_abs_x % distanceX) / distanceX;
-                                                    double mod_y = (dis_abs_y % distanceY) / distanceY;
-                                                    if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
-                                                    {
-                                                        disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
-                                                        long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
-                                                        if ((dis_abs_x) % distanceX > (distanceX / 2))
-                                                        {
-                                                            if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
-                                                        }
-
-                                                        long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
-                                                        if ((dis_abs_y) % distanceY > (distanceY / 2))
-                                                        {
-                                                            if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
-                                                        }
-
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
-                                                        SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
-                                                    }
-                                                }
-                                            }
-                                            if (SmallsByRow[row_i].SmallInfos[mid_d1].IsSort) break;
-                                            pitchFilter = false;
-                                        }
-
-                                    }
-
                                     mid_d1--;
+                                    continue;
                                 }
+                                bool pitchFilter = true;
+                                while (true)
+                                {
+                                    disMin = 999999999;
+
+                                    if (!SmallsByRow[row_i].SmallInfos[mid_d1 + 1].IsRepeat)
+                                    {
+                                        double ref_dx = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column);
+                                        double ref_dy = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row);
+                                        double ref_mod_x = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Column) % distanceX) / distanceX;
+                                        double ref_mod_y = (Math.Abs(SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Row) % distanceY) / distanceY;
+                                        if (Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
+                                        {
+                                            disMin = Math.Pow(ref_dx, 2.0) + Math.Pow(ref_dy, 2.0);
+                                            long xVal =
+                                                SmallsByRow[row_i].SmallInfos[mid_d1 + 1].X +
+                                                      (int)(ref_dx / distanceX);
+                                            if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
+                                            {
+                                                if (ref_dx > 0) xVal++; else xVal--;
+                                            }
+
+                                            long yVal = SmallsByRow[row_i].SmallInfos[mid_d1 + 1].Y + (int)(ref_dy / distanceY);
+                                            if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
+                                            {
+                                                if (ref_dy > 0) yVal++; else yVal--;
+                                            }
+
+                                            SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
+                                            SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
+                                        }
+                                    }
+
+                                    for (int row_k1 = maxCountRow; row_k1 > row_i; row_k1--)
+                                    {
+                                        for (int row_k2 = 0; row_k2 < SmallsByRow[row_k1].SmallInfos.Count; row_k2++)
+                                        {
+                                            if (SmallsByRow[row_k1].SmallInfos[row_k2].IsRepeat) continue;
+
+                                            double dis_x = (SmallsByRow[row_i].SmallInfos[mid_d1].Column - SmallsByRow[row_k1].SmallInfos[row_k2].Column);
+                                            double dis_abs_x = Math.Abs(dis_x);
+                                            double dis_y = (SmallsByRow[row_i].SmallInfos[mid_d1].Row - SmallsByRow[row_k1].SmallInfos[row_k2].Row);
+                                            double dis_abs_y = Math.Abs(dis_y);
+                                            double mod_x = (dis_abs_x % distanceX) / distanceX;
+                                            double mod_y = (dis_abs_y % distanceY) / distanceY;
+                                            if (Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0) < disMin && (!pitchFilter || ((mod_x <= 0.2 || mod_x >= 0.8) && (mod_y <= 0.2 || mod_y >= 0.8))))
+                                            {
+                                                disMin = Math.Pow(dis_abs_x, 2.0) + Math.Pow(dis_abs_y, 2.0);
+                                                long xVal = SmallsByRow[row_k1].SmallInfos[row_k2].X + (int)(dis_x / distanceX);
+                                                if ((dis_abs_x) % distanceX > (distanceX / 2))
+                                                {
+                                                    if (dis_x > 0) xVal = xVal + 1; else xVal = xVal - 1;
+                                                }
+
+                                                long yVal = SmallsByRow[row_k1].SmallInfos[row_k2].Y + (int)(dis_y / distanceY);
+                                                if ((dis_abs_y) % distanceY > (distanceY / 2))
+                                                {
+                                                    if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
+                                                }
+
+                                                SmallsByRow[row_i].SmallInfos[mid_d1].X = xVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d1].Y = yVal;
+                                                SmallsByRow[row_i].SmallInfos[mid_d1].IsSort = true;
+                                            }
+                                        }
+                                    }
+                                    if (SmallsByRow[row_i].SmallInfos[mid_d1].IsSort) break;
+                                    pitchFilter = false;
+                                }
+
+
+                                mid_d1--;
                             }
 
                         }
