@@ -165,27 +165,27 @@ namespace Brivono.Common
                         SmallsByRow[maxCountRow].SmallInfos[mid].IsSort = true;
 
                         //先排符合条件的小料右边 判断方法： 离 X最大值小料中的 X 根据列坐标来定的 x距离越小，值越大
-                        int NG1Index = mid + 1;
+                        int centreIndex = mid + 1;
                         // Chips right of the origin in the centre row. Each takes its position
                         // from the nearest already-handled non-repeat chip between the origin and
                         // itself, by Manhattan pixel distance.
-                        while (NG1Index < SmallsByRow[maxCountRow].SmallInfos.Count)
+                        while (centreIndex < SmallsByRow[maxCountRow].SmallInfos.Count)
                         {
-                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
+                            if (SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsRepeat)
                             {
-                                NG1Index++;
+                                centreIndex++;
                                 continue;
                             }
                             // The preceding index is the fallback reference if every chip
                             // between the origin and here is a repeat.
-                            int refer_index = NG1Index - 1;
+                            int refer_index = centreIndex - 1;
 
                             double disMin = 99999999;
-                            for (int f_k = mid; f_k <= NG1Index - 1; f_k++)
+                            for (int f_k = mid; f_k <= centreIndex - 1; f_k++)
                             {
                                 if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row);
                                 if (dis_x + dis_y < disMin)
                                 {
                                     refer_index = f_k;
@@ -194,14 +194,14 @@ namespace Brivono.Common
                             }
 
                             //以refer_index为参考 ，计算相应的X值 和 Y值
-                            long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
+                            long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
                             // The remainder is taken on the signed offset and only ever adds
                             // one, so a negative offset is never rounded further from zero
                             // here, unlike the other branches.
-                            if ((SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
+                            if ((SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
                                 xVal = xVal + 1;
 
-                            long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
+                            long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
                             long yVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].Y + ysub / distanceY;
                             // Signed rounding for rows. With DistanceY 80, ysub -130 gives -1
                             // from the division, and remainder 50 > 40 makes it -2.
@@ -215,36 +215,36 @@ namespace Brivono.Common
 
 
 
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsSort = true;
 
-                            NG1Index++;
+                            centreIndex++;
                         }
 
                         //然后排符合条件的小料左边，判断方法：大于地一排的X
-                        NG1Index = mid - 1;
+                        centreIndex = mid - 1;
                         // Chips left of the origin in the centre row. Unlike the right pass, the
                         // reference may be any chip in the row that is already sorted, so chips
                         // placed earlier in this pass count too.
-                        while (NG1Index >= 0)
+                        while (centreIndex >= 0)
                         {
-                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
+                            if (SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsRepeat)
                             {
-                                NG1Index--;
+                                centreIndex--;
                                 continue;
                             }
 
                             // If no sorted non-repeat chip is found, the right neighbour is
                             // used even when it is unsorted or a repeat.
-                            int ref_index = NG1Index + 1;
+                            int ref_index = centreIndex + 1;
 
                             double disMin = 99999999;
                             for (int f_k = 0; f_k < SmallsByRow[maxCountRow].SmallInfos.Count; f_k++)
                             {
                                 if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row);
                                 if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
                                 {
                                     ref_index = f_k;
@@ -253,7 +253,7 @@ namespace Brivono.Common
                             }
 
                             //step1: 用中心行的小料位置 与当前行的小料计算差值
-                            long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
+                            long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
                             //step2: 将差值除以补偿值，余数超过一半时进位
                             long xVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].X + (int)ref_x / distanceX;
                             // Here the rounding goes away from zero on both sides. With
@@ -265,7 +265,7 @@ namespace Brivono.Common
                             }
 
 
-                            long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
+                            long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
                             long yVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].Y + ref_y / distanceY;
 
                             if (Math.Abs(ref_y % distanceY) > (distanceY / 2))
@@ -276,18 +276,18 @@ namespace Brivono.Common
                                     yVal = yVal - 1;
                             }
 
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsSort = true;
 
-                            NG1Index--;
+                            centreIndex--;
                         }
 
 
 
 
                         //先排符合条件的下边 判断方法： 离 X最大值小料中的 X 根据列坐标来定的 x距离越小，值越大
-                        for (int col_d = maxCountRow + 1; col_d <= SmallsByRow.Count; col_d++)
+                        for (int row_d = maxCountRow + 1; row_d <= SmallsByRow.Count; row_d++)
                         {
                             //先根据中心行来确定下面一行
                             // The seed chip of this row is the one closest to any non-repeat
@@ -299,20 +299,20 @@ namespace Brivono.Common
                             // under 9999 pixels. If none qualify, mid stays 0 and no seed gets
                             // a position in this pass.
                             double seedDisMin = 9999;
-                            for (int d = 0; d < SmallsByRow[col_d].SmallInfos.Count; d++)
+                            for (int d = 0; d < SmallsByRow[row_d].SmallInfos.Count; d++)
                             {
-                                if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
+                                if (SmallsByRow[row_d].SmallInfos[d].IsRepeat) continue;
 
                                 //需求改正向上排，所以这里与中心行
-                                for (int c = maxCountRow; c < col_d; c++)
+                                for (int c = maxCountRow; c < row_d; c++)
                                 {
                                     for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                     {
                                         if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
 
-                                        double dis_x = (SmallsByRow[col_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                        double dis_x = (SmallsByRow[row_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                         double dis_abs_x = Math.Abs(dis_x);
-                                        double dis_y = (SmallsByRow[col_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                        double dis_y = (SmallsByRow[row_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                         double dis_abs_y = Math.Abs(dis_y);
 
                                         // Each closer pair overwrites the previous one. The
@@ -341,9 +341,9 @@ namespace Brivono.Common
                                                 if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                             }
 
-                                            SmallsByRow[col_d].SmallInfos[d].X = xVal;
-                                            SmallsByRow[col_d].SmallInfos[d].Y = yVal;
-                                            SmallsByRow[col_d].SmallInfos[d].IsSort = true;
+                                            SmallsByRow[row_d].SmallInfos[d].X = xVal;
+                                            SmallsByRow[row_d].SmallInfos[d].Y = yVal;
+                                            SmallsByRow[row_d].SmallInfos[d].IsSort = true;
                                         }
 
                                     }
@@ -354,9 +354,9 @@ namespace Brivono.Common
                             // neighbour in the same row or from any chip in the rows above it down
                             // to the centre row, whichever is nearer by squared pixel distance.
                             int mid_d = mid + 1;
-                            while (mid_d < SmallsByRow[col_d].SmallInfos.Count)
+                            while (mid_d < SmallsByRow[row_d].SmallInfos.Count)
                             {
-                                if (SmallsByRow[col_d].SmallInfos[mid_d].IsRepeat)
+                                if (SmallsByRow[row_d].SmallInfos[mid_d].IsRepeat)
                                 {
                                     mid_d++;
                                     continue;
@@ -375,41 +375,41 @@ namespace Brivono.Common
                                     double disMin = 999999999;
                                     // A repeat left neighbour is skipped as a reference. Then
                                     // only the rows above can place this chip.
-                                    if (!SmallsByRow[col_d].SmallInfos[mid_d - 1].IsRepeat)
+                                    if (!SmallsByRow[row_d].SmallInfos[mid_d - 1].IsRepeat)
                                     {
-                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[col_d].SmallInfos[mid_d - 1].Column);
-                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
+                                        double ref_dx = (SmallsByRow[row_d].SmallInfos[mid_d].Column - SmallsByRow[row_d].SmallInfos[mid_d - 1].Column);
+                                        double ref_dy = (SmallsByRow[row_d].SmallInfos[mid_d].Row - SmallsByRow[row_d].SmallInfos[mid_d - 1].Row);
                                         double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
                                         double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
                                         if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                         {
                                             disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
-                                            long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
+                                            long xVal = SmallsByRow[row_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
                                             if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                             {
                                                 if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
                                             }
 
-                                            long yVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
+                                            long yVal = SmallsByRow[row_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
                                             if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
                                             {
                                                 if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                             }
 
-                                            SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
-                                            SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
-                                            SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
+                                            SmallsByRow[row_d].SmallInfos[mid_d].X = xVal;
+                                            SmallsByRow[row_d].SmallInfos[mid_d].Y = yVal;
+                                            SmallsByRow[row_d].SmallInfos[mid_d].IsSort = true;
                                         }
 
                                     }
-                                    for (int c = maxCountRow; c < col_d; c++)
+                                    for (int c = maxCountRow; c < row_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
                                             if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                            double dis_x = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_x = (SmallsByRow[row_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_y = (SmallsByRow[row_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
                                             double mod_x = (dis_abs_x % distanceX) / distanceX;
                                             double mod_y = (dis_abs_y % distanceY) / distanceY;
@@ -428,15 +428,15 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
-                                                SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
-                                                SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
+                                                SmallsByRow[row_d].SmallInfos[mid_d].X = xVal;
+                                                SmallsByRow[row_d].SmallInfos[mid_d].Y = yVal;
+                                                SmallsByRow[row_d].SmallInfos[mid_d].IsSort = true;
                                             }
                                         }
                                     }
                                     // The loop ends as soon as the chip has a position. In the
                                     // second pass any non-repeat reference qualifies.
-                                    if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
+                                    if (SmallsByRow[row_d].SmallInfos[mid_d].IsSort) break;
                                     pitchFilter = false;
                                 }
 
@@ -448,7 +448,7 @@ namespace Brivono.Common
                             int id_d = mid - 1;
                             while (id_d >= 0)
                             {
-                                if (SmallsByRow[col_d].SmallInfos[id_d].IsRepeat)
+                                if (SmallsByRow[row_d].SmallInfos[id_d].IsRepeat)
                                 {
                                     id_d--;
                                     continue;
@@ -457,12 +457,12 @@ namespace Brivono.Common
                                 while (true)
                                 {
                                     double disMin = 999999999;
-                                    if (!SmallsByRow[col_d].SmallInfos[id_d + 1].IsRepeat)
+                                    if (!SmallsByRow[row_d].SmallInfos[id_d + 1].IsRepeat)
                                     {
-                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
-                                        double ref_abs_x = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                        double ref_abs_y = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
+                                        double ref_dx = (SmallsByRow[row_d].SmallInfos[id_d].Column - SmallsByRow[row_d].SmallInfos[id_d + 1].Column);
+                                        double ref_dy = (SmallsByRow[row_d].SmallInfos[id_d].Row - SmallsByRow[row_d].SmallInfos[id_d + 1].Row);
+                                        double ref_abs_x = Math.Abs(SmallsByRow[row_d].SmallInfos[id_d].Column - SmallsByRow[row_d].SmallInfos[id_d + 1].Column);
+                                        double ref_abs_y = Math.Abs(SmallsByRow[row_d].SmallInfos[id_d].Row - SmallsByRow[row_d].SmallInfos[id_d + 1].Row);
                                         double ref_mod_x = (ref_abs_x % distanceX) / distanceX;
                                         double ref_mod_y = (ref_abs_y % distanceY) / distanceY;
                                         // Squared distance written out by hand. It is equal to
@@ -472,34 +472,34 @@ namespace Brivono.Common
                                         if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                         {
                                             disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
-                                            long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
+                                            long xVal = SmallsByRow[row_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
                                             if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                             {
                                                 if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
                                             }
 
-                                            long yVal = SmallsByRow[col_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
+                                            long yVal = SmallsByRow[row_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
                                             if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
                                             {
                                                 if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                             }
 
-                                            SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
-                                            SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
-                                            SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
+                                            SmallsByRow[row_d].SmallInfos[id_d].X = xVal;
+                                            SmallsByRow[row_d].SmallInfos[id_d].Y = yVal;
+                                            SmallsByRow[row_d].SmallInfos[id_d].IsSort = true;
 
                                         }
 
 
                                     }
-                                    for (int c = maxCountRow; c < col_d; c++)
+                                    for (int c = maxCountRow; c < row_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
                                             if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                            double dis_x = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_x = (SmallsByRow[row_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_y = (SmallsByRow[row_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
                                             double mod_x = (dis_abs_x % distanceX) / distanceX;
                                             double mod_y = (dis_abs_y % distanceY) / distanceY;
@@ -518,14 +518,14 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
-                                                SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
-                                                SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
+                                                SmallsByRow[row_d].SmallInfos[id_d].X = xVal;
+                                                SmallsByRow[row_d].SmallInfos[id_d].Y = yVal;
+                                                SmallsByRow[row_d].SmallInfos[id_d].IsSort = true;
                                             }
                                         }
                                     }
 
-                                    if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
+                                    if (SmallsByRow[row_d].SmallInfos[id_d].IsSort) break;
                                     pitchFilter = false;
                                 }
 
@@ -928,22 +928,22 @@ namespace Brivono.Common
                         SmallsByRow[maxCountRow].SmallInfos[mid].IsSort = true;
 
                         //先排符合条件的小料右边 判断方法： 离 X最大值小料中的 X 根据列坐标来定的 x距离越小，值越大
-                        int NG1Index = mid + 1;
-                        while (NG1Index < SmallsByRow[maxCountRow].SmallInfos.Count)
+                        int centreIndex = mid + 1;
+                        while (centreIndex < SmallsByRow[maxCountRow].SmallInfos.Count)
                         {
-                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
+                            if (SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsRepeat)
                             {
-                                NG1Index++;
+                                centreIndex++;
                                 continue;
                             }
-                            int refer_index = NG1Index - 1;
+                            int refer_index = centreIndex - 1;
 
                             double disMin = 99999999;
-                            for (int f_k = mid; f_k <= NG1Index - 1; f_k++)
+                            for (int f_k = mid; f_k <= centreIndex - 1; f_k++)
                             {
                                 if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row);
                                 if (dis_x + dis_y < disMin)
                                 {
                                     refer_index = f_k;
@@ -952,11 +952,11 @@ namespace Brivono.Common
                             }
 
                             //以refer_index为参考 ，计算相应的X值 和 Y值
-                            long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
-                            if ((SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
+                            long xVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].X + (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) / distanceX;
+                            if ((SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column - SmallsByRow[maxCountRow].SmallInfos[refer_index].Column) % distanceX > (distanceX / 2))
                                 xVal = xVal + 1;
 
-                            long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
+                            long ysub = (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row - SmallsByRow[maxCountRow].SmallInfos[refer_index].Row);
                             long yVal = SmallsByRow[maxCountRow].SmallInfos[refer_index].Y + ysub / distanceY;
                             if (Math.Abs(ysub % distanceY) > (distanceY / 2))
                             {
@@ -968,31 +968,31 @@ namespace Brivono.Common
 
 
 
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsSort = true;
 
-                            NG1Index++;
+                            centreIndex++;
                         }
 
                         //然后排符合条件的小料左边，判断方法：大于地一排的X
-                        NG1Index = mid - 1;
-                        while (NG1Index >= 0)
+                        centreIndex = mid - 1;
+                        while (centreIndex >= 0)
                         {
-                            if (SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsRepeat)
+                            if (SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsRepeat)
                             {
-                                NG1Index--;
+                                centreIndex--;
                                 continue;
                             }
 
-                            int ref_index = NG1Index + 1;
+                            int ref_index = centreIndex + 1;
 
                             double disMin = 99999999;
                             for (int f_k = 0; f_k < SmallsByRow[maxCountRow].SmallInfos.Count; f_k++)
                             {
                                 if (SmallsByRow[maxCountRow].SmallInfos[f_k].IsRepeat) continue;
-                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column);
-                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row);
+                                double dis_x = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Column - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column);
+                                double dis_y = Math.Abs(SmallsByRow[maxCountRow].SmallInfos[f_k].Row - SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row);
                                 if (dis_x + dis_y < disMin && SmallsByRow[maxCountRow].SmallInfos[f_k].IsSort)
                                 {
                                     ref_index = f_k;
@@ -1001,7 +1001,7 @@ namespace Brivono.Common
                             }
 
                             //step1: 用中心行的小料位置 与当前行的小料计算差值
-                            long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
+                            long ref_x = (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Column - SmallsByRow[maxCountRow].SmallInfos[ref_index].Column);
                             //step2: 将差值除以补偿值，余数超过一半时进位
                             long xVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].X + (int)ref_x / distanceX;
                             if (Math.Abs(ref_x % distanceX) > (distanceX / 2))
@@ -1010,7 +1010,7 @@ namespace Brivono.Common
                             }
 
 
-                            long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[NG1Index].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
+                            long ref_y = (int)(SmallsByRow[maxCountRow].SmallInfos[centreIndex].Row - SmallsByRow[maxCountRow].SmallInfos[ref_index].Row);
                             long yVal = SmallsByRow[maxCountRow].SmallInfos[ref_index].Y + ref_y / distanceY;
 
                             if (Math.Abs(ref_y % distanceY) > (distanceY / 2))
@@ -1021,36 +1021,36 @@ namespace Brivono.Common
                                     yVal = yVal - 1;
                             }
 
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].X = xVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].Y = yVal;
-                            SmallsByRow[maxCountRow].SmallInfos[NG1Index].IsSort = true;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].X = xVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].Y = yVal;
+                            SmallsByRow[maxCountRow].SmallInfos[centreIndex].IsSort = true;
 
-                            NG1Index--;
+                            centreIndex--;
                         }
 
 
 
 
                         //先排符合条件的下边 判断方法： 离 X最大值小料中的 X 根据列坐标来定的 x距离越小，值越大
-                        for (int col_d = maxCountRow + 1; col_d <= SmallsByRow.Count; col_d++)
+                        for (int row_d = maxCountRow + 1; row_d <= SmallsByRow.Count; row_d++)
                         {
                             //先根据中心行来确定下面一行
                             mid = 0;
                             double seedDisMin = 9999;
-                            for (int d = 0; d < SmallsByRow[col_d].SmallInfos.Count; d++)
+                            for (int d = 0; d < SmallsByRow[row_d].SmallInfos.Count; d++)
                             {
-                                if (SmallsByRow[col_d].SmallInfos[d].IsRepeat) continue;
+                                if (SmallsByRow[row_d].SmallInfos[d].IsRepeat) continue;
 
                                 //需求改正向上排，所以这里与中心行
-                                for (int c = maxCountRow; c < col_d; c++)
+                                for (int c = maxCountRow; c < row_d; c++)
                                 {
                                     for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                     {
                                         if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
 
-                                        double dis_x = (SmallsByRow[col_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                        double dis_x = (SmallsByRow[row_d].SmallInfos[d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                         double dis_abs_x = Math.Abs(dis_x);
-                                        double dis_y = (SmallsByRow[col_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                        double dis_y = (SmallsByRow[row_d].SmallInfos[d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                         double dis_abs_y = Math.Abs(dis_y);
 
                                         if (dis_abs_x + dis_abs_y < seedDisMin)
@@ -1070,9 +1070,9 @@ namespace Brivono.Common
                                                 if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                             }
 
-                                            SmallsByRow[col_d].SmallInfos[d].X = xVal;
-                                            SmallsByRow[col_d].SmallInfos[d].Y = yVal;
-                                            SmallsByRow[col_d].SmallInfos[d].IsSort = true;
+                                            SmallsByRow[row_d].SmallInfos[d].X = xVal;
+                                            SmallsByRow[row_d].SmallInfos[d].Y = yVal;
+                                            SmallsByRow[row_d].SmallInfos[d].IsSort = true;
                                         }
 
                                     }
@@ -1080,9 +1080,9 @@ namespace Brivono.Common
                             }
 
                             int mid_d = mid + 1;
-                            while (mid_d < SmallsByRow[col_d].SmallInfos.Count)
+                            while (mid_d < SmallsByRow[row_d].SmallInfos.Count)
                             {
-                                if (SmallsByRow[col_d].SmallInfos[mid_d].IsRepeat)
+                                if (SmallsByRow[row_d].SmallInfos[mid_d].IsRepeat)
                                 {
                                     mid_d++;
                                     continue;
@@ -1091,41 +1091,41 @@ namespace Brivono.Common
                                 while (true)
                                 {
                                     double disMin = 999999999;
-                                    if (!SmallsByRow[col_d].SmallInfos[mid_d - 1].IsRepeat)
+                                    if (!SmallsByRow[row_d].SmallInfos[mid_d - 1].IsRepeat)
                                     {
-                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[col_d].SmallInfos[mid_d - 1].Column);
-                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[col_d].SmallInfos[mid_d - 1].Row);
+                                        double ref_dx = (SmallsByRow[row_d].SmallInfos[mid_d].Column - SmallsByRow[row_d].SmallInfos[mid_d - 1].Column);
+                                        double ref_dy = (SmallsByRow[row_d].SmallInfos[mid_d].Row - SmallsByRow[row_d].SmallInfos[mid_d - 1].Row);
                                         double ref_mod_x = (Math.Abs(ref_dx) % distanceX) / distanceX;
                                         double ref_mod_y = (Math.Abs(ref_dy) % distanceY) / distanceY;
                                         if (Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2) < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                         {
                                             disMin = Math.Pow(ref_dx, 2) + Math.Pow(ref_dy, 2);
-                                            long xVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
+                                            long xVal = SmallsByRow[row_d].SmallInfos[mid_d - 1].X + (int)(ref_dx / distanceX);
                                             if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                             {
                                                 if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
                                             }
 
-                                            long yVal = SmallsByRow[col_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
+                                            long yVal = SmallsByRow[row_d].SmallInfos[mid_d - 1].Y + (int)(ref_dy / distanceY);
                                             if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
                                             {
                                                 if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                             }
 
-                                            SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
-                                            SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
-                                            SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
+                                            SmallsByRow[row_d].SmallInfos[mid_d].X = xVal;
+                                            SmallsByRow[row_d].SmallInfos[mid_d].Y = yVal;
+                                            SmallsByRow[row_d].SmallInfos[mid_d].IsSort = true;
                                         }
 
                                     }
-                                    for (int c = maxCountRow; c < col_d; c++)
+                                    for (int c = maxCountRow; c < row_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
                                             if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                            double dis_x = (SmallsByRow[col_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_x = (SmallsByRow[row_d].SmallInfos[mid_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[col_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_y = (SmallsByRow[row_d].SmallInfos[mid_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
                                             double mod_x = (dis_abs_x % distanceX) / distanceX;
                                             double mod_y = (dis_abs_y % distanceY) / distanceY;
@@ -1144,13 +1144,13 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[col_d].SmallInfos[mid_d].X = xVal;
-                                                SmallsByRow[col_d].SmallInfos[mid_d].Y = yVal;
-                                                SmallsByRow[col_d].SmallInfos[mid_d].IsSort = true;
+                                                SmallsByRow[row_d].SmallInfos[mid_d].X = xVal;
+                                                SmallsByRow[row_d].SmallInfos[mid_d].Y = yVal;
+                                                SmallsByRow[row_d].SmallInfos[mid_d].IsSort = true;
                                             }
                                         }
                                     }
-                                    if (SmallsByRow[col_d].SmallInfos[mid_d].IsSort) break;
+                                    if (SmallsByRow[row_d].SmallInfos[mid_d].IsSort) break;
                                     pitchFilter = false;
                                 }
 
@@ -1160,7 +1160,7 @@ namespace Brivono.Common
                             int id_d = mid - 1;
                             while (id_d >= 0)
                             {
-                                if (SmallsByRow[col_d].SmallInfos[id_d].IsRepeat)
+                                if (SmallsByRow[row_d].SmallInfos[id_d].IsRepeat)
                                 {
                                     id_d--;
                                     continue;
@@ -1169,45 +1169,45 @@ namespace Brivono.Common
                                 while (true)
                                 {
                                     double disMin = 999999999;
-                                    if (!SmallsByRow[col_d].SmallInfos[id_d + 1].IsRepeat)
+                                    if (!SmallsByRow[row_d].SmallInfos[id_d + 1].IsRepeat)
                                     {
-                                        double ref_dx = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                        double ref_dy = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
-                                        double ref_abs_x = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[col_d].SmallInfos[id_d + 1].Column);
-                                        double ref_abs_y = Math.Abs(SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[col_d].SmallInfos[id_d + 1].Row);
+                                        double ref_dx = (SmallsByRow[row_d].SmallInfos[id_d].Column - SmallsByRow[row_d].SmallInfos[id_d + 1].Column);
+                                        double ref_dy = (SmallsByRow[row_d].SmallInfos[id_d].Row - SmallsByRow[row_d].SmallInfos[id_d + 1].Row);
+                                        double ref_abs_x = Math.Abs(SmallsByRow[row_d].SmallInfos[id_d].Column - SmallsByRow[row_d].SmallInfos[id_d + 1].Column);
+                                        double ref_abs_y = Math.Abs(SmallsByRow[row_d].SmallInfos[id_d].Row - SmallsByRow[row_d].SmallInfos[id_d + 1].Row);
                                         double ref_mod_x = (ref_abs_x % distanceX) / distanceX;
                                         double ref_mod_y = (ref_abs_y % distanceY) / distanceY;
                                         if (ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y < disMin && (!pitchFilter || ((ref_mod_x <= 0.2 || ref_mod_x >= 0.8) && (ref_mod_y <= 0.2 || ref_mod_y >= 0.8))))
                                         {
                                             disMin = ref_abs_x * ref_abs_x + ref_abs_y * ref_abs_y;
-                                            long xVal = SmallsByRow[col_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
+                                            long xVal = SmallsByRow[row_d].SmallInfos[id_d + 1].X + (int)(ref_dx / distanceX);
                                             if ((Math.Abs(ref_dx)) % distanceX > (distanceX / 2))
                                             {
                                                 if (ref_dx > 0) xVal = xVal + 1; else xVal = xVal - 1;
                                             }
 
-                                            long yVal = SmallsByRow[col_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
+                                            long yVal = SmallsByRow[row_d].SmallInfos[id_d + 1].Y + (int)(ref_dy / distanceY);
                                             if ((Math.Abs(ref_dy)) % distanceY > (distanceY / 2))
                                             {
                                                 if (ref_dy > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                             }
 
-                                            SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
-                                            SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
-                                            SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
+                                            SmallsByRow[row_d].SmallInfos[id_d].X = xVal;
+                                            SmallsByRow[row_d].SmallInfos[id_d].Y = yVal;
+                                            SmallsByRow[row_d].SmallInfos[id_d].IsSort = true;
 
                                         }
 
 
                                     }
-                                    for (int c = maxCountRow; c < col_d; c++)
+                                    for (int c = maxCountRow; c < row_d; c++)
                                     {
                                         for (int d_i = 0; d_i < SmallsByRow[c].SmallInfos.Count; d_i++)
                                         {
                                             if (SmallsByRow[c].SmallInfos[d_i].IsRepeat) continue;
-                                            double dis_x = (SmallsByRow[col_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
+                                            double dis_x = (SmallsByRow[row_d].SmallInfos[id_d].Column - SmallsByRow[c].SmallInfos[d_i].Column);
                                             double dis_abs_x = Math.Abs(dis_x);
-                                            double dis_y = (SmallsByRow[col_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
+                                            double dis_y = (SmallsByRow[row_d].SmallInfos[id_d].Row - SmallsByRow[c].SmallInfos[d_i].Row);
                                             double dis_abs_y = Math.Abs(dis_y);
                                             double mod_x = (dis_abs_x % distanceX) / distanceX;
                                             double mod_y = (dis_abs_y % distanceY) / distanceY;
@@ -1226,14 +1226,14 @@ namespace Brivono.Common
                                                     if (dis_y > 0) yVal = yVal + 1; else yVal = yVal - 1;
                                                 }
 
-                                                SmallsByRow[col_d].SmallInfos[id_d].X = xVal;
-                                                SmallsByRow[col_d].SmallInfos[id_d].Y = yVal;
-                                                SmallsByRow[col_d].SmallInfos[id_d].IsSort = true;
+                                                SmallsByRow[row_d].SmallInfos[id_d].X = xVal;
+                                                SmallsByRow[row_d].SmallInfos[id_d].Y = yVal;
+                                                SmallsByRow[row_d].SmallInfos[id_d].IsSort = true;
                                             }
                                         }
                                     }
 
-                                    if (SmallsByRow[col_d].SmallInfos[id_d].IsSort) break;
+                                    if (SmallsByRow[row_d].SmallInfos[id_d].IsSort) break;
                                     pitchFilter = false;
                                 }
 
